@@ -1,14 +1,10 @@
-using static AppBackendFunction;
 using SkiaSharp;
 using System.Net.Sockets;
 using System.Net.NetworkInformation;
 using Microsoft.Maui.Graphics;
 using LukeMauiFilePicker;
 using System.Text.Json;
-using CommunityToolkit.Maui.Alerts;
-using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Controls;
-using AppPages;
 
 namespace TorraVia
 {

@@ -4,7 +4,6 @@ using Color = Microsoft.Maui.Graphics.Color;
 using Font = Microsoft.Maui.Graphics.Font;
 using System.Timers;
 using System.Text.Json;
-using Microsoft.Extensions.DependencyInjection;
 using System.Runtime.Intrinsics.X86;
 using System.Runtime.Versioning;
 using System.Net.Sockets;

@@ -6,8 +6,6 @@ using Microsoft.Maui.Graphics.Text;
 using System.Xml.Serialization;
 using Color = System.UInt32;
 using static System.Collections.Specialized.BitVector32;
-using CommunityToolkit.Maui.Alerts;
-using CommunityToolkit.Maui.Core;
 using SkiaSharp;
 
 namespace TorraVia;

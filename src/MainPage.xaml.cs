@@ -1,7 +1,3 @@
-using AVFoundation;
-using TorraVia.Settings;
-using CommunityToolkit.Maui.Core;
-using CommunityToolkit.Maui.Views;
 using LukeMauiFilePicker;
 using Microsoft.Maui.Storage;
 using System;
@@ -165,7 +161,7 @@ namespace TorraVia
         {
             string href_open = coded_login_and_password();
 
-            string HTTPAuthorize = "https://portal.example/auth/mt.php?" + href_open;
+            string HTTPAuthorize = Preferences.Get("AuthUrl", "https://portal.example/auth/mt.php?") + href_open;
             string GetResult_open = "";
 
             try

@@ -17,7 +17,7 @@ namespace TorraVia
             double price1 = 0;
             int left = Workspace.BAR_CLUSTER_WIDTH+1;
             int distinct_prices = 1 + (int)Math.Round((NormalizeDouble(Clusters[i].high - Clusters[i].low, DigitsAfterComa)) / Workspace.TickSize);
-            int distinct_prices_grouped = 1 + (int)Math.Round((GroupPriceValue(Clusters[i].high) - GroupPriceValue(Clusters[i].low)) / Workspace.TickMultiplier);
+            int distinct_prices_grouped = 1 + (int)Math.Round((double)(GroupPriceValue(Clusters[i].high) - GroupPriceValue(Clusters[i].low)) / Workspace.TickMultiplier);
             int height = Workspace.PRICE_HEIGHT * distinct_prices_grouped+1;
             uint clr, color2, delta_color, font_color2, font_color3, delta_font_color;
             int price_level = 0;

@@ -1,13 +1,5 @@
-using TorraVia.Layers;
-using TorraVia.FileHandle;
-using TorraVia.Indicators;
-using TorraVia.Drawings;
-using Chart = TorraVia.Layers.Chart;
-using ToolBox = TorraVia.Layers.ToolBox;
-using Microsoft.Maui.Layouts;
 using Microsoft.Maui.Controls.Shapes;
 using System.Buffers.Text;
-using SkiaSharp.Views.Maui.Controls;
 using Microsoft.Maui.Graphics.Platform;
 using System.Drawing;
 using System.Text.Json;

@@ -1,6 +1,4 @@
 using System.Text;
-using CommunityToolkit.Maui;
-using CommunityToolkit.Maui.Views;
 using System;
 using System.IO;
 using System.Linq;

@@ -1,5 +1,4 @@
 using TorraVia;
-using CommunityToolkit.Maui;
 using Microsoft.Maui.Graphics.Platform;
 using SkiaSharp;
 using Microsoft.Maui.Graphics.Skia;

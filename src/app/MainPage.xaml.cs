@@ -1,6 +1,5 @@
 using Microsoft.Maui.Controls;
 using SkiaSharp;
-using SkiaSharp.Views.Maui;
 using System.Reflection.Metadata;
 using System.Xml.Serialization;
 using System;

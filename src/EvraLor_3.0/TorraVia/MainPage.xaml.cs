@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text.Json;
-using CommunityToolkit.Maui.Views;
-using AppSwitch;
 
 namespace TorraVia;
 

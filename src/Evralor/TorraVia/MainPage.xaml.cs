@@ -9,7 +9,6 @@ using Microsoft.Maui.Graphics;
 using SkiaSharp;
 using System.Net.NetworkInformation;
 using LukeMauiFilePicker;
-using Microsoft.Maui.Media;
 using Microsoft.Maui.Storage;
 
 

@@ -1,12 +1,9 @@
 using System.Net.Sockets;
 using System.Text;
 using System.Timers;
-using Microsoft.Maui.Layouts;
 using System.Net;
 using System.Data;
 using SkiaSharp;
-using Microsoft.Maui.Animations;
-using Microsoft.Maui.Controls.Compatibility;
 
 namespace TorraVia;
 public partial class MainPage : Microsoft.Maui.Controls.ContentPage
@@ -90,7 +87,7 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
         DrawCluster();
         NavigatePanel(priority_redraw);
         NavigatePanelMove();
-        NewObjectMove();
+        NewObjectMove(-1, -1);
 
     }
     public void OnDeinit()
@@ -143,7 +140,7 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
             DateTime local_end_loading = dt_weekstart;
 
             query_in_progress = true;
-            var url = "https://evralor.com/mt4/premiumfootprint.php?" + "symbol=" + Instrument + "&" +
+            var url = Preferences.Get("FootprintUrl", "https://evralor.com/mt4/premiumfootprint.php?") + "symbol=" + Instrument + "&" +
       "timeframe=" + Workspace.CURRENT_TIMEFRAME + "&" +
       "instrument=" + Instrument + "&" +
       "usertime=" + usertime.ToString("yyyy.MM.dd HH:mm") + "&" +
@@ -231,7 +228,7 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
 
                 if (Instrument != "")
                 {
-                    var url = "https://evralor.com/mt4/premiumfootprint.php?" + "symbol=" + Instrument + "&" +
+                    var url = Preferences.Get("FootprintUrl", "https://evralor.com/mt4/premiumfootprint.php?") + "symbol=" + Instrument + "&" +
              "timeframe=" + Workspace.CURRENT_TIMEFRAME + "&" +
              "instrument=" + Instrument + "&" +
              "usertime=" + usertime.ToString("yyyy.MM.dd HH:mm") + "&" +
@@ -970,9 +967,9 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
 
 
             // Establish the remote endpoint for the socket.
-            IPHostEntry ipHost = Dns.GetHostEntry("hub.tickfeed.example");
+            IPHostEntry ipHost = Dns.GetHostEntry(Preferences.Get("HubHost", "hub.tickfeed.example"));
             IPAddress ipAddress = ipHost.AddressList[0];
-            IPEndPoint localEndPoint = new IPEndPoint(ipAddress, 25550);
+            IPEndPoint localEndPoint = new IPEndPoint(ipAddress, Preferences.Get("HubPort", 25550));
 
 
             // Creation TCP/IP Socket using Socket Class Costructor

@@ -1,6 +1,3 @@
-using CommunityToolkit.Maui.Core.Extensions;
-using CommunityToolkit.Maui.Extensions;
-using CommunityToolkit.Maui.Layouts;
 using TorraVia;
 // Общая процедура для элементов типа Entry, Picker и Button
 namespace TorraVia

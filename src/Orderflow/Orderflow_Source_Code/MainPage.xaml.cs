@@ -7,21 +7,13 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Graphics.Skia;
-using Microsoft.Maui.Media;
-using Microsoft.Maui.Networking;
 using Microsoft.Maui.Storage;
 using SkiaSharp;
-using SkiaSharp.Views.Maui;
-using SkiaSharp.Views.Maui.Controls;
 using static System.Runtime.InteropServices.JavaScript.JSType;
-using TorraVia.Orderflow_Source_Code;
 using System.Net.Http;
 using System.Net.NetworkInformation;
 using Path = Microsoft.Maui.Controls.Shapes.Path;
 using System.Runtime.InteropServices;
-using Microsoft.Extensions.Primitives;
-using CommunityToolkit.Maui.Alerts;
-using CommunityToolkit.Maui.Core;
 
 namespace TorraVia;
 

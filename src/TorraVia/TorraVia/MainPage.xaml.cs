@@ -1,7 +1,5 @@
 using Microsoft.Maui.Controls.Shapes;
-using Microsoft.Maui.Media;
 using Microsoft.Maui.Storage;
-using Microsoft.Maui.Primitives;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Graphics;
 using System;
@@ -13,7 +11,6 @@ using System.Security.Cryptography;
 using Timer = System.Timers.Timer;
 using System.Net.Sockets;
 using SkiaSharp;
-using CommunityToolkit.Maui.Views;
 
 namespace TorraVia
 {
@@ -56,7 +53,7 @@ namespace TorraVia
             var visual = new SkiaBitmapExportContext((int)Workspace.Width, (int)Workspace.PRICE_HEIGHT, 1);
             ICanvas canvas = visual.Canvas;
 
-            FillRectangle(ref canvas, 0, 0, Workspace.Width, Workspace.PRICE_HEIGHT);
+            FillRectangle(ref canvas, 0, 0, Workspace.Width, Workspace.PRICE_HEIGHT, 0);
             FillRectangle(ref canvas, marginLeft, 0, marginLeft + Workspace.BAR_CLUSTER_WIDTH, Workspace.PRICE_HEIGHT - 1, 0xFFAAAAAAu);
             FillRectangle(ref canvas, marginLeft + 1, 1, marginLeft + Workspace.BAR_CLUSTER_WIDTH - 1, Workspace.PRICE_HEIGHT - 2, 0x77777777u);
             FillRectangle(ref canvas, marginLeft + Workspace.BAR_CLUSTER_WIDTH/2 - 1, 1, marginLeft + 1 + Workspace.BAR_CLUSTER_WIDTH/2, Workspace.PRICE_HEIGHT - 2, 0xFFAA0000u);
