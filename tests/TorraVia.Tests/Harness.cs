@@ -1,5 +1,8 @@
-// Starts the program as a user does (the host, on its own preferences file and file folder) for one test.
+// Starts the program as a user does (the host, on its own preferences file and file folder) for one test,
+// with the footprint server replacement on free loopback ports when a tick file is given.
+using System.Globalization;
 using System.Text.Json;
+using TorraVia.FootprintServer;
 using TorraVia.Host;
 using Xunit;
 
@@ -11,13 +14,26 @@ public sealed class Harness : IDisposable
 {
     public readonly string Folder = Directory.CreateTempSubdirectory("torravia-").FullName;
     public AppHost Host { get; private set; }
+    public Server Server { get; }
 
-    public Harness(Dictionary<string, string> preferences = null)
+    /// <summary>The tick file shipped with the server replacement, and its "now".</summary>
+    public static readonly string Ticks = Path.Combine(AppContext.BaseDirectory, "ticks.txt");
+    public const string TicksNow = "2026.12.10 14:30:00";
+
+    public Harness(Dictionary<string, string> preferences = null, string tickFile = null, string now = TicksNow)
     {
+        preferences ??= [];
+        if (tickFile != null)
+        {
+            Server = Server.Start(tickFile, now: DateTime.ParseExact(now, "yyyy.MM.dd HH:mm:ss", CultureInfo.InvariantCulture));
+            preferences["HubHost"] = "127.0.0.1";
+            preferences["HubPort"] = Server.HubPort.ToString(CultureInfo.InvariantCulture);
+            preferences["FootprintUrl"] = Server.FootprintUrl;
+            preferences["AuthUrl"] = Server.AuthUrl;
+        }
         Environment.SetEnvironmentVariable("TORRAVIA_PREFERENCES", Path.Combine(Folder, "preferences.json"));
         Environment.SetEnvironmentVariable("TORRAVIA_FILES", Folder);
-        if (preferences != null)
-            File.WriteAllText(Path.Combine(Folder, "preferences.json"), JsonSerializer.Serialize(preferences));
+        File.WriteAllText(Path.Combine(Folder, "preferences.json"), JsonSerializer.Serialize(preferences));
         Host = new AppHost();
     }
 
@@ -37,6 +53,7 @@ public sealed class Harness : IDisposable
     public void Dispose()
     {
         Host.Dispose();
+        Server?.Dispose();
         Directory.Delete(Folder, true);
     }
 }
