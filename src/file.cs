@@ -449,7 +449,7 @@ public partial class MainPage : ContentPage
                     ResizeWorkspace(1);
                 }
 
-                if (Clusters[IDX].need_regenerate_img == 1)
+                if (Clusters[ClusterINDEX(IDX)].need_regenerate_img == 1)
                 {
                     try
                     {
