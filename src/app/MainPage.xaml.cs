@@ -119,7 +119,7 @@ namespace TorraVia
 						{
 							opentime = Clusters[ClusterINDEX(IDX)].opentime.AddMinutes(bars_count*tf);
 							bars_count++;
-						} while (opentime.AddMinutes(tf) < dt);
+						} while (opentime.AddMinutes(tf) <= dt);
 
 						IDX++;
                         if (IDX >= MAXIDX)
