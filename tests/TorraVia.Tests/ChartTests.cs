@@ -57,6 +57,7 @@ public class ChartTests
 
         app.Run("tap Hello_ES");
         Assert.Equal("10:00 6000.75:8/0 6000.5:11/5 6000.25:7/11 6000:5/1", app.OnUi(Bars));
+        Assert.Equal(10, app.OnUi(p => p.last_loaded.Hour));   // where the poll goes on from, with one bar too
 
         app.Run("select TimeFrameList 0");
         Assert.Equal("10:00 6000.25:0/2 6000:3/1; 10:01 6000.5:5/0 6000.25:4/2; 10:02 6000.5:0/1 6000.25:0/7 6000:2/0; "

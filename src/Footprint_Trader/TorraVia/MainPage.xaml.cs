@@ -910,7 +910,7 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
 
             RecalculateCumDelta();
 
-            if (IDX > 0 && bar_max_idx >= 0)
+            if (IDX >= 0 && bar_max_idx >= 0)
             {
 
                 last_loaded = maxt;
