@@ -362,7 +362,7 @@ namespace TorraVia
                     PassSettingsToVar(value, ref MarkOpenClose);
                     break;
                 case "Reverse_6C_to_USDCAD":
-                    PassSettingsToVar(value, ref Workspace.Reverse_6C_to_USDCAD);
+                    PassSettingsToVar(value, ref Reverse_6C_to_USDCAD);
                     break;
                 case "Reverse_6J_to_USDJPY":
                     PassSettingsToVar(value, ref Reverse_6J_to_USDJPY);

@@ -35,7 +35,7 @@ namespace TorraVia
 				sSetting += PrepareSettingToSave("COT_Border", COT_Border);
 				sSetting += PrepareSettingToSave("COT_Bold", COT_Bold);
 
-				sSetting += PrepareSettingToSave("TimeFrame_in_Minutes", TimeFrame_in_Minutes);
+				sSetting += PrepareSettingToSave("_ChartTimeFrame", TimeFrame_in_Minutes);
 
 				sSetting += PrepareSettingToSave("ChartTickMultiplier", Workspace.TickMultiplier);
 
@@ -188,8 +188,8 @@ namespace TorraVia
 
 				sSetting += PrepareSettingToSave("ProfilePointer_Color", ProfilePointer_Color);
 
-				sSetting += PrepareSettingToSave("VolumeProfile_width", VolumeProfile_width);
-				sSetting += PrepareSettingToSave("DeltaProfile_width", DeltaProfile_width);
+				sSetting += PrepareSettingToSave("VolumeProfile_Width", VolumeProfile_width);
+				sSetting += PrepareSettingToSave("DeltaProfile_Width", DeltaProfile_width);
 
 				using var stream = new MemoryStream(Encoding.Default.GetBytes(sSetting));
 				IFilePickerService filePicker = new FilePickerService();
