@@ -28,7 +28,7 @@ namespace TorraVia
         {
             BgWorkspace.Background = Workspace.BackgroundColor.ToColor();
             BgWorkspace.BackgroundColor = Workspace.BackgroundColor.ToColor();
-            MainPage.CallBack_Flags = CallBack_Flags;
+            MainPage.CallBack_Flags |= CallBack_Flags;
             Multi_External_Call = true;
         }
         public bool Process_Variable(ref UInt32 Workspace_Var, UInt32 New_Value, int CallBack_Flags, bool set, string Settings_Block)
