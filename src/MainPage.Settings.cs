@@ -452,7 +452,7 @@ public partial class MainPage : ContentPage
 
             // Height NavigationPanel [settings - Geometry]
             strSettings = NavigationPanelHeight.ToString();
-            Preferences.Set("NavigationPanel_PanelHeight", strSettings);
+            Preferences.Set("NavigationPanel_Height", strSettings);
 
             // Reset_CumDelta_NewDay (Сбрасывать/Не Сбрасывать Кумулятивную Синюю линию в начале нового дня [Settings - Delta Zone])
             strSettings = _Reset_CumDelta_NewDay.ToString();
