@@ -200,7 +200,7 @@ namespace TorraVia
                         };
                         bool Response = Process_Variable(ref Imbalance_Current_RatioK,
                                              Value,
-                                             Settings_Online_Bar,
+                                             Settings_Imbalance_RatioK,
                                              1.5,
                                              10.0,
                                              0, "Imbalance Ratio", set_value, "SummaryIndicatorsSettings");
