@@ -464,8 +464,8 @@ namespace TorraVia
             _ChartColorsSettings_Changed |= !(Workspace.FontVBold_MinorMajor == Cluster_Minor_Major_Font_Bold);
             _ChartColorsSettings_Changed |= !(Workspace.FontVBold_AboveMajor == Cluster_Above_Major_Font_Bold);
             _ChartColorsSettings_Changed |= !(Workspace.FontVBold_TopMajor == Cluster_TopV_Font_Bold);
-            _ChartColorsSettings_Changed |= !(Workspace.FontDBold_Positive == EvraLor_Negative_FontBold);
-            _ChartColorsSettings_Changed |= !(Workspace.FontDBold_Negative == EvraLor_Positive_FontBold);
+            _ChartColorsSettings_Changed |= !(Workspace.FontDBold_Positive == EvraLor_Positive_FontBold);
+            _ChartColorsSettings_Changed |= !(Workspace.FontDBold_Negative == EvraLor_Negative_FontBold);
             if (RestoreChartColorButton != null)
             {
                 RestoreChartColorButton.IsVisible = _ChartColorsSettings_Changed;
@@ -547,7 +547,7 @@ namespace TorraVia
             {
                 Settings_TopV_Font_Bold.SelectedIndex = 0;
             }
-            if (Workspace.FontDBold_Positive == true)
+            if (Workspace.FontDBold_Negative == true)
             {
                 Settings_EvraLor_Negative_FontBold.SelectedIndex = 1;
             }
@@ -555,7 +555,7 @@ namespace TorraVia
             {
                 Settings_EvraLor_Negative_FontBold.SelectedIndex = 0;
             }
-            if (Workspace.FontDBold_Negative == true)
+            if (Workspace.FontDBold_Positive == true)
             {
                 Settings_EvraLor_Positive_FontBold.SelectedIndex = 1;
             }
@@ -595,8 +595,8 @@ namespace TorraVia
             Workspace.FontVBold_MinorMajor = Cluster_Minor_Major_Font_Bold;
             Workspace.FontVBold_AboveMajor = Cluster_Above_Major_Font_Bold;
             Workspace.FontVBold_TopMajor = Cluster_TopV_Font_Bold;
-            Workspace.FontDBold_Positive = EvraLor_Negative_FontBold;
-            Workspace.FontDBold_Negative = EvraLor_Positive_FontBold;
+            Workspace.FontDBold_Positive = EvraLor_Positive_FontBold;
+            Workspace.FontDBold_Negative = EvraLor_Negative_FontBold;
             MainPage_Calls(3);
             ChartColorsSettings();
         }

@@ -363,13 +363,13 @@ namespace TorraVia
                     }
                     if (entry2.Id == Settings_EvraLor_Negative_FontBold.Id)
                     {
-                        return Process_Variable(ref Workspace.FontDBold_Positive,
+                        return Process_Variable(ref Workspace.FontDBold_Negative,
                                                 (index == 0 ? false : true),
                                                 5, set_value, ChartColorsSettingsBlock);
                     }
                     if (entry2.Id == Settings_EvraLor_Positive_FontBold.Id)
                     {
-                        return Process_Variable(ref Workspace.FontDBold_Negative,
+                        return Process_Variable(ref Workspace.FontDBold_Positive,
                                                 (index == 0 ? false : true),
                                                 5, set_value, ChartColorsSettingsBlock);
                     }

@@ -544,8 +544,8 @@ public partial class MainPage : ContentPage
         Cluster_Above_Major_Font_Bold = MainPage.Workspace.FontVBold_AboveMajor;
         Cluster_TopV_Font_Bold = MainPage.Workspace.FontVBold_TopMajor;
 
-        EvraLor_Negative_FontBold = MainPage.Workspace.FontDBold_Positive;
-        EvraLor_Positive_FontBold = MainPage.Workspace.FontDBold_Negative;
+        EvraLor_Negative_FontBold = MainPage.Workspace.FontDBold_Negative;
+        EvraLor_Positive_FontBold = MainPage.Workspace.FontDBold_Positive;
 
         TimePanel_Background = MainPage.Workspace.BackgroundColor_TimePanel;
         TimePanel_VolumeColor = MainPage.Workspace.FontColor_TimePanel;
