@@ -740,14 +740,14 @@ namespace TorraVia
                     }
                     if (entry3.Id == Settings_NavigationPanel_Window_Background.Id)
                     {
-                        value!.WithAlpha(0.5f);
+                        value = value!.WithAlpha(0.5f);
                         return Process_Variable(ref Workspace.BackgroundColor_NavWindow,
                                                 value.FromColor(),
                                                 2, set_value, InterfaceSettingsBlock);
                     }
                     if (entry3.Id == Settings_NavigationPanel_Window_ActiveArea.Id)
                     {
-                        value!.WithAlpha(0.5f);
+                        value = value!.WithAlpha(0.5f);
                         return Process_Variable(ref Workspace.ActiveWindowColor_NavWindow,
                                                 value.FromColor(),
                                                 2, set_value, InterfaceSettingsBlock);
