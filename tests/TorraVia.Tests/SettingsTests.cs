@@ -91,6 +91,9 @@ public class SettingsTests
         Assert.Contains("background=#FFC82233", app.Run("show Settings_Cluster_Bull_Color"));
         Assert.Equal(0xFFC82233u, app.OnUi(p => W.BullColor));
         Assert.Contains("visible=true", app.Run("show RestoreChartColorButton"));
+
+        app.Run("tap SettingsMenu_Interface", "tap Settings_NavigationPanel_Window_Background", "text ColorPickerTextColor 112233", "tap ColorPickerOk");
+        Assert.Equal(0x7F112233u, app.OnUi(p => W.BackgroundColor_NavWindow));
     }
 
     [Fact]
