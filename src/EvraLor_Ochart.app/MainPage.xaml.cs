@@ -28,7 +28,7 @@ namespace TorraVia
         {
             BgWorkspace.Background = Workspace.BackgroundColor.ToColor();
             BgWorkspace.BackgroundColor = Workspace.BackgroundColor.ToColor();
-            MainPage.CallBack_Flags = CallBack_Flags;
+            MainPage.CallBack_Flags |= CallBack_Flags;
             Multi_External_Call = true;
         }
         public bool Process_Variable(ref UInt32 Workspace_Var, UInt32 New_Value, int CallBack_Flags, bool set, string Settings_Block)
@@ -362,7 +362,7 @@ namespace TorraVia
                     PassSettingsToVar(value, ref MarkOpenClose);
                     break;
                 case "Reverse_6C_to_USDCAD":
-                    PassSettingsToVar(value, ref Workspace.Reverse_6C_to_USDCAD);
+                    PassSettingsToVar(value, ref Reverse_6C_to_USDCAD);
                     break;
                 case "Reverse_6J_to_USDJPY":
                     PassSettingsToVar(value, ref Reverse_6J_to_USDJPY);

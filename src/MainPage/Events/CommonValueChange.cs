@@ -200,7 +200,7 @@ namespace TorraVia
                         };
                         bool Response = Process_Variable(ref Imbalance_Current_RatioK,
                                              Value,
-                                             Settings_Online_Bar,
+                                             Settings_Imbalance_RatioK,
                                              1.5,
                                              10.0,
                                              0, "Imbalance Ratio", set_value, "SummaryIndicatorsSettings");
@@ -363,13 +363,13 @@ namespace TorraVia
                     }
                     if (entry2.Id == Settings_EvraLor_Negative_FontBold.Id)
                     {
-                        return Process_Variable(ref Workspace.FontDBold_Positive,
+                        return Process_Variable(ref Workspace.FontDBold_Negative,
                                                 (index == 0 ? false : true),
                                                 5, set_value, ChartColorsSettingsBlock);
                     }
                     if (entry2.Id == Settings_EvraLor_Positive_FontBold.Id)
                     {
-                        return Process_Variable(ref Workspace.FontDBold_Negative,
+                        return Process_Variable(ref Workspace.FontDBold_Positive,
                                                 (index == 0 ? false : true),
                                                 5, set_value, ChartColorsSettingsBlock);
                     }
@@ -740,14 +740,14 @@ namespace TorraVia
                     }
                     if (entry3.Id == Settings_NavigationPanel_Window_Background.Id)
                     {
-                        value!.WithAlpha(0.5f);
+                        value = value!.WithAlpha(0.5f);
                         return Process_Variable(ref Workspace.BackgroundColor_NavWindow,
                                                 value.FromColor(),
                                                 2, set_value, InterfaceSettingsBlock);
                     }
                     if (entry3.Id == Settings_NavigationPanel_Window_ActiveArea.Id)
                     {
-                        value!.WithAlpha(0.5f);
+                        value = value!.WithAlpha(0.5f);
                         return Process_Variable(ref Workspace.ActiveWindowColor_NavWindow,
                                                 value.FromColor(),
                                                 2, set_value, InterfaceSettingsBlock);
