@@ -58,7 +58,7 @@ public partial class MainPage : ContentPage
         var P = PP.Value;
         if ((TimeImage.Height - P.Y) > TimeIndicator_Height) return;
         if (!(MarketProfile_Show_onTheChart || DeltaProfile_Show_onTheChart)) return;
-        int p = (int)P.X / Workspace.BAR_CLUSTER_WIDTH;
+        int p = (int)P.X / Workspace.BAR_CLUSTER_WIDTH + timepanel_start_bar;
         DateTime dstart;
         if (p > IDX)
         {
