@@ -740,7 +740,7 @@ namespace TorraVia
             RatioSlider.Value = n;
             RatioValue.Text = n.ToString();
             ImbalanceMajorValue_Check();
-            if (n != Imbalance_RatioK)
+            if (n != Imbalance_Current_RatioK)
             {
                 Imbalance_Current_RatioK = n;
                 if (Imbalance_Show_onTheChart)
