@@ -110,9 +110,9 @@ public class IndicatorTests
         app.Run($"tap TimeBg 1 {x + 3 * w} 55", $"tap TimeBg 1 {x + 8 * w} 55");
         Assert.Equal("24000:8/4 24001:1/2 24002:6/7", Profile(app));
 
-        app.Run("pan PriceBg -30 0"); // drag left: a wider volume profile
-        Until(() => Shown(app, "PricesImage", "width") == 79 + 120 + 60);
-        Assert.Equal((120, 60), app.OnUi(p => (p.VolumeProfile_width, p.DeltaProfile_width)));
+        app.Run("pan PriceBg -30 0", "tap PriceBg", "pan PriceBg -20 0"); // drag left: a wider volume profile; after a tap, delta profile
+        Until(() => Shown(app, "PricesImage", "width") == 79 + 120 + 80);
+        Assert.Equal((120, 80), app.OnUi(p => (p.VolumeProfile_width, p.DeltaProfile_width)));
 
         app.Run("pan PriceBg 30 0", "tap Indicators_DeltaProfileOff", "tap Indicators_ProfileDay");
         Until(() => Picture(app, "PricesImage").SequenceEqual(before));
@@ -138,6 +138,9 @@ public class IndicatorTests
         Expect("--BA---", "tap Indicators_PriceAskAboveBid"); // the bid against the ask a price above: 30/6 and 35/8
         Expect("-----B-", "tap Indicators_ZeroSide");
         Expect("---A-B-", "tap Indicators_PriceAskEqualBid");
+        Expect("AB-----", "tap Indicators_AskBidRatio");
+        Expect("A------", "slide MinorSlider 7"); // the ask 6 against the bid 36 is under the minor now
+        Expect("-------", "slide MajorSlider 45");
 
         app.Run("tap ActivateOnChartButton");
         Until(() => LastBar(app).Bytes.SequenceEqual(plain.Bytes));
