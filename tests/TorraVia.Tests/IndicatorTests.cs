@@ -19,8 +19,13 @@ public class IndicatorTests
         var app = new Harness(new() { ["TimeFrame_in_Minutes"] = "120" }, Ticks);
         app.Run("select InstrumentList 9");
         Until(() => app.OnUi(p => p.IDX) == 9);
+        Settled(app);
         return app;
     }
+
+    /// <summary>Waits until the chart fits its place again (the timer resizes it after the panels changed) and the time panel is placed.</summary>
+    internal static void Settled(Harness app) => Until(() => app.OnUi(p => (MainPage.Workspace.Width, p.timepanel_start_bar * MainPage.Workspace.BAR_CLUSTER_WIDTH - MainPage.Workspace.OffsetX))
+        == ((int)Shown(app, "Bg", "width"), (int)Shown(app, "TimeImage", "x")));
 
     /// <summary>Lets the page's timer act on the flags the buttons set: polls until done, at most 3 s.</summary>
     internal static void Until(Func<bool> done)
@@ -72,8 +77,7 @@ public class IndicatorTests
     public void Summary_PanelsShowTheBarsValues_AppearAndVanish()
     {
         using var app = Load();
-        app.Run("tap IndicatorsButton", "tap IndicatorsMenu_Summary", "tap Indicators_VolumesOn"); // on already: draws the panels anew
-        Until(() => !app.OnUi(p => p.Indicators_External_Restart));
+        app.Run("tap IndicatorsButton", "tap IndicatorsMenu_Summary");
         var before = Picture(app, "TimeImage");
         Assert.Equal(61, Shown(app, "TimeBg", "height")); // volume, delta, date and time rows
 
@@ -104,6 +108,7 @@ public class IndicatorTests
         Until(() => Shown(app, "PricesImage", "width") == 79 + 90 + 60);
         Assert.Equal(79 + 90 + 60, Shown(app, "PricesImage", "width"));
         Assert.Equal(DayProfile.Replace("24000:16/3 24001:0/7", "24000:27/7 24001:6/12 24002:9/7"), Profile(app));
+        Settled(app);
 
         // a tap on the time row under the 4th bar (Mon 10:00) starts the period, one under the 9th (Thu 08:00) ends it
         var (x, w) = app.OnUi(p => (-MainPage.Workspace.OffsetX + MainPage.Workspace.BAR_CLUSTER_WIDTH / 2, MainPage.Workspace.BAR_CLUSTER_WIDTH));
@@ -150,9 +155,10 @@ public class IndicatorTests
     [Fact]
     public void TimePanelTap_StartsTheProfileAtTheBarUnderIt_WhenThePanelPictureStartsLater()
     {
-        using var app = new Harness(new() { ["TimeFrame_in_Minutes"] = "1" }, Harness.Ticks);
+        using var app = new Harness(new() { ["TimeFrame_in_Minutes"] = "1" }, Harness.Ticks, "2026.12.10 16:00:00");
         app.Run("select InstrumentList 9");
         Until(() => app.OnUi(p => p.timepanel_start_bar) > 0);
+        Settled(app);
         Assert.True(app.OnUi(p => p.timepanel_start_bar) > 0);
 
         app.Run("tap TimeBg 1 600 55");
