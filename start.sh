@@ -3,13 +3,13 @@
 # this machine, the settings pointed at it, then the program (stubs/Host), which reads commands from
 # standard input.  Usage: ./start.sh [--size 1400x800] [< commands.txt]
 set -euo pipefail
-cd "$(dirname "$0")"
+root=$(dirname "$0")
 export TORRAVIA_PREFERENCES="${TORRAVIA_PREFERENCES:-$HOME/.local/share/TorraVia/preferences.json}"
-dotnet build stubs/FootprintServer -v q -nologo >&2
-dotnet build stubs/Host -v q -nologo >&2
+dotnet build "$root/stubs/FootprintServer" -v q -nologo >&2
+dotnet build "$root/stubs/Host" -v q -nologo >&2
 
 log=$(mktemp)
-dotnet stubs/FootprintServer/bin/Debug/net10.0/FootprintServer.dll stubs/FootprintServer/ticks.txt \
+dotnet "$root/stubs/FootprintServer/bin/Debug/net10.0/FootprintServer.dll" "$root/stubs/FootprintServer/ticks.txt" \
     --now "${TORRAVIA_NOW:-2026.12.10 14:30:00}" > "$log" &
 server=$!
 trap 'kill $server 2>/dev/null' EXIT
@@ -25,4 +25,4 @@ os.makedirs(os.path.dirname(os.path.abspath(path)), exist_ok=True)
 json.dump(prefs, open(path, 'w'), indent=2)
 PY
 
-dotnet stubs/Host/bin/Debug/net10.0/TorraVia.Host.dll "$@"
+dotnet "$root/stubs/Host/bin/Debug/net10.0/TorraVia.Host.dll" "$@"
