@@ -153,14 +153,8 @@ public sealed class AppHost : IDisposable
         line.Append($" margin={F(m.Left)},{F(m.Top)},{F(m.Right)},{F(m.Bottom)}");
         switch (e)
         {
-            case Label label:
-                line.Append(" text=" + Quote(label.Text));
-                break;
-            case Button button:
-                line.Append(" text=" + Quote(button.Text));
-                break;
-            case InputView entry:
-                line.Append(" text=" + Quote(entry.Text));
+            case Label or Button or InputView:
+                line.Append(" text=" + Quote(e switch { Label l => l.Text, Button b => b.Text, _ => ((InputView)e).Text }));
                 break;
             case Picker picker:
                 line.Append($" selected={picker.SelectedIndex} item={Quote(picker.SelectedItem as string)} items={picker.Items.Count}");
@@ -168,26 +162,15 @@ public sealed class AppHost : IDisposable
             case Slider slider:
                 line.Append($" value={F(slider.Value)} min={F(slider.Minimum)} max={F(slider.Maximum)}");
                 break;
-            case Image image:
-                line.Append(" source=" + SourceKind(image.Source));
-                break;
-            case ImageButton imageButton:
-                line.Append(" source=" + SourceKind(imageButton.Source));
+            case Image or ImageButton:
+                line.Append(" source=" + SourceKind(e is Image image ? image.Source : ((ImageButton)e).Source));
                 break;
             case Layout layout:
                 line.Append($" children={layout.Children.Count}");
                 break;
-            case ContentPage page:
-                line.Append(Holds(page.Content));
-                break;
-            case ScrollView scroll:
-                line.Append(Holds(scroll.Content));
-                break;
-            case Border border:
-                line.Append(Holds(border.Content));
-                break;
-            case ContentView view:
-                line.Append(Holds(view.Content));
+            case ContentPage or ScrollView or Border or ContentView:
+                var content = e switch { ContentPage p => p.Content, ScrollView s => s.Content, Border b => b.Content, _ => ((ContentView)e).Content };
+                line.Append($" children={(content == null ? 0 : 1)}");
                 break;
         }
         var background = (e.Background as SolidColorBrush)?.Color ?? e.BackgroundColor;
@@ -196,7 +179,6 @@ public sealed class AppHost : IDisposable
         return line.ToString();
     }
 
-    static string Holds(View content) => $" children={(content == null ? 0 : 1)}";
 
     static string SourceKind(ImageSource source) => source switch
     {
