@@ -21,17 +21,13 @@ public class AccountTests
     static Dictionary<string, string> Stored(Harness app) =>
         JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(Path.Combine(app.Folder, "preferences.json")));
 
-    static string Text(Harness app, string name) => app.Run("show " + name).Split("text=\"")[1].Split('"')[0];
-
-    static bool Visible(Harness app, string name) => app.Run("show " + name).Contains("visible=true");
-
     static void AssertRefused(Harness app)
     {
-        Assert.Equal("Login Incorrect", Text(app, "AuthorizationValue"));
-        Assert.Equal("Not Found", Text(app, "AuthSubscriptionValue"));
-        Assert.Equal("Off", Text(app, "AccessValue"));
-        Assert.Matches(@"^\d\d\.\d\d\.\d{4} \d\d:\d\d:\d\d$", Text(app, "LastConnectionValue"));
-        Assert.True(Visible(app, "AccessDeniedAbsoluteLayout"));
+        Assert.Equal("Login Incorrect", app.Text("AuthorizationValue"));
+        Assert.Equal("Not Found", app.Text("AuthSubscriptionValue"));
+        Assert.Equal("Off", app.Text("AccessValue"));
+        Assert.Matches(@"^\d\d\.\d\d\.\d{4} \d\d:\d\d:\d\d$", app.Text("LastConnectionValue"));
+        Assert.True(app.Visible("AccessDeniedAbsoluteLayout"));
     }
 
     [Fact]
@@ -42,19 +38,19 @@ public class AccountTests
         app.Server.Log = log;
 
         Assert.Contains("ok", app.Run("tap AccountButton"));
-        Assert.True(Visible(app, "AuthorizerWindow"));
+        Assert.True(app.Visible("AuthorizerWindow"));
         AssertRefused(app);
-        Assert.Equal("", Text(app, "Auth_Username"));
+        Assert.Equal("", app.Text("Auth_Username"));
 
         app.Run("tap AuthLeftButton");
-        Assert.True(Visible(app, "Input_Username") && !Visible(app, "Auth_Username"));
-        Assert.Equal(("Cancel", "Save"), (Text(app, "AuthLeftButton"), Text(app, "AuthRightButton")));
+        Assert.True(app.Visible("Input_Username") && !app.Visible("Auth_Username"));
+        Assert.Equal(("Cancel", "Save"), (app.Text("AuthLeftButton"), app.Text("AuthRightButton")));
         app.Run("tap AuthLeftButton");
-        Assert.True(Visible(app, "Auth_Password") && !Visible(app, "Input_Password"));
-        Assert.Equal(("Change", "Refresh"), (Text(app, "AuthLeftButton"), Text(app, "AuthRightButton")));
+        Assert.True(app.Visible("Auth_Password") && !app.Visible("Input_Password"));
+        Assert.Equal(("Change", "Refresh"), (app.Text("AuthLeftButton"), app.Text("AuthRightButton")));
 
         app.Run("tap AuthLeftButton", "text Input_Username trader1", "text Input_Password secret", "tap AuthRightButton");
-        Assert.Equal(("trader1", "********"), (Text(app, "Auth_Username"), Text(app, "Auth_Password")));
+        Assert.Equal(("trader1", "********"), (app.Text("Auth_Username"), app.Text("Auth_Password")));
         Assert.Equal(("trader1", Utf16Base64("secret")), (Stored(app)["Login"], Stored(app)["Password"]));
 
         int asked = log.ToString().Split("auth: 5").Length;
@@ -64,9 +60,9 @@ public class AccountTests
         Assert.True(app.OnUi(p => p.LastConnection) > before);
 
         app.Restart();
-        Assert.True(Visible(app, "AccessDeniedAbsoluteLayout"));
+        Assert.True(app.Visible("AccessDeniedAbsoluteLayout"));
         app.Run("tap Denied_OpenAuthorizer");
-        Assert.Equal(("trader1", "********"), (Text(app, "Auth_Username"), Text(app, "Auth_Password")));
+        Assert.Equal(("trader1", "********"), (app.Text("Auth_Username"), app.Text("Auth_Password")));
         Assert.Equal(("trader1", "secret"), app.OnUi(p => (p.EvraLor_Login, p.EvraLor_Pwd)));
         AssertRefused(app);
         Assert.Equal(5, app.OnUi(p => p.auth_subscription));
@@ -81,7 +77,7 @@ public class AccountTests
     {
         using var app = new Harness(new() { ["Login"] = "old", ["Password"] = Utf16Base64("oldpw") }, Harness.Ticks);
         app.Run("tap AccountButton", "tap AuthLeftButton");
-        Assert.Equal(("old", "********"), (Text(app, "Input_Username"), Text(app, "Input_Password")));
+        Assert.Equal(("old", "********"), (app.Text("Input_Username"), app.Text("Input_Password")));
 
         app.Run($"text Input_Username \"{login}\"");
         if (password != null) app.Run($"text Input_Password \"{password}\"");

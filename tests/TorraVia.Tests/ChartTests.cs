@@ -26,19 +26,10 @@ public class ChartTests
 
     static string LastBar(MainPage p) => Bar(p, p.IDX);
 
-    static bool WaitFor(Harness app, Func<MainPage, bool> condition, int ms)
-    {
-        for (var end = DateTime.UtcNow.AddMilliseconds(ms); DateTime.UtcNow < end; app.Run("wait 100"))
-            if (app.OnUi(condition)) return true;
-        return app.OnUi(condition);
-    }
-
     // saves an image the way a user does and gives the PNG's width and height
     static (int, int) SavePng(Harness app, string name)
     {
-        var file = Path.Combine(app.Folder, "image.png");
-        Assert.Contains("saved", app.Run($"save {name} {file}"));
-        var png = File.ReadAllBytes(file);
+        var png = app.Picture(name);
         Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png[..4]);
         return ((png[16] << 24) | (png[17] << 16) | (png[18] << 8) | png[19], (png[20] << 24) | (png[21] << 16) | (png[22] << 8) | png[23]);
     }
@@ -83,14 +74,14 @@ public class ChartTests
         app.Run("select InstrumentList 9");
         Assert.Equal("10:03 6000.5:6/0 6000.25:3/0", app.OnUi(LastBar));
 
-        Assert.True(WaitFor(app, p => LastBar(p) == "10:03 6000.5:6/4 6000.25:3/0", 6000), app.OnUi(LastBar));
-        Assert.True(WaitFor(app, p => p.IDX == 4, 6000));
+        Assert.True(app.WaitFor(p => LastBar(p) == "10:03 6000.5:6/4 6000.25:3/0", 6000), app.OnUi(LastBar));
+        Assert.True(app.WaitFor(p => p.IDX == 4, 6000));
         Assert.Equal("10:04 6000.75:8/0", app.OnUi(LastBar));
         Assert.Equal(6000.75, app.OnUi(p => p.CURRENT_PRICE));
-        Assert.True(WaitFor(app, p => p.Clusters[p.ClusterINDEX(4)].need_regenerate_img == 0, 1000));
+        Assert.True(app.WaitFor(p => p.Clusters[p.ClusterINDEX(4)].need_regenerate_img == 0, 1000));
 
         // the 19-second poll asks for the bars from the last one loaded and merges them without counting twice
-        Assert.True(WaitFor(app, p => p.last_loaded.Minute == 4, 22000));
+        Assert.True(app.WaitFor(p => p.last_loaded.Minute == 4, 22000));
         Assert.Equal("10:02 6000.5:0/1 6000.25:0/7 6000:2/0; 10:03 6000.5:6/4 6000.25:3/0; 10:04 6000.75:8/0",
             app.OnUi(p => string.Join("; ", Bars(p).Split("; ")[2..])));
     }
@@ -102,14 +93,14 @@ public class ChartTests
         app.Run("select InstrumentList 9");
 
         app.Run("pan BgWorkspace 400 0");
-        Assert.True(WaitFor(app, p => p.IDX == 5, 3000));
+        Assert.True(app.WaitFor(p => p.IDX == 5, 3000));
         Assert.Equal("15:00 5990:2/1; 15:01 5990.25:0/6; 10:00 6000.25:0/2 6000:3/1", app.OnUi(p => string.Join("; ", Bars(p).Split("; ")[..3])));
         Assert.Equal(-1, app.OnUi(p => (p.Clusters[p.ClusterINDEX(0)].opentime.Date - p.Clusters[p.ClusterINDEX(5)].opentime.Date).Days));
         Assert.True(app.OnUi(p => p.Clusters[p.ClusterINDEX(1)].visible));
 
         // a streamed trade after that still redraws the last bar (before the next minute opens a bar)
-        Assert.True(WaitFor(app, p => LastBar(p) == "10:03 6000.5:6/4 6000.25:3/0", 6000), app.OnUi(LastBar));
-        Assert.True(WaitFor(app, p => p.Clusters[p.ClusterINDEX(p.IDX)].need_regenerate_img == 0, 1000));
+        Assert.True(app.WaitFor(p => LastBar(p) == "10:03 6000.5:6/4 6000.25:3/0", 6000), app.OnUi(LastBar));
+        Assert.True(app.WaitFor(p => p.Clusters[p.ClusterINDEX(p.IDX)].need_regenerate_img == 0, 1000));
         Assert.Equal(5, app.OnUi(p => p.IDX));
     }
 
@@ -174,7 +165,7 @@ public class ChartTests
     {
         using var app = Start(Later);
         app.Run("select InstrumentList 9");
-        Assert.True(WaitFor(app, p => p.Clusters[p.ClusterINDEX(p.IDX)].dynamic_close != 0, 3000));   // the stream's first snapshot
+        Assert.True(app.WaitFor(p => p.Clusters[p.ClusterINDEX(p.IDX)].dynamic_close != 0, 3000));   // the stream's first snapshot
 
         app.OnUi(p =>
         {

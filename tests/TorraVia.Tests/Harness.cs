@@ -43,6 +43,29 @@ public sealed class Harness : IDisposable
 
     public T OnUi<T>(Func<MainPage, T> read) => Host.OnUi(() => read(Page));
 
+    /// <summary>Lets the program run until <paramref name="done"/> holds, at most <paramref name="ms"/>; whether it held.</summary>
+    public bool WaitFor(Func<bool> done, int ms = 8000)
+    {
+        for (var end = DateTime.UtcNow.AddMilliseconds(ms); DateTime.UtcNow < end; Thread.Sleep(50))
+            if (done()) return true;
+        return done();
+    }
+
+    public bool WaitFor(Func<MainPage, bool> condition, int ms = 8000) => WaitFor(() => OnUi(condition), ms);
+
+    /// <summary>What "show NAME" prints as the control's text, and whether it is visible.</summary>
+    public string Text(string name) => Run("show " + name).Split(" text=\"")[1].Split('"')[0];
+
+    public bool Visible(string name) => Run("show " + name).Contains(" visible=true");
+
+    /// <summary>Saves an image the way a user does ("save NAME FILE") and gives the file's bytes.</summary>
+    public byte[] Picture(string name)
+    {
+        var file = Path.Combine(Folder, "picture.png");
+        Assert.Contains("saved", Run($"save {name} {file}"));
+        return File.ReadAllBytes(file);
+    }
+
     /// <summary>Closes the program and starts it again on the same preferences file.</summary>
     public void Restart()
     {

@@ -18,20 +18,14 @@ public class IndicatorTests
     {
         var app = new Harness(new() { ["TimeFrame_in_Minutes"] = "120" }, Ticks);
         app.Run("select InstrumentList 9");
-        Until(() => app.OnUi(p => p.IDX) == 9);
+        app.WaitFor(p => p.IDX == 9, 3000);
         Settled(app);
         return app;
     }
 
     /// <summary>Waits until the chart fits its place again (the timer resizes it after the panels changed) and the time panel is placed.</summary>
-    internal static void Settled(Harness app) => Until(() => app.OnUi(p => (MainPage.Workspace.Width, p.timepanel_start_bar * MainPage.Workspace.BAR_CLUSTER_WIDTH - MainPage.Workspace.OffsetX))
-        == ((int)Shown(app, "Bg", "width"), (int)Shown(app, "TimeImage", "x")));
-
-    /// <summary>Lets the page's timer act on the flags the buttons set: polls until done, at most 3 s.</summary>
-    internal static void Until(Func<bool> done)
-    {
-        for (var i = 0; i < 60 && !done(); i++) Thread.Sleep(50);
-    }
+    internal static void Settled(Harness app) => app.WaitFor(() => app.OnUi(p => (MainPage.Workspace.Width, p.timepanel_start_bar * MainPage.Workspace.BAR_CLUSTER_WIDTH - MainPage.Workspace.OffsetX))
+        == ((int)Shown(app, "Bg", "width"), (int)Shown(app, "TimeImage", "x")), 3000);
 
     /// <summary>A number of what "show NAME" prints, e.g. height=61.</summary>
     internal static double Shown(Harness app, string name, string key) =>
@@ -41,13 +35,6 @@ public class IndicatorTests
     internal static string Profile(Harness app) => app.OnUi(p => string.Join(" ", Enumerable.Range(0, p.MarketProfile.prices?.Length ?? 0)
         .Where(i => p.MarketProfile.prices[i] != 0).OrderBy(i => p.MarketProfile.prices[i])
         .Select(i => $"{p.MarketProfile.prices[i]}:{p.MarketProfile.ask[i]}/{p.MarketProfile.bid[i]}")));
-
-    static byte[] Picture(Harness app, string name)
-    {
-        var file = Path.Combine(app.Folder, "picture.png");
-        app.Run($"save {name} {file}");
-        return File.ReadAllBytes(file);
-    }
 
     static SKBitmap LastBar(Harness app) => SKBitmap.Decode(app.OnUi(p =>
         ((StreamImageSource)p.Clusters[p.ClusterINDEX(p.IDX)].Img.Source).Stream(CancellationToken.None)).GetAwaiter().GetResult());
@@ -78,21 +65,21 @@ public class IndicatorTests
     {
         using var app = Load();
         app.Run("tap IndicatorsButton", "tap IndicatorsMenu_Summary");
-        var before = Picture(app, "TimeImage");
+        var before = app.Picture("TimeImage");
         Assert.Equal(61, Shown(app, "TimeBg", "height")); // volume, delta, date and time rows
 
         app.Run("tap Indicators_CumDeltaOn", "tap Indicators_DeltaMinMaxOn", "tap Indicators_VolumesOff");
-        Until(() => Shown(app, "TimeBg", "height") != 61);
+        app.WaitFor(() => Shown(app, "TimeBg", "height") != 61, 3000);
         Assert.Equal(61 + 15 + 31 - 15, Shown(app, "TimeBg", "height"));
-        Assert.NotEqual(before, Picture(app, "TimeImage"));
+        Assert.NotEqual(before, app.Picture("TimeImage"));
         // volume, delta, cumulative delta (no reset), delta min and max, as the ticks of each bar give them
         Assert.Equal("4 -2 -2 -2 1|3 3 1 0 3|7 7 8 0 7|4 -4 4 -4 0|5 -3 1 -4 0|6 6 7 0 6|10 6 13 0 8|3 -3 10 -3 0|26 6 16 0 16|218 -14 2 -85 0",
             app.OnUi(p => string.Join("|", Enumerable.Range(0, 10).Select(i => p.Clusters[p.ClusterINDEX(i)])
                 .Select(c => $"{c.total_ask + c.total_bid} {c.total_ask - c.total_bid} {c.cumdelta} {c.delta_min} {c.delta_max}"))));
 
         app.Run("tap Indicators_CumDeltaOff", "tap Indicators_DeltaMinMaxOff", "tap Indicators_VolumesOn");
-        Until(() => Shown(app, "TimeBg", "height") == 61);
-        Assert.Equal(before, Picture(app, "TimeImage"));
+        app.WaitFor(() => Shown(app, "TimeBg", "height") == 61, 3000);
+        Assert.Equal(before, app.Picture("TimeImage"));
     }
 
     [Fact]
@@ -100,12 +87,12 @@ public class IndicatorTests
     {
         using var app = Load();
         app.Run("tap IndicatorsButton", "tap IndicatorsMenu_MarketProfile");
-        var before = Picture(app, "PricesImage");
+        var before = app.Picture("PricesImage");
         Assert.Equal(79 + 90, Shown(app, "PricesImage", "width")); // prices and today's volume profile
         Assert.Equal(DayProfile, Profile(app));
 
         app.Run("tap Indicators_DeltaProfileOn", "tap Indicators_ProfileChart");
-        Until(() => Shown(app, "PricesImage", "width") == 79 + 90 + 60);
+        app.WaitFor(() => Shown(app, "PricesImage", "width") == 79 + 90 + 60, 3000);
         Assert.Equal(79 + 90 + 60, Shown(app, "PricesImage", "width"));
         Assert.Equal(DayProfile.Replace("24000:16/3 24001:0/7", "24000:27/7 24001:6/12 24002:9/7"), Profile(app));
         Settled(app);
@@ -116,12 +103,12 @@ public class IndicatorTests
         Assert.Equal("24000:8/4 24001:1/2 24002:6/7", Profile(app));
 
         app.Run("pan PriceBg -30 0", "tap PriceBg", "pan PriceBg -20 0"); // drag left: a wider volume profile; after a tap, delta profile
-        Until(() => Shown(app, "PricesImage", "width") == 79 + 120 + 80);
+        app.WaitFor(() => Shown(app, "PricesImage", "width") == 79 + 120 + 80, 3000);
         Assert.Equal((120, 80), app.OnUi(p => (p.VolumeProfile_width, p.DeltaProfile_width)));
 
         app.Run("pan PriceBg 30 0", "tap Indicators_DeltaProfileOff", "tap Indicators_ProfileDay");
-        Until(() => Picture(app, "PricesImage").SequenceEqual(before));
-        Assert.Equal(before, Picture(app, "PricesImage"));
+        app.WaitFor(() => app.Picture("PricesImage").SequenceEqual(before), 3000);
+        Assert.Equal(before, app.Picture("PricesImage"));
     }
 
     [Fact]
@@ -132,7 +119,7 @@ public class IndicatorTests
         void Expect(string marks, params string[] commands)
         {
             app.Run(commands);
-            Until(() => Marks(LastBar(app), plain) == marks);
+            app.WaitFor(() => Marks(LastBar(app), plain) == marks, 3000);
             Assert.Equal(marks, Marks(LastBar(app), plain));
         }
         // levels of the last bar, ask/bid: 40/10, 6/36, 20/30, 35/0, 0/8, 0/31, 1/1; ratio 4, major 30, minor 1
@@ -148,7 +135,7 @@ public class IndicatorTests
         Expect("-------", "slide MajorSlider 45");
 
         app.Run("tap ActivateOnChartButton");
-        Until(() => LastBar(app).Bytes.SequenceEqual(plain.Bytes));
+        app.WaitFor(() => LastBar(app).Bytes.SequenceEqual(plain.Bytes), 3000);
         Assert.Equal(plain.Bytes, LastBar(app).Bytes);
     }
 
@@ -157,7 +144,7 @@ public class IndicatorTests
     {
         using var app = new Harness(new() { ["TimeFrame_in_Minutes"] = "1" }, Harness.Ticks, "2026.12.10 16:00:00");
         app.Run("select InstrumentList 9");
-        Until(() => app.OnUi(p => p.timepanel_start_bar) > 0);
+        app.WaitFor(p => p.timepanel_start_bar > 0, 3000);
         Settled(app);
         Assert.True(app.OnUi(p => p.timepanel_start_bar) > 0);
 
@@ -231,7 +218,7 @@ public class IndicatorRuleTests(LoadedChart chart) : IClassFixture<LoadedChart>
         };
         if (period == "Custom") App.Run("tap SettingsButton", "tap SettingsMenu_MarketProfile", "text Settings_Custom_StartHour 10");
         App.Run("tap IndicatorsButton", "tap IndicatorsMenu_MarketProfile", $"tap Indicators_Profile{period}");
-        IndicatorTests.Until(() => App.OnUi(p => (p.MP_startdate, p.MP_stopdate)) == (start, stop));
+        App.WaitFor(() => App.OnUi(p => (p.MP_startdate, p.MP_stopdate)) == (start, stop), 3000);
 
         Assert.Equal((start, stop), App.OnUi(p => (p.MP_startdate, p.MP_stopdate)));
         var at = IndicatorTests.Profile(App).Split(' ').SingleOrDefault(level => level.StartsWith("24000:"));
@@ -245,7 +232,7 @@ public class IndicatorRuleTests(LoadedChart chart) : IClassFixture<LoadedChart>
     {
         App.Run("tap SettingsButton", "tap SettingsMenu_SummaryIndicators", "select Settings_CumDeltaResetNewWeek 1", $"select Settings_CumDeltaResetNewDay {resetNewDay}");
         string CumDelta() => App.OnUi(p => string.Join(",", Enumerable.Range(0, 10).Select(i => p.Clusters[p.ClusterINDEX(i)].cumdelta)));
-        IndicatorTests.Until(() => CumDelta() == expected);
+        App.WaitFor(() => CumDelta() == expected, 3000);
         Assert.Equal(expected, CumDelta());
     }
 

@@ -1,5 +1,4 @@
 // Chart interaction (jobs 6, 7, 13, 14, 15) on an ES chart loaded from the footprint server replacement.
-using System.Diagnostics;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Xunit;
@@ -13,20 +12,12 @@ public class InteractionTests
     {
         var app = new Harness(null, Harness.Ticks);
         app.Run("select InstrumentList 9");
-        Until(app, p => p.IDX > 0 && W.Width == (int)Get<VisualElement>(p, "Bg").Width && Clusters(p).Count > 0);
+        Assert.True(app.WaitFor(p => p.IDX > 0 && W.Width == (int)Get<VisualElement>(p, "Bg").Width && Clusters(p).Count > 0), "chart loaded");
         return app;
-    }
-
-    static void Until(Harness app, Func<MainPage, bool> done)
-    {
-        for (var clock = Stopwatch.StartNew(); !app.OnUi(done); Thread.Sleep(50))
-            Assert.True(clock.ElapsedMilliseconds < 8000, "timed out");
     }
 
     static T Get<T>(MainPage p, string name) => (T)p.FindByName(name);
     static IList<IView> Clusters(MainPage p) => Get<Layout>(p, "BgWorkspace").Children;
-    static bool Visible(Harness app, string name) => app.Run("show " + name).Contains(" visible=true");
-    static string Text(Harness app, string name) => app.Run("show " + name).Split(" text=\"")[1].Split('"')[0];
     static int OX(Harness app) => app.OnUi(_ => W.OffsetX);
     static int OY(Harness app) => app.OnUi(_ => W.OffsetY);
     static Image LastBar(MainPage p) => p.Clusters[p.ClusterINDEX(p.IDX)].Img;
@@ -41,7 +32,7 @@ public class InteractionTests
         app.Run("pan BgWorkspace 300 0");
         Assert.Equal(ox - 300, OX(app));
         Assert.Equal(app.OnUi(p => p.IDX * bcw - W.OffsetX), app.OnUi(p => LastBar(p).Margin.Left));
-        Assert.True(Visible(app, "AutoMode"));
+        Assert.True(app.Visible("AutoMode"));
 
         app.Run("tap ArrowLeft");
         Assert.Equal(0, OX(app));
@@ -58,12 +49,12 @@ public class InteractionTests
         Assert.Equal(width - 8 * bcw / 4, OX(app));
 
         app.Run("tap AutoMode");
-        Assert.False(Visible(app, "AutoMode"));
+        Assert.False(app.Visible("AutoMode"));
         Assert.True(LastBarInView(app));
 
         app.Run("tap NavPanel", "pan NavPanel 0 -30");
         Assert.Contains("height=66", app.Run("show NavBg"));
-        Until(app, p => W.NavPanelHeight == 63 && Get<Image>(p, "NavImage").HeightRequest == 63);
+        Assert.True(app.WaitFor(p => W.NavPanelHeight == 63 && Get<Image>(p, "NavImage").HeightRequest == 63), "navigation panel resized");
     }
 
     [Fact]
@@ -73,33 +64,33 @@ public class InteractionTests
         var (width, height) = app.OnUi(p => (LastBar(p).WidthRequest, LastBar(p).HeightRequest));
 
         app.Run("tap WidthOut");
-        Assert.Equal("21", Text(app, "WidthLevel_Label"));
+        Assert.Equal("21", app.Text("WidthLevel_Label"));
         Assert.Equal(width + 2, app.OnUi(p => LastBar(p).WidthRequest));
         app.Run("tap WidthLevel_Label 2");
-        Assert.Equal("20", Text(app, "WidthLevel_Label"));
+        Assert.Equal("20", app.Text("WidthLevel_Label"));
         Assert.Equal(width, app.OnUi(p => LastBar(p).WidthRequest));
 
         app.Run("tap HeightOut");
-        Assert.Equal("8", Text(app, "HeightLevel_Label"));
+        Assert.Equal("8", app.Text("HeightLevel_Label"));
         Assert.True(app.OnUi(p => LastBar(p).HeightRequest) > height);
         app.Run("tap HeightIn", "tap HeightIn", "tap HeightLevel_Label 2");
-        Assert.Equal("7", Text(app, "HeightLevel_Label"));
+        Assert.Equal("7", app.Text("HeightLevel_Label"));
         Assert.Equal(15, app.OnUi(_ => W.PRICE_HEIGHT));
 
         var picture = app.OnUi(p => LastBar(p).Source);
         app.Run("tap FontOut");
-        Assert.Equal("15", Text(app, "FontLevel_Label"));
+        Assert.Equal("15", app.Text("FontLevel_Label"));
         Assert.NotSame(picture, app.OnUi(p => LastBar(p).Source));
         app.Run("tap FontIn", "tap FontIn", "tap FontLevel_Label 2");
-        Assert.Equal("14", Text(app, "FontLevel_Label"));
+        Assert.Equal("14", app.Text("FontLevel_Label"));
 
         var rows = app.OnUi(p => LastBar(p).HeightRequest);
         app.Run("tap ZoomIn", "tap ZoomIn", "tap ZoomOut");
-        Assert.Equal("Tick x 2", Text(app, "TickMultiplier_Label"));
+        Assert.Equal("Tick x 2", app.Text("TickMultiplier_Label"));
         Assert.Equal(0.5, app.OnUi(p => p.ticksize));
         Assert.True(app.OnUi(p => LastBar(p).HeightRequest) < rows);
         app.Run("tap TickMultiplier_Label 2");
-        Assert.Equal("Tick x 1", Text(app, "TickMultiplier_Label"));
+        Assert.Equal("Tick x 1", app.Text("TickMultiplier_Label"));
         Assert.Equal(0.25, app.OnUi(p => p.ticksize));
     }
 
@@ -137,11 +128,11 @@ public class InteractionTests
         var (bcw, ph, width, idx) = app.OnUi(p => (W.BAR_CLUSTER_WIDTH, W.PRICE_HEIGHT, W.Width, p.IDX));
 
         app.Run("key l");
-        Assert.True(Visible(app, "HelloWindow"));
+        Assert.True(app.Visible("HelloWindow"));
         app.Run("key L");
-        Assert.False(Visible(app, "HelloWindow"));
+        Assert.False(app.Visible("HelloWindow"));
         app.Run("key I");
-        Assert.True(Visible(app, "IndicatorsWindow"));
+        Assert.True(app.Visible("IndicatorsWindow"));
         app.Run("key A");
         Assert.Contains("source=stream", app.Run("show imgobj"));
         app.Run("key A");
@@ -149,9 +140,9 @@ public class InteractionTests
 
         app.Run("key Q");
         Assert.Equal(0, OX(app));
-        Assert.True(Visible(app, "AutoMode"));
+        Assert.True(app.Visible("AutoMode"));
         app.Run("key E");
-        Assert.False(Visible(app, "AutoMode"));
+        Assert.False(app.Visible("AutoMode"));
         Assert.True(LastBarInView(app));
         var ox = OX(app);
         app.Run("key Z");
@@ -175,15 +166,15 @@ public class InteractionTests
         foreach (var (key, level) in new[] { ("-", "19"), ("_", "18"), ("+", "19"), ("=", "20") })
         {
             app.Run("key " + key);
-            Assert.Equal(level, Text(app, "WidthLevel_Label"));
+            Assert.Equal(level, app.Text("WidthLevel_Label"));
         }
         foreach (var (key, level) in new[] { ("/", "Tick x 2"), ("*", "Tick x 1"), ("/", "Tick x 2"), ("?", "Tick x 1") })
         {
             app.Run("key " + key);
-            Assert.Equal(level, Text(app, "TickMultiplier_Label"));
+            Assert.Equal(level, app.Text("TickMultiplier_Label"));
         }
         app.Run("key \\");
-        Assert.Equal(("17", "6", "13"), (Text(app, "WidthLevel_Label"), Text(app, "HeightLevel_Label"), Text(app, "FontLevel_Label")));
+        Assert.Equal(("17", "6", "13"), (app.Text("WidthLevel_Label"), app.Text("HeightLevel_Label"), app.Text("FontLevel_Label")));
 
         app.Run("key \" \"");
         var centred = OY(app);
@@ -194,7 +185,7 @@ public class InteractionTests
         app.Run("key V", "key D", "key M", "key [", "key ]");
         var after = app.OnUi(p => (p.MarketProfile_Show_onTheChart, p.DeltaProfile_Show_onTheChart, p.Imbalance_Show_onTheChart, p.Summary_CumDelta, p.Summary_DeltaMinMax));
         Assert.Equal((!before.Item1, !before.Item2, !before.Item3, 1 - before.Item4, 1 - before.Item5), after);
-        Assert.Equal("", Text(app, "KeyboardCommand"));
+        Assert.Equal("", app.Text("KeyboardCommand"));
     }
 
     [Fact]
@@ -203,10 +194,10 @@ public class InteractionTests
         using var app = Chart();
 
         app.Run("tap Logo");
-        Assert.True(Visible(app, "MyNavigationLayout") && Visible(app, "BasicAbout"));
+        Assert.True(app.Visible("MyNavigationLayout") && app.Visible("BasicAbout"));
         app.Run("tap About_HowToStart");
-        Assert.True(Visible(app, "HowToUseTorraVia"));
-        Assert.False(Visible(app, "BasicAbout"));
+        Assert.True(app.Visible("HowToUseTorraVia"));
+        Assert.False(app.Visible("BasicAbout"));
 
         foreach (var (open, name, window) in Windows)
         {
@@ -215,13 +206,13 @@ public class InteractionTests
             app.Run($"pan {name}TitleBar 40 25");
             Assert.Equal((m.Left + 40, m.Top + 25), app.OnUi(p => (Get<View>(p, window).Margin.Left, Get<View>(p, window).Margin.Top)));
             app.Run($"tap {name}Close");
-            Assert.False(Visible(app, window));
+            Assert.False(app.Visible(window));
         }
 
         app.Run("tap SettingsButton", "tap SettingsMenu_Common", "text Settings_ChartCellWidthZoom 999");
-        Assert.True(Visible(app, "AlertDisplay"));
+        Assert.True(app.Visible("AlertDisplay"));
         app.Run("tap AlertOkButton");
-        Assert.False(Visible(app, "AlertDisplay"));
+        Assert.False(app.Visible("AlertDisplay"));
     }
 
     static readonly (string Open, string Name, string Window)[] Windows =

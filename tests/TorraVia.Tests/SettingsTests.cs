@@ -5,25 +5,11 @@ namespace TorraVia.Tests;
 
 public class SettingsTests
 {
-    static bool Until(Harness app, Func<MainPage, bool> done)
-    {
-        for (var waited = 0; waited < 8000 && !app.OnUi(done); waited += 100)
-            app.Run("wait 100");
-        return app.OnUi(done);
-    }
-
     static void LoadChart(Harness app)
     {
         app.Run("select InstrumentList 9");
-        Assert.True(Until(app, p => p.IDX > 0 && p.ticksize > 0), "chart loaded");
+        Assert.True(app.WaitFor(p => p.IDX > 0 && p.ticksize > 0), "chart loaded");
         app.Run("wait 400");
-    }
-
-    static byte[] Cluster(Harness app)
-    {
-        var file = Path.Combine(app.Folder, "cluster.png");
-        app.Run($"save BgWorkspace/0 {file}");
-        return File.ReadAllBytes(file);
     }
 
     [Fact]
@@ -31,20 +17,20 @@ public class SettingsTests
     {
         using var app = new Harness(null, Harness.Ticks);
         LoadChart(app);
-        var before = Cluster(app);
+        var before = app.Picture("BgWorkspace/0");
         app.Run("tap SettingsButton", "tap SettingsMenu_Common", "text Settings_ChartCellWidthZoom 40");
-        Assert.True(Until(app, p => W.BAR_CLUSTER_WIDTH == 120), "cell width applied");
-        var wider = Cluster(app);
+        Assert.True(app.WaitFor(p => W.BAR_CLUSTER_WIDTH == 120), "cell width applied");
+        var wider = app.Picture("BgWorkspace/0");
         Assert.NotEqual(before, wider);
 
         Assert.Contains("visible=false", app.Run("show CommonApplyButton"));
         app.Run("select Settings_ChartType 1");
         Assert.Contains("visible=true", app.Run("show CommonApplyButton"));
         app.Run("tap CommonApplyButton");
-        Assert.True(Until(app, p => W.CURRENT_CHARTTYPE == "2" && p.IDX > 0 && p.ticksize > 0), "reloaded as delta chart");
+        Assert.True(app.WaitFor(p => W.CURRENT_CHARTTYPE == "2" && p.IDX > 0 && p.ticksize > 0), "reloaded as delta chart");
         app.Run("wait 400");
         Assert.Equal(2, app.OnUi(p => p._ChartType));
-        Assert.NotEqual(wider, Cluster(app));
+        Assert.NotEqual(wider, app.Picture("BgWorkspace/0"));
         Assert.Contains("visible=false", app.Run("show CommonApplyButton"));
     }
 
@@ -113,7 +99,7 @@ public class SettingsTests
         app.Run("tap SettingsButton", "pick orderflow.set", "tap LoadSave_LoadFromFile");
         Assert.Contains("text=\" loaded successfully\"", app.Run("show AlertText2"));
         Assert.Equal((30, 120, false, 0xFF112233u), app.OnUi(p => (p.TimeFrame_in_Minutes, p.VolumeProfile_width, p.Reverse_6C_to_USDCAD, W.BearColor)));
-        Assert.True(Until(app, p => W.HorizontZoom == 40 && W.BAR_CLUSTER_WIDTH == 120), "loaded cell width reaches the chart");
+        Assert.True(app.WaitFor(p => W.HorizontZoom == 40 && W.BAR_CLUSTER_WIDTH == 120), "loaded cell width reaches the chart");
         Assert.Contains("item=\"No\"", app.Run("tap AlertOkButton", "tap SettingsMenu_Common", "show Settings_Reverse_6C_to_USDCAD"));
     }
 
