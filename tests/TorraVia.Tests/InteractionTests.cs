@@ -8,9 +8,9 @@ namespace TorraVia.Tests;
 
 public class InteractionTests
 {
-    static Harness Chart()
+    static Harness Chart(string now = Harness.TicksNow)
     {
-        var app = new Harness(null, Harness.Ticks);
+        var app = new Harness(null, Harness.Ticks, now);
         app.Run("select InstrumentList 9");
         Assert.True(app.WaitFor(p => p.IDX > 0 && W.Width == (int)Get<VisualElement>(p, "Bg").Width && Clusters(p).Count > 0), "chart loaded");
         return app;
@@ -124,7 +124,7 @@ public class InteractionTests
     [Fact]
     public void Keyboard_EveryKeyDoesItsAction()
     {
-        using var app = Chart();
+        using var app = Chart("2026.12.10 16:00:00");   // after the last trade: no streamed price moves the centring
         var (bcw, ph, width, idx) = app.OnUi(p => (W.BAR_CLUSTER_WIDTH, W.PRICE_HEIGHT, W.Width, p.IDX));
 
         app.Run("key l");
