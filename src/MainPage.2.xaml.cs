@@ -107,8 +107,8 @@ public partial class MainPage : ContentPage
 
         int i = 0;
 
-        int h = (int)NavBg.Height - 3;
-        Workspace.NavPanelHeight = h;
+        int h = Workspace.NavPanelHeight;
+        NavBg.HeightRequest = h + 3;
 
         DateTime mintime = DateTime.MinValue;
         DateTime maxtime = DateTime.MinValue;
@@ -388,6 +388,7 @@ public partial class MainPage : ContentPage
         {
             imgobj.Source = null;
             object_create = false;
+            BuildingObject.type = 0;
         }
     }
     private void VertLine_Button_Click(object sender, EventArgs e)
@@ -405,6 +406,7 @@ public partial class MainPage : ContentPage
         {
             imgobj.Source = null;
             object_create = false;
+            BuildingObject.type = 0;
         }
     }
     private void RemoveLine_Button_Click(object sender, EventArgs e)
@@ -430,6 +432,7 @@ public partial class MainPage : ContentPage
         {
             imgobj.Source = null;
             object_create = false;
+            BuildingObject.type = 0;
         }
     }
 

@@ -320,7 +320,7 @@ public partial class MainPage : ContentPage
 
 				NavspotResizeUpClicked = point;
 				NavBg.HeightRequest = up;
-				Workspace.NavPanelHeight = (int)NavBg.Height - 3;
+				Workspace.NavPanelHeight = (int)up - 3;
 				NavigatePanel();
 				NavigatePanelMove();
 			}

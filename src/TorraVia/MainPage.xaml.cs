@@ -161,6 +161,7 @@ namespace TorraVia
 				sSetting += PrepareSettingToSave("Imbalance_Calculate_Mode", Calculatemode);
 
 				sSetting += PrepareSettingToSave("Imbalance_Major_LowestValue", Imbalance_CustomMinStrike);
+				sSetting += PrepareSettingToSave("Imbalance_Minor_LowestValue", Imbalance_CustomMinorStrike);
 				sSetting += PrepareSettingToSave("Imbalance_RatioK", (int) (Imbalance_Current_RatioK*10));
 
 				sSetting += PrepareSettingToSave("Imbalance_Color_ASK", Imbalance_Color_ASK);

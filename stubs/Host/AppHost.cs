@@ -2,7 +2,8 @@
 // application's window), on a HeadlessPlatform of a given size, and runs the user's input commands, one a
 // line; "..." keeps spaces in one argument. NAME is an x:Name, else the first AutomationId that matches;
 // LAYOUT/N is the N-th child (from 0) of a layout, e.g. BgWorkspace/0, a cluster image the code added.
-//   tap NAME [TAPS] [X Y]  click a Button/ImageButton, or tap a view (TAPS 2 = double tap) at X Y in it
+//   tap NAME [TAPS] [X Y]  click a Button/ImageButton, or tap a view (TAPS 2 = double tap) at X Y in it,
+//                          moving the pointer there first as a mouse does
 //   text NAME VALUE        type VALUE into an Entry (focus, Text, unfocus)
 //   select NAME INDEX      choose a Picker item
 //   slide NAME VALUE       drag a Slider to VALUE

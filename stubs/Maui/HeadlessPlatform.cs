@@ -132,9 +132,22 @@ public sealed class HeadlessPlatform : IDisposable
     /// <summary>
     /// A click or tap. A Button or ImageButton raises Clicked (once per tap); any other view raises the Tapped
     /// event of its TapGestureRecognizers that want this many taps (or, when it has none, of the nearest
-    /// parent that has one), at <paramref name="at"/> in the view (default: its middle).
+    /// parent that has one), at <paramref name="at"/> in the view (default: its middle). A tap at a given
+    /// point first moves the pointer there, as a mouse does.
     /// </summary>
-    public void Tap(VisualElement target, int taps = 1, Point? at = null) => Invoke(() =>
+    public void Tap(VisualElement target, int taps = 1, Point? at = null)
+    {
+        if (at != null && target is not (Button or ImageButton))
+            Invoke(() =>
+            {
+                CheckUsable(target);
+                var (over, pointers) = Recognizers<PointerGestureRecognizer>(target, _ => true, required: false);
+                pointers.ForEach(r => r.SendMoved(over, InWindow(target, at)));
+            });
+        Invoke(() => TapNow(target, taps, at));
+    }
+
+    void TapNow(VisualElement target, int taps, Point? at)
     {
         CheckUsable(target);
         if (target is Button or ImageButton)
@@ -150,7 +163,7 @@ public sealed class HeadlessPlatform : IDisposable
         var (view, recognizers) = Recognizers<TapGestureRecognizer>(target, r => r.NumberOfTapsRequired == taps);
         foreach (var recognizer in recognizers)
             recognizer.SendTapped(view, point);
-    });
+    }
 
     /// <summary>A drag by dx, dy on a view with a PanGestureRecognizer (or inside one): Started, Running, Completed.</summary>
     public void Pan(VisualElement target, double dx, double dy)
@@ -233,7 +246,7 @@ public sealed class HeadlessPlatform : IDisposable
     }
 
     /// <summary>The recognizers of the given kind on the target, or on its nearest parent that has some.</summary>
-    static (View View, List<T> Recognizers) Recognizers<T>(VisualElement target, Func<T, bool> wanted) where T : GestureRecognizer
+    static (View View, List<T> Recognizers) Recognizers<T>(VisualElement target, Func<T, bool> wanted, bool required = true) where T : GestureRecognizer
     {
         for (var e = target as Element; e != null; e = e.Parent)
         {
@@ -241,7 +254,7 @@ public sealed class HeadlessPlatform : IDisposable
             if (found?.Count > 0)
                 return ((View)e, found);
         }
-        throw new InvalidOperationException($"{NameOf(target)} has no {typeof(T).Name} for that");
+        return required ? throw new InvalidOperationException($"{NameOf(target)} has no {typeof(T).Name} for that") : (null, []);
     }
 
     static Point InWindow(VisualElement target, Point? at)

@@ -99,21 +99,25 @@ public class InteractionTests
     {
         using var app = Chart();
 
-        app.Run("tap HorizLine", "move BgWorkspace 200 300");
+        app.Run("tap HorizLine", "tap HorizLine", "tap BgWorkspace 1 200 300");   // a cancelled tool places nothing
+        Assert.Empty(app.OnUi(p => p.MyObjects));
+        app.Run("tap HorizLine");
         Assert.Contains("source=stream", app.Run("show imgobj"));
-        app.Run("tap BgWorkspace 1 200 300");
+        app.Run("tap BgWorkspace 1 200 300");   // the tap moves the pointer there first, as a mouse does
         var line = app.OnUi(p => p.MyObjects.Single());
         Assert.Equal(10, line.type);
         Assert.Contains("source=none", app.Run("show imgobj"));
         Assert.True(app.OnUi(p => Clusters(p).Contains(line.Img)));
         Assert.InRange(300 - line.Img.Margin.Top, 0, app.OnUi(_ => W.PRICE_HEIGHT));
 
-        app.Run("tap VertLine", "move BgWorkspace 500 100", "tap BgWorkspace 1 500 100");
+        app.Run("tap VertLine", "tap BgWorkspace 1 500 100");
         var vertical = app.OnUi(p => p.MyObjects.Single(o => o.type == 20));
         Assert.True(app.OnUi(p => Clusters(p).Contains(vertical.Img)));
         Assert.InRange(500 - vertical.Img.Margin.Left, 0, app.OnUi(_ => W.BAR_CLUSTER_WIDTH));
 
-        app.Run("tap RemoveLine", "move BgWorkspace 200 300", "tap BgWorkspace 1 200 300");
+        app.Run("tap RemoveLine", "tap RemoveLine", "tap BgWorkspace 1 200 300");
+        Assert.Equal(2, app.OnUi(p => p.MyObjects.Length));
+        app.Run("tap RemoveLine", "tap BgWorkspace 1 200 300");
         Assert.Equal(20, app.OnUi(p => p.MyObjects.Single().type));
         Assert.False(app.OnUi(p => Clusters(p).Contains(line.Img)));
 
@@ -176,10 +180,12 @@ public class InteractionTests
         app.Run("key \\");
         Assert.Equal(("17", "6", "13"), (app.Text("WidthLevel_Label"), app.Text("HeightLevel_Label"), app.Text("FontLevel_Label")));
 
-        app.Run("key \" \"");
-        var centred = OY(app);
+        app.Run("tap CenterChart");
+        var (centred, prices, bar) = (OY(app), app.Picture("PricesImage"), app.OnUi(p => LastBar(p).Margin));
         app.Run("pan BgWorkspace 0 90", "key \" \"");
         Assert.Equal(centred, OY(app));
+        Assert.Equal(prices, app.Picture("PricesImage"));
+        Assert.Equal(bar, app.OnUi(p => LastBar(p).Margin));
 
         var before = app.OnUi(p => (p.MarketProfile_Show_onTheChart, p.DeltaProfile_Show_onTheChart, p.Imbalance_Show_onTheChart, p.Summary_CumDelta, p.Summary_DeltaMinMax));
         app.Run("key V", "key D", "key M", "key [", "key ]");

@@ -89,6 +89,7 @@ public class SettingsTests
         app.Run("tap SettingsButton", "tap SettingsMenu_Common", "text Settings_TimeFrame_in_Minutes 30", "text Settings_ChartCellWidthZoom 40",
             "select Settings_Reverse_6C_to_USDCAD 1", "tap SettingsMenu_MarketProfile", "text Settings_VolumeProfile_Width 120",
             "tap SettingsMenu_ChartColors", "tap Settings_Cluster_Bear_Color", "text ColorPickerTextColor 112233", "tap ColorPickerOk",
+            "tap SettingsMenu_Imbalance", "text Settings_Imbalance_CustomMinorStrike 7", "tap SettingsMenu_Interface", "text Settings_NavigationPanelHeight 70",
             "tap SettingsMenu_LoadSave");
         Assert.Contains("file saved: ", app.Run("tap LoadSave_SaveToFile"));
         Assert.Contains("_ChartTimeFrame=30\r\n", File.ReadAllText(Path.Combine(app.Folder, "orderflow.set")));
@@ -98,24 +99,29 @@ public class SettingsTests
         Assert.Equal((15, 90, true, 20, 80), app.OnUi(p => (p.TimeFrame_in_Minutes, p.VolumeProfile_width, p.Reverse_6C_to_USDCAD, W.HorizontZoom, W.BAR_CLUSTER_WIDTH)));
         app.Run("tap SettingsButton", "pick orderflow.set", "tap LoadSave_LoadFromFile");
         Assert.Contains("text=\" loaded successfully\"", app.Run("show AlertText2"));
-        Assert.Equal((30, 120, false, 0xFF112233u), app.OnUi(p => (p.TimeFrame_in_Minutes, p.VolumeProfile_width, p.Reverse_6C_to_USDCAD, W.BearColor)));
+        Assert.Equal((30, 120, false, 0xFF112233u, 7), app.OnUi(p => (p.TimeFrame_in_Minutes, p.VolumeProfile_width, p.Reverse_6C_to_USDCAD, W.BearColor, p.Imbalance_CustomMinorStrike)));
         Assert.True(app.WaitFor(p => W.HorizontZoom == 40 && W.BAR_CLUSTER_WIDTH == 120), "loaded cell width reaches the chart");
+        Assert.Contains("height=70 ", app.Run("show NavImage"));
         Assert.Contains("item=\"No\"", app.Run("tap AlertOkButton", "tap SettingsMenu_Common", "show Settings_Reverse_6C_to_USDCAD"));
     }
 
     [Fact]
     public void SaveCurrentSettings_SurvivesARestart()
     {
-        using var app = new Harness();
+        using var app = new Harness(null, Harness.Ticks);
+        LoadChart(app);
         app.Run("tap SettingsButton", "tap SettingsMenu_Common", "text Settings_ChartCellWidthZoom 40",
             "tap SettingsMenu_ChartColors", "select Settings_EvraLor_Negative_FontBold 0",
-            "tap SettingsMenu_Interface", "text Settings_NavigationPanelHeight 50",
-            "tap SettingsMenu_LoadSave", "tap SaveCurrentSettings", "tap AlertOkButton");
+            "tap SettingsMenu_Interface", "text Settings_NavigationPanelHeight 60");
+        Assert.True(app.WaitFor(() => app.Run("show NavImage").Contains("height=60 ")), "panel takes the entered height");
+        app.Run("tap SettingsMenu_LoadSave", "tap SaveCurrentSettings", "tap AlertOkButton");
         Assert.Equal((false, true), app.OnUi(p => (W.FontDBold_Negative, W.FontDBold_Positive)));
         Assert.Contains("visible=false", app.Run("tap SettingsMenu_ChartColors", "show RestoreChartColorButton"));
 
         app.Restart();
-        Assert.Equal((40, 50, false, true), app.OnUi(p => (W.HorizontZoom, W.NavPanelHeight, W.FontDBold_Negative, W.FontDBold_Positive)));
+        Assert.Equal((40, 60, false, true), app.OnUi(p => (W.HorizontZoom, W.NavPanelHeight, W.FontDBold_Negative, W.FontDBold_Positive)));
+        LoadChart(app);
+        Assert.Contains("height=60 ", app.Run("show NavImage"));
         app.Run("tap SettingsButton", "tap SettingsMenu_ChartColors");
         Assert.Contains("selected=0", app.Run("show Settings_EvraLor_Negative_FontBold"));
         Assert.Contains("visible=false", app.Run("show RestoreChartColorButton"));

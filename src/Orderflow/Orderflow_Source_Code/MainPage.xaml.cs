@@ -427,6 +427,7 @@ public partial class MainPage : ContentPage
         if ((Key == ' '))
         {
             PointToMiddleBar();
+            ReDrawChart(0);
         }
     }
     public void Summary_Show_VolumeIndicator(object sender)
