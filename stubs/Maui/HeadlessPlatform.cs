@@ -137,13 +137,8 @@ public sealed class HeadlessPlatform : IDisposable
     /// </summary>
     public void Tap(VisualElement target, int taps = 1, Point? at = null)
     {
-        if (at != null && target is not (Button or ImageButton))
-            Invoke(() =>
-            {
-                CheckUsable(target);
-                var (over, pointers) = Recognizers<PointerGestureRecognizer>(target, _ => true, required: false);
-                pointers.ForEach(r => r.SendMoved(over, InWindow(target, at)));
-            });
+        if (at is Point point && target is not (Button or ImageButton))
+            MovePointer(target, point.X, point.Y, required: false);
         Invoke(() => TapNow(target, taps, at));
     }
 
@@ -178,12 +173,13 @@ public sealed class HeadlessPlatform : IDisposable
             Invoke(() => recognizers.ForEach(r => r.SendPan(view, args)));
     }
 
-    /// <summary>The pointer moved to x, y in a view with a PointerGestureRecognizer (or inside one).</summary>
-    public void MovePointer(VisualElement target, double x, double y) => Invoke(() =>
+    /// <summary>The pointer moved to x, y in a view with a PointerGestureRecognizer (or inside one; else, unless
+    /// <paramref name="required"/>, nothing sees it).</summary>
+    public void MovePointer(VisualElement target, double x, double y, bool required = true) => Invoke(() =>
     {
         CheckUsable(target);
         var point = InWindow(target, new Point(x, y));
-        var (view, recognizers) = Recognizers<PointerGestureRecognizer>(target, _ => true);
+        var (view, recognizers) = Recognizers<PointerGestureRecognizer>(target, _ => true, required);
         recognizers.ForEach(r => r.SendMoved(view, point));
     });
 
