@@ -75,9 +75,8 @@ public class ChartTests
         Assert.Equal("10:03 6000.5:6/0 6000.25:3/0", app.OnUi(LastBar));
 
         Assert.True(app.WaitFor(p => LastBar(p) == "10:03 6000.5:6/4 6000.25:3/0", 6000), app.OnUi(LastBar));
-        Assert.True(app.WaitFor(p => p.IDX == 4, 6000));
-        Assert.Equal("10:04 6000.75:8/0", app.OnUi(LastBar));
-        Assert.Equal(6000.75, app.OnUi(p => p.CURRENT_PRICE));
+        app.WaitFor(p => p.IDX == 4 && LastBar(p) == "10:04 6000.75:8/0" && p.CURRENT_PRICE == 6000.75, 6000);   // the stream thread opens the bar, then fills it
+        Assert.Equal((4, "10:04 6000.75:8/0", 6000.75), app.OnUi(p => (p.IDX, LastBar(p), p.CURRENT_PRICE)));
         Assert.True(app.WaitFor(p => p.Clusters[p.ClusterINDEX(4)].need_regenerate_img == 0, 1000));
 
         // the 19-second poll asks for the bars from the last one loaded and merges them without counting twice

@@ -69,7 +69,7 @@ public class IndicatorTests
         Assert.Equal(61, Shown(app, "TimeBg", "height")); // volume, delta, date and time rows
 
         app.Run("tap Indicators_CumDeltaOn", "tap Indicators_DeltaMinMaxOn", "tap Indicators_VolumesOff");
-        app.WaitFor(() => Shown(app, "TimeBg", "height") != 61, 3000);
+        app.WaitFor(() => Shown(app, "TimeBg", "height") == 61 + 15 + 31 - 15, 3000);
         Assert.Equal(61 + 15 + 31 - 15, Shown(app, "TimeBg", "height"));
         Assert.NotEqual(before, app.Picture("TimeImage"));
         // volume, delta, cumulative delta (no reset), delta min and max, as the ticks of each bar give them
@@ -78,7 +78,7 @@ public class IndicatorTests
                 .Select(c => $"{c.total_ask + c.total_bid} {c.total_ask - c.total_bid} {c.cumdelta} {c.delta_min} {c.delta_max}"))));
 
         app.Run("tap Indicators_CumDeltaOff", "tap Indicators_DeltaMinMaxOff", "tap Indicators_VolumesOn");
-        app.WaitFor(() => Shown(app, "TimeBg", "height") == 61, 3000);
+        app.WaitFor(() => app.Picture("TimeImage").SequenceEqual(before), 3000);
         Assert.Equal(before, app.Picture("TimeImage"));
     }
 
@@ -92,9 +92,10 @@ public class IndicatorTests
         Assert.Equal(DayProfile, Profile(app));
 
         app.Run("tap Indicators_DeltaProfileOn", "tap Indicators_ProfileChart");
-        app.WaitFor(() => Shown(app, "PricesImage", "width") == 79 + 90 + 60, 3000);
+        var chartProfile = DayProfile.Replace("24000:16/3 24001:0/7", "24000:27/7 24001:6/12 24002:9/7");
+        app.WaitFor(() => Shown(app, "PricesImage", "width") == 79 + 90 + 60 && Profile(app) == chartProfile, 3000);
         Assert.Equal(79 + 90 + 60, Shown(app, "PricesImage", "width"));
-        Assert.Equal(DayProfile.Replace("24000:16/3 24001:0/7", "24000:27/7 24001:6/12 24002:9/7"), Profile(app));
+        Assert.Equal(chartProfile, Profile(app));
         Settled(app);
 
         // a tap on the time row under the 4th bar (Mon 10:00) starts the period, one under the 9th (Thu 08:00) ends it

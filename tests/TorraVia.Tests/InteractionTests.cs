@@ -8,6 +8,8 @@ namespace TorraVia.Tests;
 
 public class InteractionTests
 {
+    const string AfterLastTrade = "2026.12.10 16:00:00";   // no streamed price moves the centring on the current price
+
     static Harness Chart(string now = Harness.TicksNow)
     {
         var app = new Harness(null, Harness.Ticks, now);
@@ -26,7 +28,7 @@ public class InteractionTests
     [Fact]
     public void Navigate_PanArrowsCentreNavPanelAndAutoMode_MoveAndRedrawTheVisibleBars()
     {
-        using var app = Chart();
+        using var app = Chart(AfterLastTrade);
         var (ox, bcw, width) = app.OnUi(_ => (W.OffsetX, W.BAR_CLUSTER_WIDTH, W.Width));
 
         app.Run("pan BgWorkspace 300 0");
@@ -128,7 +130,7 @@ public class InteractionTests
     [Fact]
     public void Keyboard_EveryKeyDoesItsAction()
     {
-        using var app = Chart("2026.12.10 16:00:00");   // after the last trade: no streamed price moves the centring
+        using var app = Chart(AfterLastTrade);
         var (bcw, ph, width, idx) = app.OnUi(p => (W.BAR_CLUSTER_WIDTH, W.PRICE_HEIGHT, W.Width, p.IDX));
 
         app.Run("key l");

@@ -9,7 +9,6 @@ public class SettingsTests
     {
         app.Run("select InstrumentList 9");
         Assert.True(app.WaitFor(p => p.IDX > 0 && p.ticksize > 0), "chart loaded");
-        app.Run("wait 400");
     }
 
     [Fact]
@@ -19,7 +18,7 @@ public class SettingsTests
         LoadChart(app);
         var before = app.Picture("BgWorkspace/0");
         app.Run("tap SettingsButton", "tap SettingsMenu_Common", "text Settings_ChartCellWidthZoom 40");
-        Assert.True(app.WaitFor(p => W.BAR_CLUSTER_WIDTH == 120), "cell width applied");
+        Assert.True(app.WaitFor(() => app.OnUi(p => W.BAR_CLUSTER_WIDTH) == 120 && !app.Picture("BgWorkspace/0").SequenceEqual(before)), "cell width applied");
         var wider = app.Picture("BgWorkspace/0");
         Assert.NotEqual(before, wider);
 
@@ -27,8 +26,8 @@ public class SettingsTests
         app.Run("select Settings_ChartType 1");
         Assert.Contains("visible=true", app.Run("show CommonApplyButton"));
         app.Run("tap CommonApplyButton");
-        Assert.True(app.WaitFor(p => W.CURRENT_CHARTTYPE == "2" && p.IDX > 0 && p.ticksize > 0), "reloaded as delta chart");
-        app.Run("wait 400");
+        Assert.True(app.WaitFor(() => app.OnUi(p => W.CURRENT_CHARTTYPE == "2" && p._ChartType == 2 && p.IDX > 0 && p.ticksize > 0)
+            && !app.Picture("BgWorkspace/0").SequenceEqual(wider)), "reloaded as delta chart");
         Assert.Equal(2, app.OnUi(p => p._ChartType));
         Assert.NotEqual(wider, app.Picture("BgWorkspace/0"));
         Assert.Contains("visible=false", app.Run("show CommonApplyButton"));
@@ -100,7 +99,8 @@ public class SettingsTests
         app.Run("tap SettingsButton", "pick orderflow.set", "tap LoadSave_LoadFromFile");
         Assert.Contains("text=\" loaded successfully\"", app.Run("show AlertText2"));
         Assert.Equal((30, 120, false, 0xFF112233u, 7), app.OnUi(p => (p.TimeFrame_in_Minutes, p.VolumeProfile_width, p.Reverse_6C_to_USDCAD, W.BearColor, p.Imbalance_CustomMinorStrike)));
-        Assert.True(app.WaitFor(p => W.HorizontZoom == 40 && W.BAR_CLUSTER_WIDTH == 120), "loaded cell width reaches the chart");
+        Assert.True(app.WaitFor(() => app.OnUi(p => W.HorizontZoom == 40 && W.BAR_CLUSTER_WIDTH == 120) && app.Run("show NavImage").Contains("height=70 ")),
+            "loaded cell width and panel height reach the chart");
         Assert.Contains("height=70 ", app.Run("show NavImage"));
         Assert.Contains("item=\"No\"", app.Run("tap AlertOkButton", "tap SettingsMenu_Common", "show Settings_Reverse_6C_to_USDCAD"));
     }
