@@ -143,6 +143,7 @@ public class ChartTests
     {
         using var app = Start(Later);
         app.Run("select InstrumentList 9");
+        Assert.True(app.WaitFor(p => p.Clusters[p.ClusterINDEX(p.IDX)].dynamic_close != 0, 3000));   // the stream's first snapshot, before the chart is replaced
 
         app.OnUi(p => { p.ResetChartData(); return p.GetData(answer); });
 
