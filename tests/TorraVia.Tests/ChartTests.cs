@@ -13,6 +13,15 @@ public class ChartTests
 
     static Harness Start(string now, string timeframe = "1") => new(new() { ["TimeFrame_in_Minutes"] = timeframe }, Ticks, now);
 
+    // ES loaded when every trade is history, once the stream's first snapshot is in, so that no snapshot comes after what a test does
+    static Harness LoadedWithFirstSnapshot()
+    {
+        var app = Start(Later);
+        app.Run("select InstrumentList 9");
+        Assert.True(app.WaitFor(p => p.Clusters[p.ClusterINDEX(p.IDX)].dynamic_close != 0, 3000), "the stream's first snapshot");
+        return app;
+    }
+
     // the bars in chart order: "HH:mm price:ask/bid ..." joined by "; "
     static string Bars(MainPage p) => string.Join("; ", Enumerable.Range(0, p.IDX + 1).Select(i => Bar(p, i)));
 
@@ -141,9 +150,7 @@ public class ChartTests
     [InlineData("ES 0.5 TMS 0\n*ES#2026.12.10 10:00:00;6000.00;6000.00;6000.00;6000.00#6000.00:1:0;\n", "", 0.5)]  // only the forming minute
     public void Answer_OnlyWellFormedBarsOfTheInstrumentAreLoaded(string answer, string bars, double tickSize)
     {
-        using var app = Start(Later);
-        app.Run("select InstrumentList 9");
-        Assert.True(app.WaitFor(p => p.Clusters[p.ClusterINDEX(p.IDX)].dynamic_close != 0, 3000));   // the stream's first snapshot, before the chart is replaced
+        using var app = LoadedWithFirstSnapshot();
 
         app.OnUi(p => { p.ResetChartData(); return p.GetData(answer); });
 
@@ -163,9 +170,7 @@ public class ChartTests
     [InlineData("{id}:ES:{d}100700;6001.00;6001.00|6001.00;3;0|", 6, "10:07 6001:3/0")]          // after quiet minutes
     public void Stream_MessageAddsToTheLastBarOrOpensItsOwn(string message, int bars, string lastBar)
     {
-        using var app = Start(Later);
-        app.Run("select InstrumentList 9");
-        Assert.True(app.WaitFor(p => p.Clusters[p.ClusterINDEX(p.IDX)].dynamic_close != 0, 3000));   // the stream's first snapshot
+        using var app = LoadedWithFirstSnapshot();
 
         app.OnUi(p =>
         {
