@@ -6,8 +6,9 @@
 // streamed when the clock reaches them. By default "now" is the machine's current time; given a time,
 // the server starts at that file time and runs on from there. The client builds its request windows and
 // its calendar from its own clock, so the file's dates are moved back by DayShift whole days, which puts
-// the file's "now" on the machine's today: every time on the wire (bars, stream, request windows) is a
-// file time minus DayShift days, with the file's time of day. Without a given time DayShift is 0.
+// the file's "now" on the day the client takes as today: the machine's today, or on a Saturday or a Sunday
+// the Friday before, as a market's data stands on a weekend. Every time on the wire (bars, stream, request
+// windows) is a file time minus DayShift days, with the file's time of day. Without a given time DayShift is 0.
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Net;
@@ -64,7 +65,8 @@ public sealed class Server : IDisposable
     {
         var machineNow = DateTime.Now;
         running.Start();
-        DayShift = now.HasValue ? (now.Value.Date - machineNow.Date).Days : 0;
+        var today = machineNow.Date.AddDays(machineNow.DayOfWeek == DayOfWeek.Sunday ? -2 : machineNow.DayOfWeek == DayOfWeek.Saturday ? -1 : 0);
+        DayShift = now.HasValue ? (now.Value.Date - today).Days : 0;
         startTime = now.HasValue ? now.Value.AddDays(-DayShift) : machineNow;
         instruments = TickFile.Load(tickFile, DayShift);
 

@@ -117,7 +117,7 @@ public class ChartTests
     {
         using var app = Start(Later);
         app.Run("select InstrumentList 9");
-        var day = DateTime.Today.AddDays(-7);   // the tick file's 2026.12.03, a week before "now"
+        var day = app.Server.Now.Date.AddDays(-7);   // the tick file's 2026.12.03, a week before "now"
 
         app.Run("tap CalendarToggle");
         Assert.Contains("visible=true", app.Run("show CalendarObject"));

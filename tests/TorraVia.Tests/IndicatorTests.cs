@@ -1,5 +1,6 @@
 // The Indicators window (jobs 8, 9, 10) on a chart loaded from data/indicators.txt: ES in H2 bars, two a day
-// (08:00, 10:00) on Fri 12.04 and Mon-Thu 12.07-12.10; the server moves the dates so that 12.10 is today.
+// (08:00, 10:00) on Fri 12.04 and Mon-Thu 12.07-12.10; the server moves the dates so that 12.10 is today
+// (on a weekend the Friday before).
 // Profile keys are prices in ticks of 0.25: 24000 = 6000.00, 24012 = 6003.00.
 using System.Globalization;
 using System.Text.RegularExpressions;
@@ -206,7 +207,7 @@ public class IndicatorRuleTests(LoadedChart chart) : IClassFixture<LoadedChart>
     [InlineData("Custom")] // from the custom start hour (10) to the day's end
     public void ProfilePeriod_Bounds(string period)
     {
-        var today = DateTime.Today;
+        var today = App.Server.Now.Date;   // the day the server puts the file's "now" on
         var monday = today.AddDays(-(((int)today.DayOfWeek + 6) % 7));
         // 6000.00 traded ask/bid on the file's days 4, 7, 8, 9, 10 (10 = today)
         var week = new[] { (4, 1, 0), (7, 2, 0), (8, 0, 4), (9, 8, 0), (10, 16, 3) }.Where(d => today.AddDays(d.Item1 - 10) >= monday);

@@ -8,7 +8,7 @@ namespace TorraVia.Tests;
 
 public class InteractionTests
 {
-    const string AfterLastTrade = "2026.12.10 16:00:00";   // no streamed price moves the centring on the current price
+    const string AfterLastTrade = "2026.12.10 16:00:00";   // no streamed trade moves the centring or changes the last bar's rows
 
     static Harness Chart(string now = Harness.TicksNow)
     {
@@ -62,7 +62,7 @@ public class InteractionTests
     [Fact]
     public void Zoom_ButtonsAndDoubleTaps_SetTheLevelsAndRedrawTheClusters()
     {
-        using var app = Chart();
+        using var app = Chart(AfterLastTrade);
         var (width, height) = app.OnUi(p => (LastBar(p).WidthRequest, LastBar(p).HeightRequest));
 
         app.Run("tap WidthOut");
@@ -181,6 +181,7 @@ public class InteractionTests
         }
         app.Run("key \\");
         Assert.Equal(("17", "6", "13"), (app.Text("WidthLevel_Label"), app.Text("HeightLevel_Label"), app.Text("FontLevel_Label")));
+        Assert.True(app.WaitFor(p => W.Height == (int)Get<VisualElement>(p, "Bg").Height + 1), "the timer fits the chart to the shorter time panel");
 
         app.Run("tap CenterChart");
         var (centred, prices, bar) = (OY(app), app.Picture("PricesImage"), app.OnUi(p => LastBar(p).Margin));
