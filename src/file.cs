@@ -828,7 +828,7 @@ public partial class MainPage : ContentPage
         }
 
         MainPage.Workspace.TickMultiplier = 1;
-        if (MainPage.Workspace.TickMultiplier >= 1 && MainPage.Workspace.TickMultiplier <= 1000)
+        if (ChartTickMultiplier >= 1 && ChartTickMultiplier <= 1000)
         {
             MainPage.Workspace.TickMultiplier = ChartTickMultiplier;
         }

@@ -650,8 +650,8 @@ namespace TorraVia
                 var result = await FilePicker.PickFileAsync("Select Settings File", null);
                 if (result == null)
                     return;
-                Stream stream = await result.OpenReadAsync();
-                MemoryStream memoryStream = new MemoryStream();
+                using Stream stream = await result.OpenReadAsync();
+                using MemoryStream memoryStream = new MemoryStream();
                 stream.CopyTo(memoryStream);
                 string str_result = Encoding.UTF8.GetString(memoryStream.ToArray());
                 String[] arr = str_result.Split(new[] { "\r\n", "\r", "\n" },StringSplitOptions.None);

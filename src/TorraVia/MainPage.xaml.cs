@@ -197,7 +197,7 @@ namespace TorraVia
 				var fileSaverResult = await filePicker.SaveFileAsync(new SaveFileOptions("orderflow.set", stream));
 
 
-				Alert("Save Settings", "Settings successfully saved", " to the file ", false);
+				if (fileSaverResult) Alert("Save Settings", "Settings successfully saved", " to the file ", false);
 			}
 			catch
 			{
