@@ -65,7 +65,7 @@ public partial class MainPage : ContentPage
 
         int dy = Workspace.NavPanelHeight;
 
-        SkiaBitmapExportContext bmp = new SkiaBitmapExportContext(dx, dy, 1f, 72, true);
+        using SkiaBitmapExportContext bmp = new SkiaBitmapExportContext(dx, dy, 1f, 72, true);
         Microsoft.Maui.Graphics.ICanvas canvas = bmp.Canvas;
 
         FillRectangle(ref canvas, 0, 0, dx-1, dy-1, 1996505199);
@@ -90,11 +90,10 @@ public partial class MainPage : ContentPage
             Rectangle(ref canvas, 0, 0, dx - 1, dy - 1, Workspace.ActiveWindowRect_NavWindow);
         }
         var bitmap = bmp.Bitmap;
-        var skimage = SKImage.FromPixels(bitmap.PeekPixels());
+        using var skimage = SKImage.FromPixels(bitmap.PeekPixels());
         var data = skimage.Encode();
-        var stream = data.AsStream();
 
-        NavImageActiveBox.Source = ImageSource.FromStream(() => stream);
+        NavImageActiveBox.Source = ImageSource.FromStream(() => data.AsStream());
         NavImageActiveBox.WidthRequest = bitmap.Width;
         NavImageActiveBox.HeightRequest = bitmap.Height;
         NavImageActiveBox.Margin = new Thickness(x1, 0, 0, 0);
@@ -128,7 +127,7 @@ public partial class MainPage : ContentPage
 
             Workspace.NavPanelWidth = w;
 
-            SkiaBitmapExportContext bmp = new SkiaBitmapExportContext(Workspace.NavPanelWidth, h, 1f, 72, true);
+            using SkiaBitmapExportContext bmp = new SkiaBitmapExportContext(Workspace.NavPanelWidth, h, 1f, 72, true);
             Microsoft.Maui.Graphics.ICanvas canvas = bmp.Canvas;
 
             FillRectangle(ref canvas, 0, 0, Workspace.NavPanelWidth - 1, h - 1, Workspace.BackgroundColor_NavPanel);
@@ -195,11 +194,10 @@ public partial class MainPage : ContentPage
             var bitmap = bmp.Bitmap;
             using (SKPixmap pixmap = new SKPixmap(bitmap.Info, bitmap.GetPixels()))
             {
-                SKPixmap subset = pixmap.ExtractSubset(new SKRectI(0, 0, Workspace.NavPanelWidth, h));
+                using SKPixmap subset = pixmap.ExtractSubset(new SKRectI(0, 0, Workspace.NavPanelWidth, h));
                 SKData data = subset.Encode(SKEncodedImageFormat.Png, 100);
-                var stream = data.AsStream();
 
-                NavImage.Source = ImageSource.FromStream(() => stream);
+                NavImage.Source = ImageSource.FromStream(() => data.AsStream());
                 NavImage.WidthRequest = bitmap.Width;
                 NavImage.HeightRequest = bitmap.Height;
             }
@@ -319,7 +317,7 @@ public partial class MainPage : ContentPage
                     MyObjects[i].Img.HeightRequest = Workspace.PRICE_HEIGHT+1;
                     MyObjects[i].Img.Margin = new Thickness(koordx, koordy, 0, 0);
                 }
-                else
+                else if (MyObjects[i].Img != null)
                 {
                     MyObjects[i].Img.Source = null;
                 }
@@ -363,7 +361,7 @@ public partial class MainPage : ContentPage
                     MyObjects[i].Img.HeightRequest = Workspace.Height;
                     MyObjects[i].Img.Margin = new Thickness(koordx, 0, 0, 0);
                 }
-                else
+                else if (MyObjects[i].Img != null)
                 {
                     MyObjects[i].Img.Source = null;
                 }

@@ -408,6 +408,7 @@ public partial class MainPage : ContentPage
 				LineVertical(ref canvas2, VolumeProfile_ActualWidth + DeltaProfile_ActualWidth - 1, 0, VolumeProfile_ActualWidth + DeltaProfile_ActualWidth - 1, price_panel_height - 1, Workspace.Separators_PricePanel);
 			}
 			//store to Workspace.PricePanel context
+			Workspace.PricePanel?.Dispose();
 			Workspace.PricePanel = newImage;
 
 		}
@@ -489,11 +490,10 @@ public partial class MainPage : ContentPage
 			{
 				var bitmap = Workspace.PricePanel.Bitmap;
 				using var pixelmap = new SkiaSharp.SKPixmap(bitmap.Info, bitmap.GetPixels());
-				var pixelmapCropped = pixelmap.ExtractSubset(new SkiaSharp.SKRectI(0, prices_rxstart, rx, prices_rxstart + prices_rx));
+				using var pixelmapCropped = pixelmap.ExtractSubset(new SkiaSharp.SKRectI(0, prices_rxstart, rx, prices_rxstart + prices_rx));
 				var data = pixelmapCropped.Encode(SkiaSharp.SKEncodedImageFormat.Png, 100);
-				var stream = data.AsStream();
 
-				this.PricesImage.Source = ImageSource.FromStream(() => stream);
+				this.PricesImage.Source = ImageSource.FromStream(() => data.AsStream());
 				this.PricesImage.WidthRequest = rx;
 				this.PricesImage.HeightRequest = prices_rx;
 			}
