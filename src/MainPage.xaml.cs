@@ -640,7 +640,7 @@ namespace TorraVia
             if (MinChartTime != DateTime.MinValue && ProfilePeriod == 2)
             {
                 DateTime mpMaxTime = MainPage.Workspace.MaxTime;
-                mpMaxTime = mpMaxTime.AddHours(-mpMaxTime.Hour + 1).AddMinutes(mpMaxTime.Minute);
+                mpMaxTime = mpMaxTime.AddHours(-mpMaxTime.Hour).AddMinutes(-mpMaxTime.Minute);
 
                 int wd = (int)mpMaxTime.DayOfWeek;
                 if (wd == 0) { wd = 7; }

@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Text.Json;
 #if IOS || MACCATALYST
 using Microsoft.Maui.Graphics.Platform;
-using AppKit;
 using System.Runtime.Intrinsics.X86;
 #endif
 namespace TorraVia

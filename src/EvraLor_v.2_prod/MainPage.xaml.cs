@@ -427,7 +427,7 @@ public partial class MainPage : ContentPage
 			return;
 		}
 		var cluster_idx = ClusterINDEX(IDX);
-		if (ArraySize(Clusters) < cluster_idx)
+		if (ArraySize(Clusters) <= cluster_idx)
 		{
 			return;
 		}
@@ -490,7 +490,7 @@ public partial class MainPage : ContentPage
 	private void WidthLevel_Label_PreviewMouseDoubleClick(System.Object sender, TappedEventArgs e)
 	{
 		Workspace.HorizontZoom = 20;
-		Workspace.BAR_CLUSTER_WIDTH = DEFAULT_BAR_CLUSTER_WIDTH * (Workspace.CURRENT_CHARTTYPE == "6" | Workspace.CURRENT_CHARTTYPE == "3" | Workspace.CURRENT_CHARTTYPE == "4" ? 2 : 1);
+		Workspace.BAR_CLUSTER_WIDTH = DEFAULT_BAR_CLUSTER_WIDTH * ChartTypeMultiplier();
 		HZoomUp(true);
 	}
 

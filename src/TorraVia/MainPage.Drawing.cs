@@ -297,11 +297,11 @@ public partial class MainPage : ContentPage {
                 }
 
                 if (Workspace.HorizontZoom == 20) {
-                    Workspace.BAR_CLUSTER_WIDTH = DEFAULT_BAR_CLUSTER_WIDTH * (Workspace.CURRENT_CHARTTYPE == "6" || Workspace.CURRENT_CHARTTYPE == "3" || Workspace.CURRENT_CHARTTYPE == "4" ? 2 : 1);
+                    Workspace.BAR_CLUSTER_WIDTH = DEFAULT_BAR_CLUSTER_WIDTH * ChartTypeMultiplier();
                 }
             }
             else {
-                Workspace.BAR_CLUSTER_WIDTH = (DEFAULT_BAR_CLUSTER_WIDTH + 2 * (Workspace.HorizontZoom - 20)) * (Workspace.CURRENT_CHARTTYPE == "6" || Workspace.CURRENT_CHARTTYPE == "3" || Workspace.CURRENT_CHARTTYPE == "4" ? 2 : 1);
+                Workspace.BAR_CLUSTER_WIDTH = (DEFAULT_BAR_CLUSTER_WIDTH + 2 * (Workspace.HorizontZoom - 20)) * ChartTypeMultiplier();
             }
 
             if (WidthLevel_Label != null) {
@@ -359,11 +359,11 @@ public partial class MainPage : ContentPage {
                 }
             }
             else {
-                Workspace.BAR_CLUSTER_WIDTH = (DEFAULT_BAR_CLUSTER_WIDTH + 2 * (Workspace.HorizontZoom - 20)) * (Workspace.CURRENT_CHARTTYPE == "6" || Workspace.CURRENT_CHARTTYPE == "3" || Workspace.CURRENT_CHARTTYPE == "4" ? 2 : 1);
+                Workspace.BAR_CLUSTER_WIDTH = (DEFAULT_BAR_CLUSTER_WIDTH + 2 * (Workspace.HorizontZoom - 20)) * ChartTypeMultiplier();
             }
 
             if (Workspace.HorizontZoom == 20) {
-                Workspace.BAR_CLUSTER_WIDTH = DEFAULT_BAR_CLUSTER_WIDTH * (Workspace.CURRENT_CHARTTYPE == "6" || Workspace.CURRENT_CHARTTYPE == "3" || Workspace.CURRENT_CHARTTYPE == "4" ? 2 : 1);
+                Workspace.BAR_CLUSTER_WIDTH = DEFAULT_BAR_CLUSTER_WIDTH * ChartTypeMultiplier();
             }
 
             if (WidthLevel_Label != null) {

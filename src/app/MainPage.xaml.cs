@@ -291,6 +291,7 @@ namespace TorraVia
 									if (ForceRoundIncomingPrice > 0)
 									{
 		                                Clusters[ClusterINDEX(IDX)].close = NormalizeDouble(1.0 / StringToDouble(st), ForceRoundIncomingPrice);
+		                                Clusters[ClusterINDEX(IDX)].dynamic_close = Clusters[ClusterINDEX(IDX)].close;
                     					CURRENT_PRICE = NormalizeDouble(1.0 / StringToDouble(st), ForceRoundIncomingPrice);
 									}
                                 }
@@ -350,7 +351,7 @@ namespace TorraVia
             Workspace.TopValueVolume = (int)Math.Round(volume_values_sum * 1.0 / K);
             if (Workspace.TopValueVolume < Minimum_TopValue)
 				Workspace.TopValueVolume = Minimum_TopValue;
-            if (Maximum_TopValue > 0 && Maximum_TopValue > Minimum_TopValue)
+            if (Maximum_TopValue > 0 && Maximum_TopValue > Minimum_TopValue && Workspace.TopValueVolume > Maximum_TopValue)
 				Workspace.TopValueVolume = Maximum_TopValue;
 
 			volume_values_sum = 0;

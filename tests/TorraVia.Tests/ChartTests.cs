@@ -181,4 +181,14 @@ public class ChartTests
         Assert.Equal(bars, app.OnUi(p => p.IDX + 1));
         Assert.Equal(lastBar, app.OnUi(LastBar));
     }
+
+    [Fact]
+    public void Stream_ReversedInstrument_KeepsTheLiveCloseReversed()
+    {
+        using var app = Start(Later);
+        app.Run("select InstrumentList 2");   // 6C, reversed to USD/CAD by default
+
+        Assert.True(app.WaitFor(p => p.Clusters[p.ClusterINDEX(p.IDX)].dynamic_close != 0, 3000), "the stream's first snapshot");
+        Assert.Equal((1.39958, 1.39958), app.OnUi(p => (p.Clusters[p.ClusterINDEX(p.IDX)].close, p.Clusters[p.ClusterINDEX(p.IDX)].dynamic_close)));
+    }
 }

@@ -109,7 +109,7 @@ public partial class MainPage : ContentPage
 	}
 	public int ChartTypeMultiplier()
 	{
-		if(MainPage.Workspace.CURRENT_CHARTTYPE == "6" || MainPage.Workspace.CURRENT_CHARTTYPE == "3" || MainPage.Workspace.CURRENT_CHARTTYPE == "4") { return 2; } else { return 1;}
+		if(MainPage.Workspace.CURRENT_CHARTTYPE == "6" || MainPage.Workspace.CURRENT_CHARTTYPE == "3" || MainPage.Workspace.CURRENT_CHARTTYPE == "4" || MainPage.Workspace.CURRENT_CHARTTYPE == "8" || MainPage.Workspace.CURRENT_CHARTTYPE == "9") { return 2; } else { return 1;}
 	}
 	public int Period_To_Minutes()
 	{
@@ -195,7 +195,7 @@ public partial class MainPage : ContentPage
 		dc.StrokeColor = Color.FromUint(clr);
 		dc.StrokeDashPattern = new float[] { 1, 1 };
 		dc.StrokeSize = 1;
-		dc.DrawLine(x1, y2, x2, y2);
+		dc.DrawLine(x1, y1, x2, y2);
 	}
 	public void LineVerticalDot(ref ICanvas dc, int x1, int y1, int y2, uint clr)
 	{
@@ -463,6 +463,7 @@ public partial class MainPage : ContentPage
 			if (StringToInteger(MainPage.Workspace.CURRENT_TIMEFRAME) >= 60) { tf = "H" + (StringToInteger(MainPage.Workspace.CURRENT_TIMEFRAME) / 60).ToString(); }
 			if (StringToInteger(MainPage.Workspace.CURRENT_TIMEFRAME) == 1440) { tf = "D1"; }
 			if (StringToInteger(MainPage.Workspace.CURRENT_TIMEFRAME) == 10080) { tf = "W1"; }
+			if (Instrument != "") { Title = Instrument + ", " + tf; }
 		}
 		catch { }
 		return;

@@ -643,8 +643,8 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
                                 if (ForceRoundIncomingPrice != 0)
                                 {
                                     o = NormalizeDouble( 1e0 / StringToDouble(candle[1]) , ForceRoundIncomingPrice);
-                                    h = NormalizeDouble( 1e0 / StringToDouble(candle[2]), ForceRoundIncomingPrice);
-                                    l = NormalizeDouble( 1e0 / StringToDouble(candle[3]), ForceRoundIncomingPrice);
+                                    h = NormalizeDouble( 1e0 / StringToDouble(candle[3]), ForceRoundIncomingPrice);
+                                    l = NormalizeDouble( 1e0 / StringToDouble(candle[2]), ForceRoundIncomingPrice);
                                     c = NormalizeDouble( 1e0 / StringToDouble(candle[4]), ForceRoundIncomingPrice);
 
                                 }

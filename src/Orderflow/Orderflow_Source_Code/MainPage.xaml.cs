@@ -471,10 +471,10 @@ public partial class MainPage : ContentPage
     }
     public void MarketProfile_Indicator_Show(object sender)
     {
-        if (DeltaProfile_Show_onTheChart)
-            DeltaProfileOnButton_Click(sender, null);
+        if (MarketProfile_Show_onTheChart)
+            VolumeProfileOnButton_Click(sender, null);
         else
-            DeltaProfileOffButton_Click(sender, null);
+            VolumeProfileOffButton_Click(sender, null);
     }
     public void MarketProfile_Change_Period(object sender)
     {
