@@ -13,11 +13,11 @@ public class ChartTests
 
     static Harness Start(string now, string timeframe = "1") => new(new() { ["TimeFrame_in_Minutes"] = timeframe }, Ticks, now);
 
-    // ES loaded when every trade is history, once the stream's first snapshot is in, so that no snapshot comes after what a test does
-    static Harness LoadedWithFirstSnapshot()
+    // ES (or another instrument) loaded when every trade is history, once the stream's first snapshot is in, so that no snapshot comes after what a test does
+    static Harness LoadedWithFirstSnapshot(int instrument = 9)
     {
         var app = Start(Later);
-        app.Run("select InstrumentList 9");
+        app.Run("select InstrumentList " + instrument);
         Assert.True(app.WaitFor(p => p.Clusters[p.ClusterINDEX(p.IDX)].dynamic_close != 0, 3000), "the stream's first snapshot");
         return app;
     }
@@ -185,10 +185,8 @@ public class ChartTests
     [Fact]
     public void Stream_ReversedInstrument_KeepsTheLiveCloseReversed()
     {
-        using var app = Start(Later);
-        app.Run("select InstrumentList 2");   // 6C, reversed to USD/CAD by default
+        using var app = LoadedWithFirstSnapshot(2);   // 6C, reversed to USD/CAD by default
 
-        Assert.True(app.WaitFor(p => p.Clusters[p.ClusterINDEX(p.IDX)].dynamic_close != 0, 3000), "the stream's first snapshot");
         Assert.Equal((1.39958, 1.39958), app.OnUi(p => (p.Clusters[p.ClusterINDEX(p.IDX)].close, p.Clusters[p.ClusterINDEX(p.IDX)].dynamic_close)));
     }
 }
