@@ -266,8 +266,8 @@ public partial class MainPage : ContentPage
 					NavspotClicked = point;
 				}
 				Workspace.OffsetX += (int)(point.X - NavspotClicked.X) * Workspace.BAR_CLUSTER_WIDTH / 4;
-				var vol = NormalizeDouble((double)(GroupPriceValue(Workspace.HighestPrice) - GroupPriceValue(Workspace.LowestPrice)) / (double)(Workspace.NavPanelHeight - 4), 4);
-				Workspace.OffsetY += (int)(point.Y - NavspotClicked.Y) * (int)MathRound(vol / Workspace.TickMultiplier) * Workspace.PRICE_HEIGHT;
+				var ticks_per_pixel = NormalizeDouble((double)(GroupPriceValue(Workspace.HighestPrice) - GroupPriceValue(Workspace.LowestPrice)) / (double)(Workspace.NavPanelHeight - 4), 4);
+				Workspace.OffsetY += (int)(point.Y - NavspotClicked.Y) * (int)MathRound(ticks_per_pixel / Workspace.TickMultiplier) * Workspace.PRICE_HEIGHT;
 				NavspotClicked = point;
 				if (Workspace.OffsetX > (IDX * Workspace.BAR_CLUSTER_WIDTH))
 				{
@@ -306,21 +306,21 @@ public partial class MainPage : ContentPage
 				{
 					NavspotResizeUpClicked = point;
 				}
-				var up = NavBg.Height;
+				var nav_height = NavBg.Height;
 
 				if ((Bg.Height + (int)(point.Y - NavspotResizeUpClicked.Y)) > (Workspace.PRICE_HEIGHT * 3))
 				{
-					up = NavBg.Height - (int)(point.Y - NavspotResizeUpClicked.Y);
+					nav_height = NavBg.Height - (int)(point.Y - NavspotResizeUpClicked.Y);
 				}
 
-				if (up < 35)
+				if (nav_height < 35)
 				{
-					up = 35;
+					nav_height = 35;
 				}
 
 				NavspotResizeUpClicked = point;
-				NavBg.HeightRequest = up;
-				Workspace.NavPanelHeight = (int)up - 3;
+				NavBg.HeightRequest = nav_height;
+				Workspace.NavPanelHeight = (int)nav_height - 3;
 				NavigatePanel();
 				NavigatePanelMove();
 			}
@@ -341,18 +341,18 @@ public partial class MainPage : ContentPage
 				{
 					PricespotResizeUpClicked = point;
 				}
-				var left = 0;
+				var shift_x = 0;
 				if ((Bg.Width + (int)(point.X - PricespotResizeUpClicked.X)) > (Workspace.BAR_CLUSTER_WIDTH * 3 + 16))
 				{
-					left = (int)(point.X - PricespotResizeUpClicked.X);
+					shift_x = (int)(point.X - PricespotResizeUpClicked.X);
 				}
 				if (MarketProfile_Show_onTheChart && PricePanelVolumeProfileResize)
 				{
-					VolumeProfile_width -= left;
+					VolumeProfile_width -= shift_x;
 				}
 				if (DeltaProfile_Show_onTheChart && PricePanelDeltaProfileResize)
 				{
-					DeltaProfile_width -= left;
+					DeltaProfile_width -= shift_x;
 				}
 				if (VolumeProfile_width < 60)
 				{
@@ -433,8 +433,8 @@ public partial class MainPage : ContentPage
 		}
 		Online_Interactive = true;
 		AutoMode.IsVisible = false;
-		var vv = (int)(Workspace.PRICE_HEIGHT * MathRound(NormalizeDouble(Workspace.HighestPrice - Clusters[ClusterINDEX(IDX)].close, DigitsAfterComa) / ticksize));
-		if (vv < Workspace.OffsetY || vv > (Workspace.OffsetY + Workspace.Height) || (Workspace.OffsetX + Workspace.Width) < IDX * Workspace.BAR_CLUSTER_WIDTH)
+		var close_y = (int)(Workspace.PRICE_HEIGHT * MathRound(NormalizeDouble(Workspace.HighestPrice - Clusters[ClusterINDEX(IDX)].close, DigitsAfterComa) / ticksize));
+		if (close_y < Workspace.OffsetY || close_y > (Workspace.OffsetY + Workspace.Height) || (Workspace.OffsetX + Workspace.Width) < IDX * Workspace.BAR_CLUSTER_WIDTH)
 		{
 			var begin_bar = Online_Bar;
 			if (begin_bar > (Workspace.Width / Workspace.BAR_CLUSTER_WIDTH / 2))
@@ -638,8 +638,7 @@ public partial class MainPage : ContentPage
 		CalendarObject.IsVisible = !CalendarObject.IsVisible;
 		if (CalendarObject.IsVisible == true)
 		{
-			var y = Bg.Height - 244;
-			CalendarObject.Margin = new Microsoft.Maui.Thickness(2, y, 0, 0);
+			CalendarObject.Margin = new Microsoft.Maui.Thickness(2, Bg.Height - 244, 0, 0);
 			CalendarReDraw();
 		}
 	}
@@ -663,28 +662,28 @@ public partial class MainPage : ContentPage
 		{
 			for (var w=0;w<7;w++)
 			{
-				Microsoft.Maui.Graphics.Color msgbrs;
+				Microsoft.Maui.Graphics.Color day_color;
 				if (d.Month != m.Month)
 				{
-					msgbrs = Microsoft.Maui.Graphics.Color.FromArgb("#777777");
+					day_color = Microsoft.Maui.Graphics.Color.FromArgb("#777777");
 					if ((int)d.DayOfWeek == 0 || d.DayOfWeek == System.DayOfWeek.Saturday)
 					{
-						msgbrs = Microsoft.Maui.Graphics.Color.FromArgb("#f77777");
+						day_color = Microsoft.Maui.Graphics.Color.FromArgb("#f77777");
 					}
 				}
 				else
 				{
-					msgbrs = Microsoft.Maui.Graphics.Color.FromArgb("#000000");
+					day_color = Microsoft.Maui.Graphics.Color.FromArgb("#000000");
 					if ((int)d.DayOfWeek == 0 || d.DayOfWeek == System.DayOfWeek.Saturday)
 					{
-						msgbrs = Microsoft.Maui.Graphics.Color.FromArgb("#a00000");
+						day_color = Microsoft.Maui.Graphics.Color.FromArgb("#a00000");
 					}
 				}
 
 				var Cellname = "Calendar_" + (i + 1).ToString() + "_" + (w + 1).ToString();
 				Microsoft.Maui.Controls.Button objButton = FindByName(Cellname) as Microsoft.Maui.Controls.Button;
 				objButton.Text = d.Day.ToString();
-				objButton.TextColor = msgbrs;
+				objButton.TextColor = day_color;
 				if (d.ToString("yyyyMMdd") == DateTime.Now.ToString("yyyyMMdd"))
 				{
 					objButton.FontAttributes = Microsoft.Maui.Controls.FontAttributes.Bold;

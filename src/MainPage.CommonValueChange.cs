@@ -190,7 +190,7 @@ namespace TorraVia
                     }
                     if (entry.Id == Settings_Imbalance_RatioK.Id)
                     {
-                        double Value = (double)Imbalance_Current_RatioK;
+                        double Value = Imbalance_Current_RatioK;
                         try
                         {
                             Value = Math.Round(StringToDouble(value), 1);
@@ -263,12 +263,12 @@ namespace TorraVia
             }
 
             // Picker обрабатывается
-            if (sender is Picker entry2)
+            if (sender is Picker picker)
             {
                 try
                 {
-                    int index = entry2.SelectedIndex;
-                    if (entry2.Id == Settings_MetaTrader_GMT.Id)
+                    int index = picker.SelectedIndex;
+                    if (picker.Id == Settings_MetaTrader_GMT.Id)
                     {
                         String str = "AUTO";
                         try
@@ -283,7 +283,7 @@ namespace TorraVia
                                                 str,
                                                 0, set_value, CommonSettingsBlock);
                     }
-                    if (entry2.Id == Settings_ChartType.Id)
+                    if (picker.Id == Settings_ChartType.Id)
                     {
                         int value = 0;
                         switch (index)
@@ -301,79 +301,79 @@ namespace TorraVia
                                                 value,
                                                 0, set_value, CommonSettingsBlock);
                     }
-                    if (entry2.Id == Settings_Maximize_Mode.Id)
+                    if (picker.Id == Settings_Maximize_Mode.Id)
                     {
                         return Process_Variable(ref Maximize_Mode,
                                                 (index == 0 ? true : false),
                                                 0, set_value, CommonSettingsBlock);
                     }
-                    if (entry2.Id == Settings_COT.Id)
+                    if (picker.Id == Settings_COT.Id)
                     {
                         return Process_Variable(ref COT,
                                                 (index == 0 ? true : false),
                                                 5, set_value, CommonSettingsBlock);
                     }
-                    if (entry2.Id == Settings_Reverse_6C_to_USDCAD.Id)
+                    if (picker.Id == Settings_Reverse_6C_to_USDCAD.Id)
                     {
                         return Process_Variable(ref Reverse_6C_to_USDCAD,
                                                 (index == 0 ? true : false),
                                                 0, set_value, CommonSettingsBlock);
                     }
-                    if (entry2.Id == Settings_Reverse_6J_to_USDJPY.Id)
+                    if (picker.Id == Settings_Reverse_6J_to_USDJPY.Id)
                     {
                         return Process_Variable(ref Reverse_6J_to_USDJPY,
                                                 (index == 0 ? true : false),
                                                 0, set_value, CommonSettingsBlock);
                     }
-                    if (entry2.Id == Settings_Reverse_6M_to_USDMXN.Id)
+                    if (picker.Id == Settings_Reverse_6M_to_USDMXN.Id)
                     {
                         return Process_Variable(ref Reverse_6M_to_USDMXN,
                                                 (index == 0 ? true : false),
                                                 0, set_value, CommonSettingsBlock);
                     }
-                    if (entry2.Id == Settings_Reverse_6S_to_USDCHF.Id)
+                    if (picker.Id == Settings_Reverse_6S_to_USDCHF.Id)
                     {
                         return Process_Variable(ref Reverse_6S_to_USDCHF,
                                                 (index == 0 ? true : false),
                                                 0, set_value, CommonSettingsBlock);
                     }
-                    if (entry2.Id == Settings_MarkOpenClose.Id)
+                    if (picker.Id == Settings_MarkOpenClose.Id)
                     {
                         return Process_Variable(ref MarkOpenClose,
                                                 index,
                                                 5, set_value, ChartColorsSettingsBlock);
                     }
-                    if (entry2.Id == Settings_Cluster_Minor_Major_Font_Bold.Id)
+                    if (picker.Id == Settings_Cluster_Minor_Major_Font_Bold.Id)
                     {
                         return Process_Variable(ref Workspace.FontVBold_MinorMajor,
                                                 (index == 0 ? false : true),
                                                 5, set_value, ChartColorsSettingsBlock);
                     }
-                    if (entry2.Id == Settings_Cluster_Above_Major_Font_Bold.Id)
+                    if (picker.Id == Settings_Cluster_Above_Major_Font_Bold.Id)
                     {
                         return Process_Variable(ref Workspace.FontVBold_AboveMajor,
                                                 (index == 0 ? false : true),
                                                 5, set_value, ChartColorsSettingsBlock);
                     }
-                    if (entry2.Id == Settings_TopV_Font_Bold.Id)
+                    if (picker.Id == Settings_TopV_Font_Bold.Id)
                     {
                         return Process_Variable(ref Workspace.FontVBold_TopMajor,
                                                 (index == 0 ? false : true),
                                                 5, set_value, ChartColorsSettingsBlock);
                     }
-                    if (entry2.Id == Settings_EvraLor_Negative_FontBold.Id)
+                    if (picker.Id == Settings_EvraLor_Negative_FontBold.Id)
                     {
                         return Process_Variable(ref Workspace.FontDBold_Negative,
                                                 (index == 0 ? false : true),
                                                 5, set_value, ChartColorsSettingsBlock);
                     }
-                    if (entry2.Id == Settings_EvraLor_Positive_FontBold.Id)
+                    if (picker.Id == Settings_EvraLor_Positive_FontBold.Id)
                     {
                         return Process_Variable(ref Workspace.FontDBold_Positive,
                                                 (index == 0 ? false : true),
                                                 5, set_value, ChartColorsSettingsBlock);
                     }
-                    if (entry2.Id == Settings_CumDeltaResetNewDay.Id)
+                    if (picker.Id == Settings_CumDeltaResetNewDay.Id)
                     {
                         bool value = Process_Variable(ref Reset_CumDelta_NewDay,
                                                 (index == 0 ? true : false),
@@ -382,7 +382,7 @@ namespace TorraVia
 
                         return value;
                     }
-                    if (entry2.Id == Settings_CumDeltaResetNewWeek.Id)
+                    if (picker.Id == Settings_CumDeltaResetNewWeek.Id)
                     {
                         bool value = Process_Variable(ref Reset_CumDelta_NewWeek,
                                                 (index == 0 ? true : false),
@@ -391,7 +391,7 @@ namespace TorraVia
 
                         return value;
                     }
-                    if (entry2.Id == Settings_VolumesIndicator.Id)
+                    if (picker.Id == Settings_VolumesIndicator.Id)
                     {
                         bool value = Process_Variable(ref Summary_Volume,
                                                 (index == 0 ? false : true) ? 0 : 1,
@@ -400,7 +400,7 @@ namespace TorraVia
 
                         return value;
                     }
-                    if (entry2.Id == Settings_DeltaIndicator.Id)
+                    if (picker.Id == Settings_DeltaIndicator.Id)
                     {
                         bool value = Process_Variable(ref Summary_Delta,
                                                 (index == 0 ? false : true) ? 0 : 1,
@@ -409,7 +409,7 @@ namespace TorraVia
 
                         return value;
                     }
-                    if (entry2.Id == Settings_CumDeltaIndicator.Id)
+                    if (picker.Id == Settings_CumDeltaIndicator.Id)
                     {
                         bool value = Process_Variable(ref Summary_CumDelta,
                                                 (index == 0 ? false : true) ? 0 : 1,
@@ -418,7 +418,7 @@ namespace TorraVia
 
                         return value;
                     }
-                    if (entry2.Id == Settings_DeltaMinMaxIndicator.Id)
+                    if (picker.Id == Settings_DeltaMinMaxIndicator.Id)
                     {
                         bool value = Process_Variable(ref Summary_DeltaMinMax,
                                                 (index == 0 ? false : true) ? 0 : 1,
@@ -427,7 +427,7 @@ namespace TorraVia
 
                         return value;
                     }
-                    if (entry2.Id == Settings_DateIndicator.Id)
+                    if (picker.Id == Settings_DateIndicator.Id)
                     {
                         bool value = Process_Variable(ref Summary_Date,
                                                 (index == 0 ? false : true) ? 0 : 1,
@@ -436,7 +436,7 @@ namespace TorraVia
 
                         return value;
                     }
-                    if (entry2.Id == Settings_Imbalance_Show_OnTheChart.Id)
+                    if (picker.Id == Settings_Imbalance_Show_OnTheChart.Id)
                     {
                         bool value = Process_Variable(ref Imbalance_Show_onTheChart,
                                                 (index == 0 ? true : false),
@@ -445,25 +445,25 @@ namespace TorraVia
 
                         return value;
                     }
-                    if (entry2.Id == Settings_Imbalance_OuterBorder.Id)
+                    if (picker.Id == Settings_Imbalance_OuterBorder.Id)
                     {
                         return Process_Variable(ref Imbalance_OutBorder,
                                                 (index == 0 ? true : false),
                                                 5, set_value, "SummaryIndicatorsSettings");
                     }
-                    if (entry2.Id == Settings_Imbalance_InnerBorder.Id)
+                    if (picker.Id == Settings_Imbalance_InnerBorder.Id)
                     {
                         return Process_Variable(ref Imbalance_InBorder,
                                                 (index == 0 ? true : false),
                                                 5, set_value, "SummaryIndicatorsSettings");
                     }
-                    if (entry2.Id == Settings_Imbalance_Mark.Id)
+                    if (picker.Id == Settings_Imbalance_Mark.Id)
                     {
                         return Process_Variable(ref Imbalance_Mark,
                                                 (index == 0 ? true : false),
                                                 5, set_value, "SummaryIndicatorsSettings");
                     }
-                    if (entry2.Id == Settings_VolumeProfile_Show.Id)
+                    if (picker.Id == Settings_VolumeProfile_Show.Id)
                     {
                         bool isshow = Process_Variable(ref MarketProfile_Show_onTheChart,
                                                 (index == 0 ? true : false),
@@ -472,7 +472,7 @@ namespace TorraVia
 
                         return isshow;
                     }
-                    if (entry2.Id == Settings_DeltaProfile_Show.Id)
+                    if (picker.Id == Settings_DeltaProfile_Show.Id)
                     {
                         bool isshow = Process_Variable(ref DeltaProfile_Show_onTheChart,
                                                 (index == 0 ? true : false),
@@ -481,7 +481,7 @@ namespace TorraVia
 
                         return isshow;
                     }
-                    if (entry2.Id == Settings_Profile_Data.Id)
+                    if (picker.Id == Settings_Profile_Data.Id)
                     {
                         bool period_res = Process_Variable(ref ProfilePeriod,
                                                         index + 1,
@@ -490,7 +490,7 @@ namespace TorraVia
 
                         return period_res;
                     }
-                    if (entry2.Id == Settings_VolumeProfile_HistogramMode.Id)
+                    if (picker.Id == Settings_VolumeProfile_HistogramMode.Id)
                     {
                         bool isshow = Process_Variable(ref VolumeProfile_Histogram_Mode,
                                                 (index == 0 ? true : false),
@@ -499,7 +499,7 @@ namespace TorraVia
 
                         return isshow;
                     }
-                    if (entry2.Id == Settings_DeltaProfile_HistogramMode.Id)
+                    if (picker.Id == Settings_DeltaProfile_HistogramMode.Id)
                     {
                         bool isshow = Process_Variable(ref DeltaProfile_Histogram_Mode,
                                                 (index == 0 ? true : false),
@@ -508,7 +508,7 @@ namespace TorraVia
 
                         return isshow;
                     }
-                    if (entry2.Id == Settings_Imbalance_TypeData.Id)
+                    if (picker.Id == Settings_Imbalance_TypeData.Id)
                     {
                         bool data_res = Process_Variable(ref Source_Data,
                                                 index,
@@ -518,7 +518,7 @@ namespace TorraVia
 
                         return data_res;
                     }
-                    if (entry2.Id == Settings_Imbalance_CalculateMode.Id)
+                    if (picker.Id == Settings_Imbalance_CalculateMode.Id)
                     {
                         bool calculate_res = Process_Variable(ref Calculatemode,
                                                 index,
@@ -535,362 +535,362 @@ namespace TorraVia
             }
 
             // Button обрабатывается
-            if (sender is Button entry3)
+            if (sender is Button button)
             {
                 try
                 {
-                    Microsoft.Maui.Graphics.Color? value = entry3.BackgroundColor;
-                    if (entry3.Id == Settings_COT_Color.Id)
+                    Microsoft.Maui.Graphics.Color? value = button.BackgroundColor;
+                    if (button.Id == Settings_COT_Color.Id)
                     {
                         return Process_Variable(ref COT_Color,
                                                 value.FromColor(),
                                                 5, set_value, CommonSettingsBlock);
                     }
-                    if (entry3.Id == Settings_COT_Border.Id)
+                    if (button.Id == Settings_COT_Border.Id)
                     {
                         return Process_Variable(ref COT_Border,
                                                 value.FromColor(),
                                                 5, set_value, CommonSettingsBlock);
                     }
-                    if (entry3.Id == Settings_Cluster_Bull_Color.Id)
+                    if (button.Id == Settings_Cluster_Bull_Color.Id)
                     {
                         return Process_Variable(ref Workspace.BullColor,
                                                 value.FromColor(),
                                                 5, set_value, ChartColorsSettingsBlock);
                     }
-                    if (entry3.Id == Settings_Cluster_Bear_Color.Id)
+                    if (button.Id == Settings_Cluster_Bear_Color.Id)
                     {
                         return Process_Variable(ref Workspace.BearColor,
                                                 value.FromColor(),
                                                 5, set_value, ChartColorsSettingsBlock);
                     }
-                    if (entry3.Id == Settings_Cluster_Shadow_Color.Id)
+                    if (button.Id == Settings_Cluster_Shadow_Color.Id)
                     {
                         return Process_Variable(ref Workspace.ShadowColor,
                                                 value.FromColor(),
                                                 5, set_value, ChartColorsSettingsBlock);
                     }
-                    if (entry3.Id == Settings_Background_Color.Id)
+                    if (button.Id == Settings_Background_Color.Id)
                     {
                         return Process_Variable(ref Workspace.BackgroundColor,
                                                 value.FromColor(),
                                                 5, set_value, ChartColorsSettingsBlock);
                     }
-                    if (entry3.Id == Settings_LowV_Background.Id)
+                    if (button.Id == Settings_LowV_Background.Id)
                     {
                         return Process_Variable(ref Workspace.ClusterBackground,
                                                 value.FromColor(),
                                                 5, set_value, ChartColorsSettingsBlock);
                     }
-                    if (entry3.Id == Settings_LowV_Font.Id)
+                    if (button.Id == Settings_LowV_Font.Id)
                     {
                         return Process_Variable(ref Workspace.ClusterFontColor,
                                                 value.FromColor(),
                                                 5, set_value, ChartColorsSettingsBlock);
                     }
-                    if (entry3.Id == Settings_MinorV_Background.Id)
+                    if (button.Id == Settings_MinorV_Background.Id)
                     {
                         return Process_Variable(ref Workspace.BackgroundVColor_Minor,
                                                 value.FromColor(),
                                                 5, set_value, ChartColorsSettingsBlock);
                     }
-                    if (entry3.Id == Settings_MinorV_Font.Id)
+                    if (button.Id == Settings_MinorV_Font.Id)
                     {
                         return Process_Variable(ref Workspace.FontVColor_MinorMajor,
                                                 value.FromColor(),
                                                 5, set_value, ChartColorsSettingsBlock);
                     }
-                    if (entry3.Id == Settings_MajorV_Background.Id)
+                    if (button.Id == Settings_MajorV_Background.Id)
                     {
                         return Process_Variable(ref Workspace.BackgroundVColor_Major,
                                                 value.FromColor(),
                                                 5, set_value, ChartColorsSettingsBlock);
                     }
-                    if (entry3.Id == Settings_AboveMajorV_Background.Id)
+                    if (button.Id == Settings_AboveMajorV_Background.Id)
                     {
                         return Process_Variable(ref Workspace.BackgroundVColor_AboveMajor,
                                                 value.FromColor(),
                                                 5, set_value, ChartColorsSettingsBlock);
                     }
-                    if (entry3.Id == Settings_AboveMajorV_Font.Id)
+                    if (button.Id == Settings_AboveMajorV_Font.Id)
                     {
                         return Process_Variable(ref Workspace.FontVColor_AboveMajor,
                                                 value.FromColor(),
                                                 5, set_value, ChartColorsSettingsBlock);
                     }
-                    if (entry3.Id == Settings_TopV_Background.Id)
+                    if (button.Id == Settings_TopV_Background.Id)
                     {
                         return Process_Variable(ref Workspace.BackgroundVColor_TopMajor,
                                                 value.FromColor(),
                                                 5, set_value, ChartColorsSettingsBlock);
                     }
-                    if (entry3.Id == Settings_TopV_Font.Id)
+                    if (button.Id == Settings_TopV_Font.Id)
                     {
                         return Process_Variable(ref Workspace.FontVColor_TopMajor,
                                                 value.FromColor(),
                                                 5, set_value, ChartColorsSettingsBlock);
                     }
-                    if (entry3.Id == Settings_EvraLor_NMax_Background.Id)
+                    if (button.Id == Settings_EvraLor_NMax_Background.Id)
                     {
                         return Process_Variable(ref Workspace.BackgroundDeltaNMaxColor,
                                                 value.FromColor(),
                                                 5, set_value, ChartColorsSettingsBlock);
                     }
-                    if (entry3.Id == Settings_EvraLor_NMax_Font.Id)
+                    if (button.Id == Settings_EvraLor_NMax_Font.Id)
                     {
                         return Process_Variable(ref Workspace.FontDeltaNMaxColor,
                                                 value.FromColor(),
                                                 5, set_value, ChartColorsSettingsBlock);
                     }
-                    if (entry3.Id == Settings_EvraLor_Negative_Background.Id)
+                    if (button.Id == Settings_EvraLor_Negative_Background.Id)
                     {
                         return Process_Variable(ref Workspace.BackgroundDeltaNColor,
                                                 value.FromColor(),
                                                 5, set_value, ChartColorsSettingsBlock);
                     }
-                    if (entry3.Id == Settings_EvraLor_Negative_Font.Id)
+                    if (button.Id == Settings_EvraLor_Negative_Font.Id)
                     {
                         return Process_Variable(ref Workspace.FontDeltaNColor,
                                                 value.FromColor(),
                                                 5, set_value, ChartColorsSettingsBlock);
                     }
-                    if (entry3.Id == Settings_EvraLor_Positive_Background.Id)
+                    if (button.Id == Settings_EvraLor_Positive_Background.Id)
                     {
                         return Process_Variable(ref Workspace.BackgroundDeltaPColor,
                                                 value.FromColor(),
                                                 5, set_value, ChartColorsSettingsBlock);
                     }
-                    if (entry3.Id == Settings_EvraLor_Positive_Font.Id)
+                    if (button.Id == Settings_EvraLor_Positive_Font.Id)
                     {
                         return Process_Variable(ref Workspace.FontDeltaPColor,
                                                 value.FromColor(),
                                                 5, set_value, ChartColorsSettingsBlock);
                     }
-                    if (entry3.Id == Settings_EvraLor_PMax_Background.Id)
+                    if (button.Id == Settings_EvraLor_PMax_Background.Id)
                     {
                         return Process_Variable(ref Workspace.BackgroundDeltaPMaxColor,
                                                 value.FromColor(),
                                                 5, set_value, ChartColorsSettingsBlock);
                     }
-                    if (entry3.Id == Settings_EvraLor_PMax_Font.Id)
+                    if (button.Id == Settings_EvraLor_PMax_Font.Id)
                     {
                         return Process_Variable(ref Workspace.FontDeltaPMaxColor,
                                                 value.FromColor(),
                                                 5, set_value, ChartColorsSettingsBlock);
                     }
-                    if (entry3.Id == Settings_TimePanel_Background.Id)
+                    if (button.Id == Settings_TimePanel_Background.Id)
                     {
                         return Process_Variable(ref Workspace.BackgroundColor_TimePanel,
                                                 value.FromColor(),
                                                 2, set_value, InterfaceSettingsBlock);
                     }
-                    if (entry3.Id == Settings_TimePanel_VolumeColor.Id)
+                    if (button.Id == Settings_TimePanel_VolumeColor.Id)
                     {
                         return Process_Variable(ref Workspace.FontColor_TimePanel,
                                                 value.FromColor(),
                                                 2, set_value, InterfaceSettingsBlock);
                     }
-                    if (entry3.Id == Settings_TimePanel_Separators.Id)
+                    if (button.Id == Settings_TimePanel_Separators.Id)
                     {
                         return Process_Variable(ref Workspace.Separators_TimePanel,
                                                 value.FromColor(),
                                                 2, set_value, InterfaceSettingsBlock);
                     }
-                    if (entry3.Id == Settings_PricePanel_Background.Id)
+                    if (button.Id == Settings_PricePanel_Background.Id)
                     {
                         return Process_Variable(ref Workspace.BackgroundColor_PricePanel,
                                                 value.FromColor(),
                                                 2, set_value, InterfaceSettingsBlock);
                     }
-                    if (entry3.Id == Settings_PricePanel_FontColor.Id)
+                    if (button.Id == Settings_PricePanel_FontColor.Id)
                     {
                         return Process_Variable(ref Workspace.FontColor_PricePanel,
                                                 value.FromColor(),
                                                 2, set_value, InterfaceSettingsBlock);
                     }
-                    if (entry3.Id == Settings_PricePanel_CurrentPrice_Background.Id)
+                    if (button.Id == Settings_PricePanel_CurrentPrice_Background.Id)
                     {
                         return Process_Variable(ref Workspace.Background_CurrentPrice,
                                                 value.FromColor(),
                                                 2, set_value, InterfaceSettingsBlock);
                     }
-                    if (entry3.Id == Settings_PricePanel_CurrentPrice_FontColor.Id)
+                    if (button.Id == Settings_PricePanel_CurrentPrice_FontColor.Id)
                     {
                         return Process_Variable(ref Workspace.FontColor_CurrentPrice,
                                                 value.FromColor(),
                                                 2, set_value, InterfaceSettingsBlock);
                     }
-                    if (entry3.Id == Settings_PricePanel_Separators.Id)
+                    if (button.Id == Settings_PricePanel_Separators.Id)
                     {
                         return Process_Variable(ref Workspace.Separators_PricePanel,
                                                 value.FromColor(),
                                                 2, set_value, InterfaceSettingsBlock);
                     }
-                    if (entry3.Id == Settings_NavigationPanel_Background.Id)
+                    if (button.Id == Settings_NavigationPanel_Background.Id)
                     {
                         return Process_Variable(ref Workspace.BackgroundColor_NavPanel,
                                                 value.FromColor(),
                                                 2, set_value, InterfaceSettingsBlock);
                     }
-                    if (entry3.Id == Settings_NavigationPanel_Chart_Color.Id)
+                    if (button.Id == Settings_NavigationPanel_Chart_Color.Id)
                     {
                         return Process_Variable(ref Workspace.ChartColor_NavPanel,
                                                 value.FromColor(),
                                                 2, set_value, InterfaceSettingsBlock);
                     }
-                    if (entry3.Id == Settings_NavigationPanel_Window_Background.Id)
+                    if (button.Id == Settings_NavigationPanel_Window_Background.Id)
                     {
                         value = value!.WithAlpha(0.5f);
                         return Process_Variable(ref Workspace.BackgroundColor_NavWindow,
                                                 value.FromColor(),
                                                 2, set_value, InterfaceSettingsBlock);
                     }
-                    if (entry3.Id == Settings_NavigationPanel_Window_ActiveArea.Id)
+                    if (button.Id == Settings_NavigationPanel_Window_ActiveArea.Id)
                     {
                         value = value!.WithAlpha(0.5f);
                         return Process_Variable(ref Workspace.ActiveWindowColor_NavWindow,
                                                 value.FromColor(),
                                                 2, set_value, InterfaceSettingsBlock);
                     }
-                    if (entry3.Id == Settings_NavigationPanel_Window_ActiveRect.Id)
+                    if (button.Id == Settings_NavigationPanel_Window_ActiveRect.Id)
                     {
                         return Process_Variable(ref Workspace.ActiveWindowRect_NavWindow,
                                                 value.FromColor(),
                                                 2, set_value, InterfaceSettingsBlock);
                     }
-                    if (entry3.Id == Settings_Horizontal_Line_Color1.Id)
+                    if (button.Id == Settings_Horizontal_Line_Color1.Id)
                     {
                         return Process_Variable(ref Horizontal_Line_Color1,
                                                 value.FromColor(),
                                                 2, set_value, InterfaceSettingsBlock);
                     }
-                    if (entry3.Id == Settings_Horizontal_Line_Color2.Id)
+                    if (button.Id == Settings_Horizontal_Line_Color2.Id)
                     {
                         return Process_Variable(ref Horizontal_Line_Color2,
                                                 value.FromColor(),
                                                 2, set_value, InterfaceSettingsBlock);
                     }
-                    if (entry3.Id == Settings_Horizontal_Line_Color3.Id)
+                    if (button.Id == Settings_Horizontal_Line_Color3.Id)
                     {
                         return Process_Variable(ref Horizontal_Line_Color3,
                                                 value.FromColor(),
                                                 2, set_value, InterfaceSettingsBlock);
                     }
-                    if (entry3.Id == Settings_Horizontal_Border_Color.Id)
+                    if (button.Id == Settings_Horizontal_Border_Color.Id)
                     {
                         return Process_Variable(ref BorderColor_HorizontalLine,
                                                 value.FromColor(),
                                                 2, set_value, InterfaceSettingsBlock);
                     }
-                    if (entry3.Id == Settings_Vertical_Line_Color1.Id)
+                    if (button.Id == Settings_Vertical_Line_Color1.Id)
                     {
                         return Process_Variable(ref Vertical_Line_Color1,
                                                 value.FromColor(),
                                                 2, set_value, InterfaceSettingsBlock);
                     }
-                    if (entry3.Id == Settings_Vertical_Line_Color2.Id)
+                    if (button.Id == Settings_Vertical_Line_Color2.Id)
                     {
                         return Process_Variable(ref Vertical_Line_Color2,
                                                 value.FromColor(),
                                                 2, set_value, InterfaceSettingsBlock);
                     }
-                    if (entry3.Id == Settings_Vertical_Line_Color3.Id)
+                    if (button.Id == Settings_Vertical_Line_Color3.Id)
                     {
                         return Process_Variable(ref Vertical_Line_Color3,
                                                 value.FromColor(),
                                                 2, set_value, InterfaceSettingsBlock);
                     }
-                    if (entry3.Id == Settings_Vertical_Border_Color.Id)
+                    if (button.Id == Settings_Vertical_Border_Color.Id)
                     {
                         return Process_Variable(ref BorderColor_VerticalLine,
                                                 value.FromColor(),
                                                 2, set_value, InterfaceSettingsBlock);
                     }
-                    if (entry3.Id == Settings_VolumesIndicator_Background.Id)
+                    if (button.Id == Settings_VolumesIndicator_Background.Id)
                     {
                         return Process_Variable(ref Workspace.PanelVolumeBG,
                                                 value.FromColor(),
                                                 2, set_value, "SummaryIndicatorsSettings");
                     }
-                    if (entry3.Id == Settings_DeltaIndicator_Background.Id)
+                    if (button.Id == Settings_DeltaIndicator_Background.Id)
                     {
                         return Process_Variable(ref Workspace.PanelDeltaBG,
                                                 value.FromColor(),
                                                 2, set_value, "SummaryIndicatorsSettings");
                     }
-                    if (entry3.Id == Settings_CumDeltaIndicator_Background.Id)
+                    if (button.Id == Settings_CumDeltaIndicator_Background.Id)
                     {
                         return Process_Variable(ref Workspace.PanelCumDeltaBG,
                                                 value.FromColor(),
                                                 2, set_value, "SummaryIndicatorsSettings");
                     }
-                    if (entry3.Id == Settings_MinDeltaIndicator_Background.Id)
+                    if (button.Id == Settings_MinDeltaIndicator_Background.Id)
                     {
                         return Process_Variable(ref Workspace.PanelMinDeltaBG,
                                                 value.FromColor(),
                                                 2, set_value, "SummaryIndicatorsSettings");
                     }
-                    if (entry3.Id == Settings_MaxDeltaIndicator_Background.Id)
+                    if (button.Id == Settings_MaxDeltaIndicator_Background.Id)
                     {
                         return Process_Variable(ref Workspace.PanelMaxDeltaBG,
                                                 value.FromColor(),
                                                 2, set_value, "SummaryIndicatorsSettings");
                     }
-                    if (entry3.Id == Settings_Volumes_FontColor.Id)
+                    if (button.Id == Settings_Volumes_FontColor.Id)
                     {
                         return Process_Variable(ref Workspace.PanelVolumeColor,
                                                 value.FromColor(),
                                                 2, set_value, "SummaryIndicatorsSettings");
                     }
-                    if (entry3.Id == Settings_DeltaNegative_FontColor.Id)
+                    if (button.Id == Settings_DeltaNegative_FontColor.Id)
                     {
                         return Process_Variable(ref Workspace.PanelDeltaNegativeColor,
                                                 value.FromColor(),
                                                 2, set_value, "SummaryIndicatorsSettings");
                     }
-                    if (entry3.Id == Settings_DeltaPositive_FontColor.Id)
+                    if (button.Id == Settings_DeltaPositive_FontColor.Id)
                     {
                         return Process_Variable(ref Workspace.PanelDeltaPositiveColor,
                                                 value.FromColor(),
                                                 2, set_value, "SummaryIndicatorsSettings");
                     }
-                    if (entry3.Id == Settings_Indicators_Separators.Id)
+                    if (button.Id == Settings_Indicators_Separators.Id)
                     {
                         return Process_Variable(ref Workspace.PanelVDSeparator,
                                                 value.FromColor(),
                                                 2, set_value, "SummaryIndicatorsSettings");
                     }
-                    if (entry3.Id == Settings_Imbalance_Color_Ask.Id)
+                    if (button.Id == Settings_Imbalance_Color_Ask.Id)
                     {
                         return Process_Variable(ref Imbalance_Color_ASK,
                                                 value.FromColor(),
                                                 5, set_value, "SummaryIndicatorsSettings");
                     }
-                    if (entry3.Id == Settings_Imbalance_Color_Bid.Id)
+                    if (button.Id == Settings_Imbalance_Color_Bid.Id)
                     {
                         return Process_Variable(ref Imbalance_Color_BID,
                                                 value.FromColor(),
                                                 5, set_value, "SummaryIndicatorsSettings");
                     }
-                    if (entry3.Id == Settings_VolumeProfile_Background.Id)
+                    if (button.Id == Settings_VolumeProfile_Background.Id)
                     {
                         return Process_Variable(ref MarketProfileBackground,
                                                 value.FromColor(),
                                                 4, set_value, "SummaryIndicatorsSettings");
                     }
-                    if (entry3.Id == Settings_VolumeProfile_FontColor.Id)
+                    if (button.Id == Settings_VolumeProfile_FontColor.Id)
                     {
                         return Process_Variable(ref MarketProfileFont,
                                                 value.FromColor(),
                                                 4, set_value, "SummaryIndicatorsSettings");
                     }
-                    if (entry3.Id == Settings_DeltaProfile_Background.Id)
+                    if (button.Id == Settings_DeltaProfile_Background.Id)
                     {
                         return Process_Variable(ref DeltaProfileBackground,
                                                 value.FromColor(),
                                                 4, set_value, "SummaryIndicatorsSettings");
                     }
-                    if (entry3.Id == Settings_Profile_PointerColor.Id)
+                    if (button.Id == Settings_Profile_PointerColor.Id)
                     {
                         return Process_Variable(ref ProfilePointer_Color,
                                                 value.FromColor(),

@@ -165,8 +165,7 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
                 HttpResponseMessage rm = Client.GetAsync(url).Result;
                 if (rm.IsSuccessStatusCode)
                 {
-                    HttpContent responseContent = rm.Content;
-                    response = responseContent.ReadAsStringAsync().Result;
+                    response = rm.Content.ReadAsStringAsync().Result;
 
                 }
 
@@ -255,8 +254,7 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
                         HttpResponseMessage rm = await Client.GetAsync(url);
                         if (rm.IsSuccessStatusCode)
                         {
-                            HttpContent responseContent = rm.Content;
-                            Received_Data = await responseContent.ReadAsStringAsync();
+                            Received_Data = await rm.Content.ReadAsStringAsync();
 
 
                         }
@@ -300,10 +298,10 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
             await Task.Run(() =>
             {
                 IPAddress ipAddress = IPAddress.Parse(Footprint_Server);
-                IPEndPoint localEndPoint = new IPEndPoint(ipAddress, Footprint_Port);
+                IPEndPoint remoteEndPoint = new IPEndPoint(ipAddress, Footprint_Port);
                
                 Socket sender = new Socket(ipAddress.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
-                sender.Connect(localEndPoint);
+                sender.Connect(remoteEndPoint);
 
                 while (!Footprinttoken.IsCancellationRequested)
                 {
@@ -350,7 +348,7 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
                         try
                         {
                             sender = new Socket(ipAddress.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
-                            sender.Connect(localEndPoint);
+                            sender.Connect(remoteEndPoint);
 
 
                         }
@@ -396,33 +394,33 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
     {
         if (STOP_DATA_LOADING) return 0;
 
-        String[] test_array=null,row=null,signatures=null,candles=null,prices=null,candle = null;
+        String[] header_fields=null,row=null,row_parts=null,level_fields=null,prices=null,candle = null;
         int row_count = 0;
 
 
         int n,j,k,p,idx, barid, prices_count, end;
         Int64 ask_volume, bid_volume;
-        String bardid;
+        String range_id;
 
         int bar_max_idx = -1;
 
         DateTime t1;
         DateTime maxt;
         DateTime last_processed_bar = new DateTime();
-        int last_light_id = 0;
+        int last_range_id = 0;
         double o, h, l, c;
-        double test_price;
-        int IN_SHIFT = 0, OUT_SHIFT = 0;
+        double level_price;
+        int bar_delta_min = 0, bar_delta_max = 0;
 
         if (response.Length == 0) return 0;
 
         maxt = last_loaded;
 
 
-        test_array = null;
+        header_fields = null;
         row = null;
-        signatures = null;
-        candles = null;
+        row_parts = null;
+        level_fields = null;
         prices = null;
         candle = null;
 
@@ -453,7 +451,7 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
             
             try
             {
-                n = StringSplit(row[0], ' ',ref test_array);
+                n = StringSplit(row[0], ' ',ref header_fields);
             }
             catch
             {
@@ -462,13 +460,11 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
 
             if (n >= 4) //parse the first string with format: FuturesCode Interval Timezone Server_GMT_Offset
             {
-                String fut_name = test_array[0];
-
-                FuturesName = fut_name;
+                FuturesName = header_fields[0];
                 
                 if (Instrument != FuturesName) return 0;
 
-                String tick_size = test_array[1];
+                String tick_size = header_fields[1];
                 DigitsAfterComa = 0;
                 int digits = 0;
                 try
@@ -510,10 +506,10 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
                 Workspace.TickSize = NormalizeDouble(StringToDouble(tick_size), DigitsAfterComa);
                 ticksize = NormalizeDouble(Workspace.TickSize * Workspace.TickMultiplier, 8);
                 
-                if (test_array[2] == "TMS") //if we have timezone GMT settings we should recalculate gmt difference
+                if (header_fields[2] == "TMS") //if we have timezone GMT settings we should recalculate gmt difference
                 {
                    
-                    GMT = Convert.ToInt32(StringToInteger(test_array[3]));
+                    GMT = Convert.ToInt32(StringToInteger(header_fields[3]));
 
                     
                 }
@@ -540,11 +536,11 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
                     }
                     else if (StringSubstr(row[k], 0, 1) == "*") //incoming string has * at the beginning - it means the last minute bid/ask data for a new candle creation
                     {
-                        n = StringSplit(row[k], '#',ref signatures); //partition in two parts - candle details and prices
+                        n = StringSplit(row[k], '#',ref row_parts); //partition in two parts - candle details and prices
 
                         if (StringToInteger(Workspace.CURRENT_TIMEFRAME) > 0 && n >= 2)
                         {
-                            p = StringSplit(signatures[1], ';',ref candle);
+                            p = StringSplit(row_parts[1], ';',ref candle);
                             if (p >= 5) // if we've found all details
                             {
                                 t1 = StringToTime(candle[0]);
@@ -552,7 +548,7 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
                                 {
                                     if (LastMinute.opentime <= t1)
                                     {
-                                        end = StringSplit(signatures[2], ';',ref prices);
+                                        end = StringSplit(row_parts[2], ';',ref prices);
                                         if (end > 0)
                                         {
                                             if (LastMinute.opentime < t1) //if we have a new candle - delete old bid/ask array
@@ -573,24 +569,24 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
 
                                             for (prices_count = 0; prices_count < end - 1; prices_count++) //fill in the arrays
                                             {
-                                                if (StringSplit(prices[prices_count], ':',ref candles) >= 2)
+                                                if (StringSplit(prices[prices_count], ':',ref level_fields) >= 2)
                                                 {
-                                                    test_price = NormalizeDouble(StringToDouble(candles[0]), DigitsAfterComa);
-                                                    ask_volume = StringToInteger(candles[1]);
-                                                    bid_volume = StringToInteger(candles[2]);
+                                                    level_price = NormalizeDouble(StringToDouble(level_fields[0]), DigitsAfterComa);
+                                                    ask_volume = StringToInteger(level_fields[1]);
+                                                    bid_volume = StringToInteger(level_fields[2]);
 
                                                     if (ForceRoundIncomingPrice != 0)
                                                     {
-                                                        test_price = NormalizeDouble(1 / StringToDouble(candles[0]), ForceRoundIncomingPrice);
-                                                        bid_volume = StringToInteger(candles[1]);
-                                                        ask_volume = StringToInteger(candles[2]);
+                                                        level_price = NormalizeDouble(1 / StringToDouble(level_fields[0]), ForceRoundIncomingPrice);
+                                                        bid_volume = StringToInteger(level_fields[1]);
+                                                        ask_volume = StringToInteger(level_fields[2]);
                                                     }
 
 
                                                     int new_price_id = 0;
                                                     for (new_price_id = 0; new_price_id < ArraySize(LastMinute.prices); new_price_id++)
                                                     {
-                                                        if (LastMinute.prices[new_price_id] == 0 || LastMinute.prices[new_price_id] == test_price) break;
+                                                        if (LastMinute.prices[new_price_id] == 0 || LastMinute.prices[new_price_id] == level_price) break;
                                                     }
 
                                                     if (new_price_id == ArraySize(LastMinute.prices))
@@ -604,7 +600,7 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
                                                         ArrayFill(ref LastMinute.bid, new_price_id, 40, 0);
                                                     }
 
-                                                    if (LastMinute.prices[new_price_id] == 0) LastMinute.prices[new_price_id] = test_price;
+                                                    if (LastMinute.prices[new_price_id] == 0) LastMinute.prices[new_price_id] = level_price;
                                                     if (LastMinute.ask[new_price_id] < ask_volume) LastMinute.ask[new_price_id] = ask_volume;
                                                     if (LastMinute.bid[new_price_id] < bid_volume) LastMinute.bid[new_price_id] = bid_volume;
 
@@ -625,10 +621,10 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
                     }
                     else
                     {
-                        n = StringSplit(row[k], '#',ref signatures); //partition in two parts - candle details and prices
+                        n = StringSplit(row[k], '#',ref row_parts); //partition in two parts - candle details and prices
                         if (n >= 2)
                         {
-                            p = StringSplit(signatures[1], ';', ref candle);
+                            p = StringSplit(row_parts[1], ';', ref candle);
                             
                             if (p >= 5) // if we've found all details
                             {
@@ -648,25 +644,25 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
                                     c = NormalizeDouble( 1e0 / StringToDouble(candle[4]), ForceRoundIncomingPrice);
 
                                 }
-                                bardid = "0";
-                                if (p >= 6) //if we have rangetype regexp6 - extract it into "barid" string from array of candle properties (candle)
+                                range_id = "0";
+                                if (p >= 6) //if we have rangetype regexp6 - extract it into "range_id" string from array of candle properties (candle)
                                 {
-                                    if (t1.Day != last_processed_bar.Day) last_light_id = 0;
-                                    bardid = candle[5];
+                                    if (t1.Day != last_processed_bar.Day) last_range_id = 0;
+                                    range_id = candle[5];
                                     last_processed_bar = t1;
                                 }
 
 
-                                if (p >= 8) { IN_SHIFT = Convert.ToInt32(StringToInteger(candle[6])); OUT_SHIFT = Convert.ToInt32(StringToInteger(candle[7]));
+                                if (p >= 8) { bar_delta_min = Convert.ToInt32(StringToInteger(candle[6])); bar_delta_max = Convert.ToInt32(StringToInteger(candle[7]));
                                     if (ForceRoundIncomingPrice != 0) {
-                                        OUT_SHIFT = 0 - Convert.ToInt32(StringToInteger(candle[6]));
-                                        IN_SHIFT = 0 - Convert.ToInt32(StringToInteger(candle[7]));
+                                        bar_delta_max = 0 - Convert.ToInt32(StringToInteger(candle[6]));
+                                        bar_delta_min = 0 - Convert.ToInt32(StringToInteger(candle[7]));
                                     }
                                 }
 
                                 if (maxt < t1) maxt = t1;
 
-                                if (last_light_id < StringToInteger(bardid)) last_light_id = (int)StringToInteger(bardid);
+                                if (last_range_id < StringToInteger(range_id)) last_range_id = (int)StringToInteger(range_id);
 
                                 barid = IDX + 1; //new candle by default
 
@@ -684,7 +680,7 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
                                             new_bar_to_insert = 0;
                                             break;
                                         }
-                                        if (Clusters[cluster_id].opentime == t1 && Clusters[cluster_id].range_barid == bardid)
+                                        if (Clusters[cluster_id].opentime == t1 && Clusters[cluster_id].range_barid == range_id)
                                         {
                                             barid = cluster_id;
                                             new_bar_to_insert = 0;
@@ -720,7 +716,7 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
                                     opentimeIdx[barid] = StringToInteger(StringSubstr(ym, 2, 2) +
                                         StringSubstr(ym, 5, 2) +
                                         StringSubstr(ym, 8, 2) +
-                                        StringSubstr(ym, 11, 2) + StringSubstr(ym, 14, 2) + "0000000") + (int)StringToInteger(bardid); //timestamp yymmddhhmm000000000
+                                        StringSubstr(ym, 11, 2) + StringSubstr(ym, 14, 2) + "0000000") + (int)StringToInteger(range_id); //timestamp yymmddhhmm000000000
 
 
                                     clustersIdx[barid] = barid;
@@ -746,7 +742,7 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
                                     Clusters[barid].height = 0;
                                     Clusters[barid].onfly = 0;
                                     Clusters[barid].need_regenerate_img = 0;
-                                    Clusters[barid].range_barid = bardid;
+                                    Clusters[barid].range_barid = range_id;
                                     Clusters[barid].visible = false;
                                     Clusters[barid].Img = new Image();
                                 }
@@ -758,15 +754,15 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
                                 if (Clusters[barid].high == 0 || Clusters[barid].high < h) Clusters[barid].high = h;
                                 if (Clusters[barid].low == 0 || Clusters[barid].low > l) Clusters[barid].low = l;
                                 Clusters[barid].opentime = t1;
-                                if (OUT_SHIFT > Clusters[barid].delta_max) Clusters[barid].delta_max = OUT_SHIFT;
-                                if (IN_SHIFT < Clusters[barid].delta_min) Clusters[barid].delta_min = IN_SHIFT;
+                                if (bar_delta_max > Clusters[barid].delta_max) Clusters[barid].delta_max = bar_delta_max;
+                                if (bar_delta_min < Clusters[barid].delta_min) Clusters[barid].delta_min = bar_delta_min;
 
                                 if (n >= 3)
                                 {
 
 
 
-                                    end = StringSplit(signatures[2], ';',ref prices);
+                                    end = StringSplit(row_parts[2], ';',ref prices);
                                     if (end > 0)
                                     {
 
@@ -794,8 +790,8 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
                                             Clusters[barid].total_ask = 0;
                                             Clusters[barid].total_bid = 0;
                                             Clusters[barid].cumdelta = 0;
-                                            Clusters[barid].delta_max = OUT_SHIFT;
-                                            Clusters[barid].delta_min = IN_SHIFT;
+                                            Clusters[barid].delta_max = bar_delta_max;
+                                            Clusters[barid].delta_min = bar_delta_min;
 
                                         }
 
@@ -803,25 +799,25 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
 
                                         for (prices_count = 0; prices_count < end - 1; prices_count++)
                                         {
-                                            j = StringSplit(prices[prices_count], ':', ref candles);
+                                            j = StringSplit(prices[prices_count], ':', ref level_fields);
                                             if (j >= 2)
                                             {
-                                                test_price = NormalizeDouble(StringToDouble(candles[0]), DigitsAfterComa);
-                                                ask_volume = StringToInteger(candles[1]);
-                                                bid_volume = StringToInteger(candles[2]);
+                                                level_price = NormalizeDouble(StringToDouble(level_fields[0]), DigitsAfterComa);
+                                                ask_volume = StringToInteger(level_fields[1]);
+                                                bid_volume = StringToInteger(level_fields[2]);
 
                                                 if (ForceRoundIncomingPrice != 0)
                                                 {
-                                                    test_price = NormalizeDouble(1 / StringToDouble(candles[0]), ForceRoundIncomingPrice);
-                                                    bid_volume = StringToInteger(candles[1]);
-                                                    ask_volume = StringToInteger(candles[2]);
+                                                    level_price = NormalizeDouble(1 / StringToDouble(level_fields[0]), ForceRoundIncomingPrice);
+                                                    bid_volume = StringToInteger(level_fields[1]);
+                                                    ask_volume = StringToInteger(level_fields[2]);
                                                 }
 
 
 
                                             if (recalculate == 0)
                                                 {
-                                                    Clusters[barid].prices[prices_count] = test_price;
+                                                    Clusters[barid].prices[prices_count] = level_price;
                                                     Clusters[barid].ask[prices_count] = ask_volume;
                                                     Clusters[barid].bid[prices_count] = bid_volume;
                                                     Clusters[barid].total_ask = Clusters[barid].total_ask + ask_volume;
@@ -834,7 +830,7 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
                                                     int new_price_id = 0;
                                                     for (new_price_id = 0; new_price_id < ArraySize(Clusters[barid].prices); new_price_id++)
                                                     {
-                                                        if (Clusters[barid].prices[new_price_id] == 0 || Clusters[barid].prices[new_price_id] == test_price) break;
+                                                        if (Clusters[barid].prices[new_price_id] == 0 || Clusters[barid].prices[new_price_id] == level_price) break;
 
 
                                                     }
@@ -850,7 +846,7 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
                                                     }
                                                     if (Clusters[barid].prices[new_price_id] == 0)
                                                     {
-                                                        Clusters[barid].prices[new_price_id] = test_price;
+                                                        Clusters[barid].prices[new_price_id] = level_price;
                                                         Clusters[barid].ask[new_price_id] = 0;
                                                         Clusters[barid].bid[new_price_id] = 0;
                                                     }
@@ -875,8 +871,8 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
 
 
                                                 //calculate bar's high and low except no trade prices
-                                                if (test_price < Clusters[barid].low && (ask_volume + bid_volume) > 0) Clusters[barid].low = test_price;
-                                                if (test_price > Clusters[barid].high && (ask_volume + bid_volume) > 0) Clusters[barid].high = test_price;
+                                                if (level_price < Clusters[barid].low && (ask_volume + bid_volume) > 0) Clusters[barid].low = level_price;
+                                                if (level_price > Clusters[barid].high && (ask_volume + bid_volume) > 0) Clusters[barid].high = level_price;
 
                                             }
 
@@ -914,7 +910,7 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
             {
 
                 last_loaded = maxt;
-                last_rangeid = IntegerToString(last_light_id);
+                last_rangeid = IntegerToString(last_range_id);
 
 
             }
@@ -961,7 +957,7 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
     {
         Byte[] bytes = new Byte[1024];
 
-        String prices = "";
+        String server_reply = "";
         try
         {
 
@@ -969,7 +965,7 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
             // Establish the remote endpoint for the socket.
             IPHostEntry ipHost = Dns.GetHostEntry(Preferences.Get("HubHost", "hub.tickfeed.example"));
             IPAddress ipAddress = ipHost.AddressList[0];
-            IPEndPoint localEndPoint = new IPEndPoint(ipAddress, Preferences.Get("HubPort", 25550));
+            IPEndPoint remoteEndPoint = new IPEndPoint(ipAddress, Preferences.Get("HubPort", 25550));
 
 
             // Creation TCP/IP Socket using Socket Class Costructor
@@ -980,7 +976,7 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
             try
             {
                 // Connect Socket to the remote endpoint using method Connect()
-                sender.Connect(localEndPoint);
+                sender.Connect(remoteEndPoint);
 
                 // Creation of messagge that
                 // we will send to Server
@@ -993,7 +989,7 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
                 // received, that we'll use to 
                 // convert them to string
                 int byteRecv = sender.Receive(bytes);
-                prices = Encoding.ASCII.GetString(bytes, 0, byteRecv);
+                server_reply = Encoding.ASCII.GetString(bytes, 0, byteRecv);
 
                 // Close Socket using 
                 // the method Close()
@@ -1023,7 +1019,7 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
         {
         }
 
-        return prices;
+        return server_reply;
 
     }
 

@@ -6,7 +6,7 @@ namespace TorraVia;
 
 public partial class MainPage : ContentPage
 {
-	public void DrawCluster(int onlyOne = 0)
+	public void DrawCluster(int start_index = 0)
 	{
 		if (IDX < 0) return;
 		if (Workspace.MINIMIZED_MODE) return;
@@ -26,9 +26,9 @@ public partial class MainPage : ContentPage
 		if (WorkspaceFirstIndex < 0) WorkspaceFirstIndex = 0;
 		if (WorkspaceLastIndex > IDX) WorkspaceLastIndex = IDX;
 
-		if ((onlyOne > 0) && (onlyOne > WorkspaceLastIndex)) return;
+		if ((start_index > 0) && (start_index > WorkspaceLastIndex)) return;
 
-		if (onlyOne == 0)
+		if (start_index == 0)
 		{
 			for (index = 0; index <= IDX; index++)
 			{
@@ -59,10 +59,10 @@ public partial class MainPage : ContentPage
 
 		}
 
-		if (onlyOne == 0) DrawObjects();
+		if (start_index == 0) DrawObjects();
 
 		index = WorkspaceFirstIndex;
-		if (onlyOne != 0) index = onlyOne;
+		if (start_index != 0) index = start_index;
 		while (index <= WorkspaceLastIndex)
 		{
 			cluster_index = this.ClusterINDEX(index);
@@ -191,8 +191,8 @@ public partial class MainPage : ContentPage
 		int minVisible = 1 + 20 + Workspace.Height / Workspace.PRICE_HEIGHT;
 		if (visible_prices < minVisible) visible_prices = minVisible;
 
-		double oldLowestPrice = NormalizeDouble(LowestPrice + visible_prices * this.ticksize, this.DigitsAfterComa);
-		if (HighestPrice < oldLowestPrice) HighestPrice = oldLowestPrice;
+		double minHighestPrice = NormalizeDouble(LowestPrice + visible_prices * this.ticksize, this.DigitsAfterComa);
+		if (HighestPrice < minHighestPrice) HighestPrice = minHighestPrice;
 
 		price_panel_height = 0 + 2 + (visible_prices * Workspace.PRICE_HEIGHT);
 
@@ -265,7 +265,7 @@ public partial class MainPage : ContentPage
 			//calc max volume
 			long max_volume = 0;
 			int volpos = 0;
-			int i;
+			int top_level;
 			long max_delta = 0;
 
 			if (MarketProfile_Show_onTheChart || DeltaProfile_Show_onTheChart)
@@ -282,7 +282,7 @@ public partial class MainPage : ContentPage
 					}
 				}
 
-				i = (int)this.MathRound(max_volume * Workspace.TopPercent / 100d);
+				top_level = (int)this.MathRound(max_volume * Workspace.TopPercent / 100d);
 				var i2 = (int)this.MathRound(max_volume * Workspace.MinorPercent / 100d) + 1;
 				var i3 = (int)this.MathRound(max_volume * Workspace.MajorPercent / 100d);
 				if (MarketProfile_Show_onTheChart)
@@ -292,7 +292,7 @@ public partial class MainPage : ContentPage
 			}
 			else
 			{
-				i = 0;
+				top_level = 0;
 			}
 			int minor_level = (MarketProfile_Show_onTheChart || DeltaProfile_Show_onTheChart) ? (int)this.MathRound(max_volume * Workspace.MinorPercent / 100d) + 1 : 0;
 			int major_level = (MarketProfile_Show_onTheChart || DeltaProfile_Show_onTheChart) ? (int)this.MathRound(max_volume * Workspace.MajorPercent / 100d) : 0;
@@ -341,7 +341,7 @@ public partial class MainPage : ContentPage
 								vol_font = MarketProfileFont;
 								bool vol_bold = false;
 								long df = MarketProfile.ask[volpos] - MarketProfile.bid[volpos];
-								if (total > i)
+								if (total > top_level)
 								{
 									vol_color = Workspace.BackgroundVColor_TopMajor;
 									vol_bold = Workspace.FontVBold_TopMajor;
@@ -366,24 +366,24 @@ public partial class MainPage : ContentPage
 
 								if (MarketProfile_Show_onTheChart && (total > 0))
 								{
-									int offswscale;
-									offswscale = (int)MathRound(((double)total * (double)VolumeProfile_ActualWidth * 1d) / max_volume);
+									int bar_width;
+									bar_width = (int)MathRound(((double)total * (double)VolumeProfile_ActualWidth * 1d) / max_volume);
 									if (!this.VolumeProfile_Histogram_Mode)
-										offswscale = (int)MathRound(((double)max_volume * (double)VolumeProfile_ActualWidth * 1d) / max_volume);
-									if (offswscale < 2)
-										offswscale = 2;
-									FillRectangle(ref canvas2, VolumeProfile_ActualWidth - offswscale, 1 + y * Workspace.PRICE_HEIGHT, VolumeProfile_ActualWidth - 1, (1 + y) * Workspace.PRICE_HEIGHT, 0xffffffff & vol_color);
+										bar_width = (int)MathRound(((double)max_volume * (double)VolumeProfile_ActualWidth * 1d) / max_volume);
+									if (bar_width < 2)
+										bar_width = 2;
+									FillRectangle(ref canvas2, VolumeProfile_ActualWidth - bar_width, 1 + y * Workspace.PRICE_HEIGHT, VolumeProfile_ActualWidth - 1, (1 + y) * Workspace.PRICE_HEIGHT, 0xffffffff & vol_color);
 									TextOut(ref canvas2, this.CalibriNormal, total, VolumeProfile_ActualWidth - 4, 1 + y * Workspace.PRICE_HEIGHT + Workspace.PRICE_HEIGHT / 2, 18, vol_font);
 								}
 								if (DeltaProfile_Show_onTheChart)
 								{
-									int offswscale;
-									offswscale = (int)MathRound(((double)Math.Abs(df) * (double)DeltaProfile_ActualWidth * 1d) / max_delta);
+									int bar_width;
+									bar_width = (int)MathRound(((double)Math.Abs(df) * (double)DeltaProfile_ActualWidth * 1d) / max_delta);
 									if (!this.DeltaProfile_Histogram_Mode)
-										offswscale = (int)MathRound(((double)Math.Abs(max_delta) * (double)DeltaProfile_ActualWidth * 1d) / max_delta);
-									if (offswscale < 2)
-										offswscale = 2;
-									FillRectangle(ref canvas2, VolumeProfile_ActualWidth + DeltaProfile_ActualWidth - offswscale, 1 + y * Workspace.PRICE_HEIGHT, VolumeProfile_ActualWidth + DeltaProfile_ActualWidth - 1, (1 + y) * Workspace.PRICE_HEIGHT, 0xffffffff & delta_color);
+										bar_width = (int)MathRound(((double)Math.Abs(max_delta) * (double)DeltaProfile_ActualWidth * 1d) / max_delta);
+									if (bar_width < 2)
+										bar_width = 2;
+									FillRectangle(ref canvas2, VolumeProfile_ActualWidth + DeltaProfile_ActualWidth - bar_width, 1 + y * Workspace.PRICE_HEIGHT, VolumeProfile_ActualWidth + DeltaProfile_ActualWidth - 1, (1 + y) * Workspace.PRICE_HEIGHT, 0xffffffff & delta_color);
 									TextOut(ref canvas2, this.CalibriNormal, df, VolumeProfile_ActualWidth + DeltaProfile_ActualWidth - 4, 1 + y * Workspace.PRICE_HEIGHT + Workspace.PRICE_HEIGHT / 2, 18, vol_font);
 								}
 							}
@@ -464,10 +464,10 @@ public partial class MainPage : ContentPage
 		}
 
 
-		var prices_rx = bg_height;
-		var prices_rxstart = Workspace.OffsetY;
+		var prices_height = bg_height;
+		var prices_top = Workspace.OffsetY;
 		this.PricesImage.WidthRequest = rx;
-		this.PricesImage.HeightRequest = prices_rx;
+		this.PricesImage.HeightRequest = prices_height;
 		this.PricesImage.VerticalOptions = LayoutOptions.Start;
 		this.PricesImage.HorizontalOptions = LayoutOptions.End;
 
@@ -485,17 +485,17 @@ public partial class MainPage : ContentPage
 		}
 
 
-		if (rx > 0 && prices_rx > 0)
+		if (rx > 0 && prices_height > 0)
 		{
 			{
 				var bitmap = Workspace.PricePanel.Bitmap;
 				using var pixelmap = new SkiaSharp.SKPixmap(bitmap.Info, bitmap.GetPixels());
-				using var pixelmapCropped = pixelmap.ExtractSubset(new SkiaSharp.SKRectI(0, prices_rxstart, rx, prices_rxstart + prices_rx));
+				using var pixelmapCropped = pixelmap.ExtractSubset(new SkiaSharp.SKRectI(0, prices_top, rx, prices_top + prices_height));
 				var data = pixelmapCropped.Encode(SkiaSharp.SKEncodedImageFormat.Png, 100);
 
 				this.PricesImage.Source = ImageSource.FromStream(() => data.AsStream());
 				this.PricesImage.WidthRequest = rx;
-				this.PricesImage.HeightRequest = prices_rx;
+				this.PricesImage.HeightRequest = prices_height;
 			}
 		}
 		return;

@@ -25,8 +25,8 @@ namespace TorraVia
 			string[] l = null;
 			string[] m = null;
 
-			string tm, oi;
-            string st = "";
+			string tm, open_str;
+            string close_str = "";
 			if (IDX < 0)
 				return;
 
@@ -60,17 +60,17 @@ namespace TorraVia
 				}
 
 				tm = "";
-                oi = "0";
-                st = "0";
+                open_str = "0";
+                close_str = "0";
 				int t = StringSplit(p[2], '|', ref l);
                 if (t >= 1)
 	                {
-    	                int total_candles = StringSplit(l[0], ';', ref m);
-        	            if (total_candles >= 3)
+    	                int field_count = StringSplit(l[0], ';', ref m);
+        	            if (field_count >= 3)
             	        {
 							tm = m[0];
-                        	oi = m[1];
-                        	st = m[2];
+                        	open_str = m[1];
+                        	close_str = m[2];
 	                    }
     	            }
                 if (tm != "")
@@ -133,12 +133,12 @@ namespace TorraVia
 	                    string ots_ = opentime.ToString("yyyy.MM.dd HH:mm");
                         opentimeIdx[IDX] = StringToInteger(StringSubstr(ots_, 2, 2)+StringSubstr(ots_, 5, 2)+StringSubstr(ots_, 8, 2)+StringSubstr(ots_, 11, 2)+StringSubstr(ots_, 14, 2)+"0000000");
 						clustersIdx[IDX] = IDX;
-						Clusters[IDX].open = NormalizeDouble(StringToDouble(oi), DigitsAfterComa);
-                        Clusters[IDX].close = NormalizeDouble(StringToDouble(st), DigitsAfterComa);
+						Clusters[IDX].open = NormalizeDouble(StringToDouble(open_str), DigitsAfterComa);
+                        Clusters[IDX].close = NormalizeDouble(StringToDouble(close_str), DigitsAfterComa);
 						if (ForceRoundIncomingPrice > 0)
 						{
-							Clusters[IDX].open = NormalizeDouble(1.0 / StringToDouble(oi), ForceRoundIncomingPrice);
-							Clusters[IDX].close = NormalizeDouble(1.0 / StringToDouble(st), ForceRoundIncomingPrice);
+							Clusters[IDX].open = NormalizeDouble(1.0 / StringToDouble(open_str), ForceRoundIncomingPrice);
+							Clusters[IDX].close = NormalizeDouble(1.0 / StringToDouble(close_str), ForceRoundIncomingPrice);
 						}
 
 						Clusters[IDX].high = (Clusters[IDX].open >= Clusters[IDX].close) ? Clusters[IDX].open : Clusters[IDX].close;
@@ -172,8 +172,8 @@ namespace TorraVia
 
 					for (int t_counter = 1; t_counter < t; t_counter++)
                     {
-                        int total_candles = StringSplit(l[t_counter], ';', ref m);
-                        if (total_candles >= 3)
+                        int field_count = StringSplit(l[t_counter], ';', ref m);
+                        if (field_count >= 3)
 						{
                             double iPrice = NormalizeDouble(StringToDouble(m[0]), DigitsAfterComa);
 		                    long iAsk = StringToInteger(m[1]);
@@ -284,15 +284,15 @@ namespace TorraVia
                                         Clusters[ClusterINDEX(IDX)].low = iPrice;
 
                                     Clusters[ClusterINDEX(IDX)].need_regenerate_img = 1;
-                                    Clusters[ClusterINDEX(IDX)].close = NormalizeDouble(StringToDouble(st), DigitsAfterComa);
+                                    Clusters[ClusterINDEX(IDX)].close = NormalizeDouble(StringToDouble(close_str), DigitsAfterComa);
 		                            Clusters[ClusterINDEX(IDX)].dynamic_close = Clusters[ClusterINDEX(IDX)].close;
 
-                                    CURRENT_PRICE = NormalizeDouble(StringToDouble(st), DigitsAfterComa);
+                                    CURRENT_PRICE = NormalizeDouble(StringToDouble(close_str), DigitsAfterComa);
 									if (ForceRoundIncomingPrice > 0)
 									{
-		                                Clusters[ClusterINDEX(IDX)].close = NormalizeDouble(1.0 / StringToDouble(st), ForceRoundIncomingPrice);
+		                                Clusters[ClusterINDEX(IDX)].close = NormalizeDouble(1.0 / StringToDouble(close_str), ForceRoundIncomingPrice);
 		                                Clusters[ClusterINDEX(IDX)].dynamic_close = Clusters[ClusterINDEX(IDX)].close;
-                    					CURRENT_PRICE = NormalizeDouble(1.0 / StringToDouble(st), ForceRoundIncomingPrice);
+                    					CURRENT_PRICE = NormalizeDouble(1.0 / StringToDouble(close_str), ForceRoundIncomingPrice);
 									}
                                 }
                             }
@@ -301,11 +301,11 @@ namespace TorraVia
 
                     Clusters[ClusterINDEX(IDX)].need_regenerate_img = 1;
 
-                    if (st != "")
+                    if (close_str != "")
                     {
-                            CURRENT_PRICE = NormalizeDouble(StringToDouble(st), DigitsAfterComa);
+                            CURRENT_PRICE = NormalizeDouble(StringToDouble(close_str), DigitsAfterComa);
                             if (ForceRoundIncomingPrice > 0)
-			                    CURRENT_PRICE = NormalizeDouble(1.0 / StringToDouble(st), ForceRoundIncomingPrice);
+			                    CURRENT_PRICE = NormalizeDouble(1.0 / StringToDouble(close_str), ForceRoundIncomingPrice);
                     }
                 }
             }
@@ -364,25 +364,25 @@ namespace TorraVia
         {
 			if (Workspace.TickSize == 0)
                 return 0;
-            double p;
+            double next_price;
 
-            int total_tf = 1 + (int)Math.Round(NormalizeDouble(Clusters[i].high - Clusters[i].low, DigitsAfterComa) / Workspace.TickSize);
+            int levels_count = 1 + (int)Math.Round(NormalizeDouble(Clusters[i].high - Clusters[i].low, DigitsAfterComa) / Workspace.TickSize);
 
-            double P = Clusters[i].high;
+            double price = Clusters[i].high;
 
             int Total_Ask = 0, Total_Bid = 0;
 
             int Vol_Ask = 0, Vol_Bid = 0;
 
-            for (int iter = 0; iter < total_tf; iter++)
+            for (int iter = 0; iter < levels_count; iter++)
             {
-                getVolumeByPrice(i, P, ref Vol_Ask, ref Vol_Bid);
+                getVolumeByPrice(i, price, ref Vol_Ask, ref Vol_Bid);
 
                 Total_Ask += Vol_Ask;
                 Total_Bid += Vol_Bid;
 
-                p = NormalizeDouble(P - Workspace.TickSize, DigitsAfterComa);
-                if (GroupPriceValue(p) != GroupPriceValue(P) || iter == total_tf - 1)
+                next_price = NormalizeDouble(price - Workspace.TickSize, DigitsAfterComa);
+                if (GroupPriceValue(next_price) != GroupPriceValue(price) || iter == levels_count - 1)
                 {
                     if (maxvolume < Total_Ask + Total_Bid)
                         maxvolume = Total_Ask + Total_Bid;
@@ -392,7 +392,7 @@ namespace TorraVia
                     Total_Ask = 0;
                     Total_Bid = 0;
                 }
-                P = p;
+                price = next_price;
 			}
 			return 1;
         }
@@ -406,17 +406,17 @@ namespace TorraVia
             return (D - D % Workspace.TickMultiplier);
 		}
 
-    	public void getVolumeByPrice(int ci, double pi, ref int a, ref int b)
+    	public void getVolumeByPrice(int cluster_id, double price, ref int ask_volume, ref int bid_volume)
         {
-            int n = ArraySize(Clusters[ci].prices);
-            a = 0;
-            b = 0;
+            int n = ArraySize(Clusters[cluster_id].prices);
+            ask_volume = 0;
+            bid_volume = 0;
             for (int i = 0; i < n; i++)
             {
-                if (Clusters[ci].prices[i] == pi)
+                if (Clusters[cluster_id].prices[i] == price)
                 {
-                    a = (int)Clusters[ci].ask[i];
-                    b = (int)Clusters[ci].bid[i];
+                    ask_volume = (int)Clusters[cluster_id].ask[i];
+                    bid_volume = (int)Clusters[cluster_id].bid[i];
                     return;
                 }
             }

@@ -15,7 +15,7 @@ namespace TorraVia
 
             int buy_volume = 0, sell_volume = 0;
             double price1 = 0;
-            int left = Workspace.BAR_CLUSTER_WIDTH+1;
+            int width = Workspace.BAR_CLUSTER_WIDTH+1;
             int distinct_prices = 1 + (int)Math.Round((NormalizeDouble(Clusters[i].high - Clusters[i].low, DigitsAfterComa)) / Workspace.TickSize);
             int distinct_prices_grouped = 1 + (int)Math.Round((double)(GroupPriceValue(Clusters[i].high) - GroupPriceValue(Clusters[i].low)) / Workspace.TickMultiplier);
             int height = Workspace.PRICE_HEIGHT * distinct_prices_grouped+1;
@@ -25,21 +25,21 @@ namespace TorraVia
 
             bool bold1, bold2, bold3;
             long text2=0;
-            long constrast_shadow = 1;
+            long max_volume = 1;
 
             if(i == 0) Find_TopValue();
 
-            var bitmapExportContext = new SkiaBitmapExportContext(left, height, 1.0f, 72, true, true);
-            var ssx = bitmapExportContext.Canvas;
+            var bitmapExportContext = new SkiaBitmapExportContext(width, height, 1.0f, 72, true, true);
+            var dc = bitmapExportContext.Canvas;
 
-            Clusters[i].width = left;
+            Clusters[i].width = width;
             Clusters[i].height = height;
 
             int left1 = 0;
             int top0 = 0;
 
-            if (Workspace.CURRENT_CHARTTYPE != "7" && Workspace.CURRENT_CHARTTYPE != "8" && Workspace.CURRENT_CHARTTYPE != "9") FillRectangle(ref ssx, left1, top0, left1 + Workspace.BAR_CLUSTER_WIDTH, top0 + distinct_prices_grouped * Workspace.PRICE_HEIGHT, 0xFF000000);
-            else FillRectangle(ref ssx, left1, top0, left1 + Workspace.BAR_CLUSTER_WIDTH, top0 + distinct_prices_grouped * Workspace.PRICE_HEIGHT, 0xFF000000);
+            if (Workspace.CURRENT_CHARTTYPE != "7" && Workspace.CURRENT_CHARTTYPE != "8" && Workspace.CURRENT_CHARTTYPE != "9") FillRectangle(ref dc, left1, top0, left1 + Workspace.BAR_CLUSTER_WIDTH, top0 + distinct_prices_grouped * Workspace.PRICE_HEIGHT, 0xFF000000);
+            else FillRectangle(ref dc, left1, top0, left1 + Workspace.BAR_CLUSTER_WIDTH, top0 + distinct_prices_grouped * Workspace.PRICE_HEIGHT, 0xFF000000);
 
             int topLevel = (int)(MathRound((Workspace.TopValueVolume * Workspace.TopPercent) / 100.0));
             int minorLevel = (int)(MathRound((Workspace.TopValueVolume * Workspace.MinorPercent) / 100.0))+1;
@@ -62,7 +62,7 @@ namespace TorraVia
 
                     k_v = v1 + v2;
                     long d1 = v1 - v2;
-                    if(constrast_shadow < k_v) constrast_shadow = k_v;
+                    if(max_volume < k_v) max_volume = k_v;
                     v1 = 0;
                     v2 = 0;
                 }
@@ -102,7 +102,7 @@ namespace TorraVia
 
                     bold3 = false;
 
-                    Indicators_Initialize( v1, v2, v3, v4, ocl, distinct_prices, (int)constrast_shadow, GroupPriceValue(p_h));
+                    Indicators_Initialize( v1, v2, v3, v4, ocl, distinct_prices, (int)max_volume, GroupPriceValue(p_h));
 
                     if(k_v > topLevel) {
 
@@ -120,21 +120,21 @@ namespace TorraVia
                     }
                     else if(k_v >= minorLevel) {
 
-                        color2 = find_gradient_color(Workspace.BackgroundVColor_Minor,Workspace.BackgroundVColor_Major,minorLevel,majorLevel,(int)k_v);
+                        color2 = find_gradient_color(Workspace.BackgroundVColor_Minor,Workspace.BackgroundVColor_Major,minorLevel,majorLevel,k_v);
                         font_color3 = Workspace.FontVColor_MinorMajor;
                         bold3 = Workspace.FontVBold_MinorMajor;
                     }
 
                     if(d1 >= 0) {
 
-                        delta_color = find_gradient_color(Workspace.BackgroundDeltaPColor,Workspace.BackgroundDeltaPMaxColor,0,(int)Workspace.TopValueDelta, (int)d1);
+                        delta_color = find_gradient_color(Workspace.BackgroundDeltaPColor,Workspace.BackgroundDeltaPMaxColor,0,Workspace.TopValueDelta, (int)d1);
                         delta_font_color = Workspace.FontDeltaPColor;
                         bold2 = false;
 
                     }
                     else {
 
-                        delta_color = find_gradient_color(Workspace.BackgroundDeltaNColor, Workspace.BackgroundDeltaNMaxColor, 0, (int)Workspace.TopValueDelta, (int)MathAbs(d1));
+                        delta_color = find_gradient_color(Workspace.BackgroundDeltaNColor, Workspace.BackgroundDeltaNMaxColor, 0, Workspace.TopValueDelta, (int)MathAbs(d1));
                         delta_font_color = Workspace.FontDeltaNColor;
                         bold2 = false;
                     }
@@ -181,9 +181,9 @@ namespace TorraVia
                         }
                     }
 
-                    FillRectangle(ref ssx, left1 + 1, top0 + price_level * Workspace.PRICE_HEIGHT + 1, left1 + Workspace.BAR_CLUSTER_WIDTH - 1, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, clr);
+                    FillRectangle(ref dc, left1 + 1, top0 + price_level * Workspace.PRICE_HEIGHT + 1, left1 + Workspace.BAR_CLUSTER_WIDTH - 1, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, clr);
 
-                    Indicators_Background_Apply(ref ssx, left1, top0 + price_level * Workspace.PRICE_HEIGHT, left1 + Workspace.BAR_CLUSTER_WIDTH, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, left, height, 0);
+                    Indicators_Background_Apply(ref dc, left1, top0 + price_level * Workspace.PRICE_HEIGHT, left1 + Workspace.BAR_CLUSTER_WIDTH, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, width, height, 0);
 
                     var font = CalibriLightNormal;
                     if(bold1)
@@ -191,18 +191,18 @@ namespace TorraVia
 
                     if(Workspace.FontSize > 0) {
 
-                        if(Workspace.CURRENT_CHARTTYPE == "1" || Workspace.CURRENT_CHARTTYPE == "2") TextOut(ref ssx, font, text2, left1 + Workspace.BAR_CLUSTER_WIDTH - 3, top0 + price_level * Workspace.PRICE_HEIGHT + Workspace.PRICE_HEIGHT / 2, 18, font_color2);
+                        if(Workspace.CURRENT_CHARTTYPE == "1" || Workspace.CURRENT_CHARTTYPE == "2") TextOut(ref dc, font, text2, left1 + Workspace.BAR_CLUSTER_WIDTH - 3, top0 + price_level * Workspace.PRICE_HEIGHT + Workspace.PRICE_HEIGHT / 2, 18, font_color2);
                     }
 
                     if(Workspace.FontSize > 0 && Workspace.CURRENT_CHARTTYPE == "3") {
 
                         if((GroupPriceValue(p_h) >= GroupPriceValue(Clusters[i].open) && GroupPriceValue(p_h) <= GroupPriceValue(Clusters[i].close)) || (GroupPriceValue(p_h) <= GroupPriceValue(Clusters[i].open) && GroupPriceValue(p_h) >= GroupPriceValue(Clusters[i].close)))
-                            FillRectangle(ref ssx, left1 + Workspace.BAR_CLUSTER_WIDTH / 2 - 2, top0 + price_level * Workspace.PRICE_HEIGHT + 2, left1 + Workspace.BAR_CLUSTER_WIDTH / 2 + 1, top0 + (1 + price_level) * Workspace.PRICE_HEIGHT - 2, Clusters[i].close < Clusters[i].open ? Workspace.BearColor : Workspace.BullColor);
+                            FillRectangle(ref dc, left1 + Workspace.BAR_CLUSTER_WIDTH / 2 - 2, top0 + price_level * Workspace.PRICE_HEIGHT + 2, left1 + Workspace.BAR_CLUSTER_WIDTH / 2 + 1, top0 + (1 + price_level) * Workspace.PRICE_HEIGHT - 2, Clusters[i].close < Clusters[i].open ? Workspace.BearColor : Workspace.BullColor);
                         else
-                            FillRectangle(ref ssx, left1 + Workspace.BAR_CLUSTER_WIDTH / 2 - 1, top0 + price_level * Workspace.PRICE_HEIGHT + 2, left1 + Workspace.BAR_CLUSTER_WIDTH / 2, top0 + (1 + price_level) * Workspace.PRICE_HEIGHT - 2, Workspace.ShadowColor);
+                            FillRectangle(ref dc, left1 + Workspace.BAR_CLUSTER_WIDTH / 2 - 1, top0 + price_level * Workspace.PRICE_HEIGHT + 2, left1 + Workspace.BAR_CLUSTER_WIDTH / 2, top0 + (1 + price_level) * Workspace.PRICE_HEIGHT - 2, Workspace.ShadowColor);
 
-                        TextOut(ref ssx, font, v1, left1 + Workspace.BAR_CLUSTER_WIDTH / 2 - 5, top0 + price_level * Workspace.PRICE_HEIGHT + Workspace.PRICE_HEIGHT / 2, 18, font_color2);
-                        TextOut(ref ssx, font, v2, left1 + Workspace.BAR_CLUSTER_WIDTH / 2 + 6, top0 + price_level * Workspace.PRICE_HEIGHT + Workspace.PRICE_HEIGHT / 2, 17, font_color2);
+                        TextOut(ref dc, font, v1, left1 + Workspace.BAR_CLUSTER_WIDTH / 2 - 5, top0 + price_level * Workspace.PRICE_HEIGHT + Workspace.PRICE_HEIGHT / 2, 18, font_color2);
+                        TextOut(ref dc, font, v2, left1 + Workspace.BAR_CLUSTER_WIDTH / 2 + 6, top0 + price_level * Workspace.PRICE_HEIGHT + Workspace.PRICE_HEIGHT / 2, 17, font_color2);
                     }
 
                     if(Workspace.FontSize > 0 && Workspace.CURRENT_CHARTTYPE == "6") {
@@ -217,14 +217,14 @@ namespace TorraVia
                             font_color2 = Workspace.FontColor_CurrentPrice;
                         }
 
-                        FillRectangle(ref ssx, left1 + 1, top0 + price_level * Workspace.PRICE_HEIGHT + 1, left1 + 1 + Workspace.BAR_CLUSTER_WIDTH / 2, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, color_digit2_n);
-                        FillRectangle(ref ssx, left1 + 1 + Workspace.BAR_CLUSTER_WIDTH / 2, top0 + price_level * Workspace.PRICE_HEIGHT + 1, left1 + Workspace.BAR_CLUSTER_WIDTH - 1, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, color_digit2_p);
-                        LineVerticalDot(ref ssx, left1 + 1 + Workspace.BAR_CLUSTER_WIDTH / 2, top0 + price_level * Workspace.PRICE_HEIGHT + 1, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, 0xFF000000);
+                        FillRectangle(ref dc, left1 + 1, top0 + price_level * Workspace.PRICE_HEIGHT + 1, left1 + 1 + Workspace.BAR_CLUSTER_WIDTH / 2, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, color_digit2_n);
+                        FillRectangle(ref dc, left1 + 1 + Workspace.BAR_CLUSTER_WIDTH / 2, top0 + price_level * Workspace.PRICE_HEIGHT + 1, left1 + Workspace.BAR_CLUSTER_WIDTH - 1, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, color_digit2_p);
+                        LineVerticalDot(ref dc, left1 + 1 + Workspace.BAR_CLUSTER_WIDTH / 2, top0 + price_level * Workspace.PRICE_HEIGHT + 1, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, 0xFF000000);
 
                         text = IntegerToString(v2);
-                        TextOut(ref ssx, font, v2, left1 + Workspace.BAR_CLUSTER_WIDTH / 2 - 5, top0 + price_level * Workspace.PRICE_HEIGHT + Workspace.PRICE_HEIGHT / 2, 18, font_color2);
+                        TextOut(ref dc, font, v2, left1 + Workspace.BAR_CLUSTER_WIDTH / 2 - 5, top0 + price_level * Workspace.PRICE_HEIGHT + Workspace.PRICE_HEIGHT / 2, 18, font_color2);
                         text = IntegerToString(v1);
-                        TextOut(ref ssx, font, v1, left1 + Workspace.BAR_CLUSTER_WIDTH / 2 + 6, top0 + price_level * Workspace.PRICE_HEIGHT + Workspace.PRICE_HEIGHT / 2, 17, font_color2);
+                        TextOut(ref dc, font, v1, left1 + Workspace.BAR_CLUSTER_WIDTH / 2 + 6, top0 + price_level * Workspace.PRICE_HEIGHT + Workspace.PRICE_HEIGHT / 2, 17, font_color2);
                     }
 
                     if(Workspace.CURRENT_CHARTTYPE == "4") {
@@ -239,14 +239,14 @@ namespace TorraVia
                         }
 
                         text = IntegerToString(k_v);
-                        if(Workspace.FontSize > 0) TextOut(ref ssx, font, k_v, left1 + Workspace.BAR_CLUSTER_WIDTH / 2 - 3, top0 + price_level * Workspace.PRICE_HEIGHT + Workspace.PRICE_HEIGHT / 2, 18, font_color3_temp);
+                        if(Workspace.FontSize > 0) TextOut(ref dc, font, k_v, left1 + Workspace.BAR_CLUSTER_WIDTH / 2 - 3, top0 + price_level * Workspace.PRICE_HEIGHT + Workspace.PRICE_HEIGHT / 2, 18, font_color3_temp);
 
-                        FillRectangle(ref ssx, left1 + 1 + Workspace.BAR_CLUSTER_WIDTH / 2, top0 + price_level * Workspace.PRICE_HEIGHT + 1,left1 + Workspace.BAR_CLUSTER_WIDTH - 1, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, delta_color);
+                        FillRectangle(ref dc, left1 + 1 + Workspace.BAR_CLUSTER_WIDTH / 2, top0 + price_level * Workspace.PRICE_HEIGHT + 1,left1 + Workspace.BAR_CLUSTER_WIDTH - 1, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, delta_color);
 
-                        LineVerticalDot(ref ssx, left1 + 1 + Workspace.BAR_CLUSTER_WIDTH / 2, top0 + price_level * Workspace.PRICE_HEIGHT + 1, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, 0xFF000000);
+                        LineVerticalDot(ref dc, left1 + 1 + Workspace.BAR_CLUSTER_WIDTH / 2, top0 + price_level * Workspace.PRICE_HEIGHT + 1, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, 0xFF000000);
 
                         text = IntegerToString(d1);
-                        if(Workspace.FontSize > 0) TextOut(ref ssx, bold2 ? CalibriBold:CalibriLightNormal, d1, left1 + Workspace.BAR_CLUSTER_WIDTH - 3, top0 + price_level * Workspace.PRICE_HEIGHT + Workspace.PRICE_HEIGHT / 2, 18, font_color2_temp);
+                        if(Workspace.FontSize > 0) TextOut(ref dc, bold2 ? CalibriBold:CalibriLightNormal, d1, left1 + Workspace.BAR_CLUSTER_WIDTH - 3, top0 + price_level * Workspace.PRICE_HEIGHT + Workspace.PRICE_HEIGHT / 2, 18, font_color2_temp);
 
                     }
 
@@ -259,8 +259,8 @@ namespace TorraVia
                            clr2 = Workspace.Background_CurrentPrice;
                         }
 
-                        FillRectangle(ref ssx, left1 + 1, top0 + price_level * Workspace.PRICE_HEIGHT + 1, left1 + Workspace.BAR_CLUSTER_WIDTH - 1, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, Workspace.BackgroundColor);
-                        FillRectangle(ref ssx, left1 + 1, top0 + price_level * Workspace.PRICE_HEIGHT + 1, left1 + (int)(((Workspace.BAR_CLUSTER_WIDTH - 2) * k_v) / Workspace.TopValueVolume) - 1, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, clr2);
+                        FillRectangle(ref dc, left1 + 1, top0 + price_level * Workspace.PRICE_HEIGHT + 1, left1 + Workspace.BAR_CLUSTER_WIDTH - 1, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, Workspace.BackgroundColor);
+                        FillRectangle(ref dc, left1 + 1, top0 + price_level * Workspace.PRICE_HEIGHT + 1, left1 + ((Workspace.BAR_CLUSTER_WIDTH - 2) * k_v) / Workspace.TopValueVolume - 1, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, clr2);
                     }
 
                     if(Workspace.CURRENT_CHARTTYPE == "8" && Workspace.TopValueDelta > 0) {
@@ -275,9 +275,9 @@ namespace TorraVia
                             color = Workspace.Background_CurrentPrice;
                         }
 
-                        FillRectangle(ref ssx, left1 + 1, top0 + price_level * Workspace.PRICE_HEIGHT + 1, left1 + Workspace.BAR_CLUSTER_WIDTH - 1, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, Workspace.BackgroundColor);
-                        FillRectangle(ref ssx, left1 + 1 + Workspace.BAR_CLUSTER_WIDTH / 2, top0 + price_level * Workspace.PRICE_HEIGHT + 1, left1 + Workspace.BAR_CLUSTER_WIDTH / 2 + (int)(((Workspace.BAR_CLUSTER_WIDTH/2 - 2) * d1) / Workspace.TopValueDelta) - (d1 < 0 ? -1 : 1), top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, color);
-                        LineVerticalDot(ref ssx, left1 + 1 + Workspace.BAR_CLUSTER_WIDTH / 2, top0 + price_level * Workspace.PRICE_HEIGHT + 1, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, 0xFF000000);
+                        FillRectangle(ref dc, left1 + 1, top0 + price_level * Workspace.PRICE_HEIGHT + 1, left1 + Workspace.BAR_CLUSTER_WIDTH - 1, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, Workspace.BackgroundColor);
+                        FillRectangle(ref dc, left1 + 1 + Workspace.BAR_CLUSTER_WIDTH / 2, top0 + price_level * Workspace.PRICE_HEIGHT + 1, left1 + Workspace.BAR_CLUSTER_WIDTH / 2 + (int)(((Workspace.BAR_CLUSTER_WIDTH/2 - 2) * d1) / Workspace.TopValueDelta) - (d1 < 0 ? -1 : 1), top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, color);
+                        LineVerticalDot(ref dc, left1 + 1 + Workspace.BAR_CLUSTER_WIDTH / 2, top0 + price_level * Workspace.PRICE_HEIGHT + 1, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, 0xFF000000);
 
                     }
 
@@ -301,41 +301,41 @@ namespace TorraVia
                         if( w2 < 1) w2 = 1;
                         if( w1 > Workspace.BAR_CLUSTER_WIDTH / 2 - 1) w1 = Workspace.BAR_CLUSTER_WIDTH / 2 - 1;
                         if( w2 > Workspace.BAR_CLUSTER_WIDTH / 2 - 1) w2 = Workspace.BAR_CLUSTER_WIDTH / 2 - 1;
-                        FillRectangle(ref ssx, left1 + 1, top0 + price_level * Workspace.PRICE_HEIGHT + 1, left1 + Workspace.BAR_CLUSTER_WIDTH - 1, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, Workspace.BackgroundColor);
-                        FillRectangle(ref ssx, left1 + Workspace.BAR_CLUSTER_WIDTH / 2, top0 + price_level * Workspace.PRICE_HEIGHT + 1, (int)(left1 + Workspace.BAR_CLUSTER_WIDTH / 2 - w2), top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, temp_color_d2_2);
+                        FillRectangle(ref dc, left1 + 1, top0 + price_level * Workspace.PRICE_HEIGHT + 1, left1 + Workspace.BAR_CLUSTER_WIDTH - 1, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, Workspace.BackgroundColor);
+                        FillRectangle(ref dc, left1 + Workspace.BAR_CLUSTER_WIDTH / 2, top0 + price_level * Workspace.PRICE_HEIGHT + 1, left1 + Workspace.BAR_CLUSTER_WIDTH / 2 - w2, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, temp_color_d2_2);
 
-                        FillRectangle(ref ssx, (int)(left1 + 2 + Workspace.BAR_CLUSTER_WIDTH / 2), top0 + price_level * Workspace.PRICE_HEIGHT + 1, (int)(left1 + 2 + Workspace.BAR_CLUSTER_WIDTH / 2 + w1), top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, temp_color_d_2);
+                        FillRectangle(ref dc, left1 + 2 + Workspace.BAR_CLUSTER_WIDTH / 2, top0 + price_level * Workspace.PRICE_HEIGHT + 1, left1 + 2 + Workspace.BAR_CLUSTER_WIDTH / 2 + w1, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, temp_color_d_2);
 
-                        LineVerticalDot(ref ssx, left1 + 1 + Workspace.BAR_CLUSTER_WIDTH / 2, top0 + price_level * Workspace.PRICE_HEIGHT + 1, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, 0xFFAAAAAA);
+                        LineVerticalDot(ref dc, left1 + 1 + Workspace.BAR_CLUSTER_WIDTH / 2, top0 + price_level * Workspace.PRICE_HEIGHT + 1, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, 0xFFAAAAAA);
                     }
 
                     if(MarkOpenClose == 1 || (MarkOpenClose == 0 && Workspace.CURRENT_CHARTTYPE != "7" && Workspace.CURRENT_CHARTTYPE != "8" && Workspace.CURRENT_CHARTTYPE != "9")) {
 
                         if((GroupPriceValue(p_h) >= GroupPriceValue(Clusters[i].open) && GroupPriceValue(p_h) <= GroupPriceValue(Clusters[i].close)) || (GroupPriceValue(p_h) <= GroupPriceValue(Clusters[i].open) && GroupPriceValue(p_h) >= GroupPriceValue(Clusters[i].close))) {
-                            if(Workspace.CURRENT_CHARTTYPE != "3") FillRectangle(ref ssx, left1 + 2, top0 + price_level * Workspace.PRICE_HEIGHT + 2, left1 + 5, top0 + (1 + price_level) * Workspace.PRICE_HEIGHT - 2, Clusters[i].close < Clusters[i].open ? Workspace.BearColor : Workspace.BullColor);
+                            if(Workspace.CURRENT_CHARTTYPE != "3") FillRectangle(ref dc, left1 + 2, top0 + price_level * Workspace.PRICE_HEIGHT + 2, left1 + 5, top0 + (1 + price_level) * Workspace.PRICE_HEIGHT - 2, Clusters[i].close < Clusters[i].open ? Workspace.BearColor : Workspace.BullColor);
                         }
                     }
 
-                    if(COT == true && constrast_shadow == v1 + v2) {
+                    if(COT == true && max_volume == v1 + v2) {
 
-                        FillRectangle(ref ssx, left1 + 1 + 1, top0 + price_level * Workspace.PRICE_HEIGHT + 2, left1 + Workspace.BAR_CLUSTER_WIDTH - 2, top0 + price_level * Workspace.PRICE_HEIGHT + 2, COT_Color);
-                        FillRectangle(ref ssx, left1 + 1 + 1, top0 + (1 + price_level) * Workspace.PRICE_HEIGHT - 2, left1 + Workspace.BAR_CLUSTER_WIDTH - 2, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT - 2, COT_Color);
+                        FillRectangle(ref dc, left1 + 1 + 1, top0 + price_level * Workspace.PRICE_HEIGHT + 2, left1 + Workspace.BAR_CLUSTER_WIDTH - 2, top0 + price_level * Workspace.PRICE_HEIGHT + 2, COT_Color);
+                        FillRectangle(ref dc, left1 + 1 + 1, top0 + (1 + price_level) * Workspace.PRICE_HEIGHT - 2, left1 + Workspace.BAR_CLUSTER_WIDTH - 2, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT - 2, COT_Color);
 
-                        FillRectangle(ref ssx, left1 + 1 + 1, top0 + price_level * Workspace.PRICE_HEIGHT + 2, left1 + 2, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT - 2, COT_Color);
-                        FillRectangle(ref ssx, left1 + Workspace.BAR_CLUSTER_WIDTH - 2, top0 + price_level * Workspace.PRICE_HEIGHT + 2, left1 + Workspace.BAR_CLUSTER_WIDTH - 2, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT - 2, COT_Color);
+                        FillRectangle(ref dc, left1 + 1 + 1, top0 + price_level * Workspace.PRICE_HEIGHT + 2, left1 + 2, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT - 2, COT_Color);
+                        FillRectangle(ref dc, left1 + Workspace.BAR_CLUSTER_WIDTH - 2, top0 + price_level * Workspace.PRICE_HEIGHT + 2, left1 + Workspace.BAR_CLUSTER_WIDTH - 2, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT - 2, COT_Color);
 
                         if(COT_Bold) {
-                            FillRectangle(ref ssx, left1 + 1, top0 + price_level * Workspace.PRICE_HEIGHT + 1, left1 + Workspace.BAR_CLUSTER_WIDTH - 1, top0 + price_level * Workspace.PRICE_HEIGHT + 1, COT_Border);
-                            FillRectangle(ref ssx, left1 + 1, top0 + (1 + price_level) * Workspace.PRICE_HEIGHT - 1, left1 + Workspace.BAR_CLUSTER_WIDTH - 1, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT - 1, COT_Border);
+                            FillRectangle(ref dc, left1 + 1, top0 + price_level * Workspace.PRICE_HEIGHT + 1, left1 + Workspace.BAR_CLUSTER_WIDTH - 1, top0 + price_level * Workspace.PRICE_HEIGHT + 1, COT_Border);
+                            FillRectangle(ref dc, left1 + 1, top0 + (1 + price_level) * Workspace.PRICE_HEIGHT - 1, left1 + Workspace.BAR_CLUSTER_WIDTH - 1, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT - 1, COT_Border);
 
-                            FillRectangle(ref ssx, left1 + 1, top0 + price_level * Workspace.PRICE_HEIGHT + 1, left1 + 1, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT - 1, COT_Border);
-                            FillRectangle(ref ssx, left1 + Workspace.BAR_CLUSTER_WIDTH - 1, top0 + price_level * Workspace.PRICE_HEIGHT + 1, left1 + Workspace.BAR_CLUSTER_WIDTH - 1, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT - 1, COT_Border);
+                            FillRectangle(ref dc, left1 + 1, top0 + price_level * Workspace.PRICE_HEIGHT + 1, left1 + 1, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT - 1, COT_Border);
+                            FillRectangle(ref dc, left1 + Workspace.BAR_CLUSTER_WIDTH - 1, top0 + price_level * Workspace.PRICE_HEIGHT + 1, left1 + Workspace.BAR_CLUSTER_WIDTH - 1, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT - 1, COT_Border);
                         }
                     }
 
-                    if(ocl != distinct_prices - 1) LineDot(ref ssx, left1 + 1, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, left1 + Workspace.BAR_CLUSTER_WIDTH - 1, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, 0xFF000000);
+                    if(ocl != distinct_prices - 1) LineDot(ref dc, left1 + 1, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, left1 + Workspace.BAR_CLUSTER_WIDTH - 1, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, 0xFF000000);
 
-                    Indicators_Foreground_Apply(ref ssx, left1, top0 + price_level * Workspace.PRICE_HEIGHT, left1 + Workspace.BAR_CLUSTER_WIDTH, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, left, height);
+                    Indicators_Foreground_Apply(ref dc, left1, top0 + price_level * Workspace.PRICE_HEIGHT, left1 + Workspace.BAR_CLUSTER_WIDTH, top0 + (price_level + 1) * Workspace.PRICE_HEIGHT, width, height);
 
                     v3 = v1;
                     v4 = v2;
@@ -347,13 +347,13 @@ namespace TorraVia
                 p_h = price1;
             }
 
-            if (Workspace.CURRENT_CHARTTYPE != "7" && Workspace.CURRENT_CHARTTYPE != "8" && Workspace.CURRENT_CHARTTYPE != "9") Rectangle(ref ssx, left1, top0, left1 + Workspace.BAR_CLUSTER_WIDTH, top0 + Workspace.PRICE_HEIGHT * distinct_prices_grouped, 0xFF000000);
-            else Rectangle(ref ssx, left1, top0, left1 + Workspace.BAR_CLUSTER_WIDTH, top0 + Workspace.PRICE_HEIGHT * distinct_prices_grouped, 0xFF000000);
+            if (Workspace.CURRENT_CHARTTYPE != "7" && Workspace.CURRENT_CHARTTYPE != "8" && Workspace.CURRENT_CHARTTYPE != "9") Rectangle(ref dc, left1, top0, left1 + Workspace.BAR_CLUSTER_WIDTH, top0 + Workspace.PRICE_HEIGHT * distinct_prices_grouped, 0xFF000000);
+            else Rectangle(ref dc, left1, top0, left1 + Workspace.BAR_CLUSTER_WIDTH, top0 + Workspace.PRICE_HEIGHT * distinct_prices_grouped, 0xFF000000);
 
             if(Clusters[i].Img == null) Clusters[i].Img = new Image();
             Clusters[i].Img.Source = ImageSource.FromStream(() => {return bitmapExportContext.Image.AsStream();});
 
-            Clusters[i].Img.WidthRequest = left;
+            Clusters[i].Img.WidthRequest = width;
             Clusters[i].Img.HeightRequest = height;
             Clusters[i].modified = 1;
             Clusters[i].need_regenerate_img = 0;

@@ -19,7 +19,7 @@ public partial class MainPage : ContentPage
 	public void PreDefinedSettings()
 	{
 		double close = 0;
-		int idx = (MainPage.Workspace.OffsetX + (int)MainPage.Workspace.Width / 2) / MainPage.Workspace.BAR_CLUSTER_WIDTH;
+		int idx = (MainPage.Workspace.OffsetX + MainPage.Workspace.Width / 2) / MainPage.Workspace.BAR_CLUSTER_WIDTH;
 		if (MainPage.Workspace.OffsetX < IDX * MainPage.Workspace.BAR_CLUSTER_WIDTH && MainPage.Workspace.OffsetX + MainPage.Workspace.Width > IDX * MainPage.Workspace.BAR_CLUSTER_WIDTH)
 		{
 			if (Online_Interactive)
@@ -90,10 +90,10 @@ public partial class MainPage : ContentPage
 		if (FontLevel_Label is not null) { FontLevel_Label.Text = MainPage.Workspace.FontSize.ToString(); }
 
 		RegenerateClusters(0, IDX);
-		MainPage.Workspace.OffsetX = idx * MainPage.Workspace.BAR_CLUSTER_WIDTH - (int)MainPage.Workspace.Width / 2;
+		MainPage.Workspace.OffsetX = idx * MainPage.Workspace.BAR_CLUSTER_WIDTH - MainPage.Workspace.Width / 2;
 		if (MainPage.Workspace.OffsetX > IDX * MainPage.Workspace.BAR_CLUSTER_WIDTH)
 		{
-			MainPage.Workspace.OffsetX = IDX * MainPage.Workspace.BAR_CLUSTER_WIDTH - (int)MainPage.Workspace.Width / 2;
+			MainPage.Workspace.OffsetX = IDX * MainPage.Workspace.BAR_CLUSTER_WIDTH - MainPage.Workspace.Width / 2;
 		}
 		if (MainPage.Workspace.OffsetX < 0) { MainPage.Workspace.OffsetX = 0; }
 		DrawBG();
@@ -113,8 +113,7 @@ public partial class MainPage : ContentPage
 	}
 	public int Period_To_Minutes()
 	{
-		int cc = 0;
-		return cc;
+		return 0;
 	}
 	public void Color_ToRGB(uint aColor, ref uint aR, ref uint aG, ref uint aB)
 	{
@@ -182,13 +181,13 @@ public partial class MainPage : ContentPage
 		dc.DrawLine(x1 + 0.5f, y1 + 0.5f, x2 + 0.5f, y2 + 0.5f);
 	}
 
-	public void LineHorizontal(ref ICanvas dc, int x1, int y1, int x2, int y, uint clr, int img_width = 0, int img_height = 0)
+	public void LineHorizontal(ref ICanvas dc, int x1, int y1, int x2, int y2, uint clr, int img_width = 0, int img_height = 0)
 	{
-		Line(ref dc, x1, y1, x2, y, clr);
+		Line(ref dc, x1, y1, x2, y2, clr);
 	}
-	public void LineVertical(ref ICanvas dc, int x1, int y1, int x2, int y, uint clr, int img_width = 0, int img_height = 0)
+	public void LineVertical(ref ICanvas dc, int x1, int y1, int x2, int y2, uint clr, int img_width = 0, int img_height = 0)
 	{
-		Line(ref dc, x1, y1, x2, y, clr);
+		Line(ref dc, x1, y1, x2, y2, clr);
 	}
 	public void LineDot(ref ICanvas dc, int x1, int y1, int x2, int y2, uint clr)
 	{
@@ -365,8 +364,7 @@ public partial class MainPage : ContentPage
 
 	public void TextOut(ref ICanvas dc, Font font, long n, float x, float y, int flags, uint clr)
 	{
-		string s = IntegerToString(n);
-		TextOut(ref dc, font, s, x, y, flags, clr);
+		TextOut(ref dc, font, IntegerToString(n), x, y, flags, clr);
 	}
 
 	public void InstrumentList_SelectionChanged(object sender, EventArgs e)
@@ -376,8 +374,7 @@ public partial class MainPage : ContentPage
 		HelloWindow.IsVisible = false;
 		try
 		{
-			var selectedItem = InstrumentList.SelectedItem;
-			String itemText = selectedItem.ToString();
+			String itemText = InstrumentList.SelectedItem.ToString();
 
 			MainPage.Workspace.TickMultiplier = 1;
 
@@ -471,8 +468,7 @@ public partial class MainPage : ContentPage
 	private void TimeFrameList_SelectionChanged(object sender, EventArgs e)
 	{
 		if (TimeFrameList.SelectedIndex == -1) { return; }
-		var selectedItem = TimeFrameList.SelectedItem;
-		String itemText = selectedItem.ToString();
+		String itemText = TimeFrameList.SelectedItem.ToString();
 
 		if (itemText.Contains("M1 (1 Min)")) { MainPage.Workspace.CURRENT_TIMEFRAME = "1"; }
 		if (itemText.Contains("M5 (5 Min)")) { MainPage.Workspace.CURRENT_TIMEFRAME = "5"; }

@@ -379,7 +379,7 @@ public partial class MainPage : ContentPage
         if (horzline_process)
         {
             prevPos.X = 0; prevPos.Y = Workspace.PRICE_HEIGHT;
-            NewObjectHorizontalLine((double)prevPos.X, (double)prevPos.Y);
+            NewObjectHorizontalLine(prevPos.X, prevPos.Y);
 
         }
         if (object_create && !horzline_process)
@@ -398,7 +398,7 @@ public partial class MainPage : ContentPage
         if (vertline_process)
         {
             prevPos.X = 630; prevPos.Y = 0;
-            NewObjectVerticalLine((double)prevPos.X, (double)0);
+            NewObjectVerticalLine(prevPos.X, 0);
         }
         if (object_create && !vertline_process)
         {
@@ -491,7 +491,7 @@ public partial class MainPage : ContentPage
 
         string text = DoubleToString(BuildingObject.coord_price1, DigitsAfterComa);
 
-        TextOut(ref canvas, CalibriNormal, text, (float)(Workspace.Width - 4), (float)(Workspace.PRICE_HEIGHT + 1), 6, 4291611852);
+        TextOut(ref canvas, CalibriNormal, text, Workspace.Width - 4, Workspace.PRICE_HEIGHT + 1, 6, 4291611852);
 
         imgobj.Source = ImageSource.FromStream(() => bmp.Image.AsStream());
         imgobj.WidthRequest = Workspace.Width;

@@ -50,7 +50,7 @@ namespace TorraVia
             var marginLeft = (int)(Math.Floor((Workspace.OffsetX + x) / Workspace.BAR_CLUSTER_WIDTH) * Workspace.BAR_CLUSTER_WIDTH) - Workspace.OffsetX;
             BuildingObject.type = -1;
 
-            var visual = new SkiaBitmapExportContext((int)Workspace.Width, (int)Workspace.PRICE_HEIGHT, 1);
+            var visual = new SkiaBitmapExportContext(Workspace.Width, Workspace.PRICE_HEIGHT, 1);
             ICanvas canvas = visual.Canvas;
 
             FillRectangle(ref canvas, 0, 0, Workspace.Width, Workspace.PRICE_HEIGHT, 0);
@@ -67,8 +67,7 @@ namespace TorraVia
 
         private void ObjGestureRecognizer_Tapped(object sender, TappedEventArgs e)
         {
-            var pt = prevPos;
-            NewObjectSet(pt.X, pt.Y);
+            NewObjectSet(prevPos.X, prevPos.Y);
         }
 
         private void PointerGestureRecognizer_PointerMoved(object sender, PointerEventArgs e)
@@ -125,10 +124,10 @@ namespace TorraVia
                 if (x >= 0 && x < Workspace.Width && y >= 0 && y < Workspace.Height)
                 {
                     var price = NormalizeDouble(Workspace.HighestPrice - ticksize * Math.Floor((Workspace.OffsetY + y - 1) / Workspace.PRICE_HEIGHT), DigitsAfterComa);
-                    var idd = (int)Math.Floor((Workspace.OffsetX + x) / Workspace.BAR_CLUSTER_WIDTH);
-                    if (idd > IDX)
-                        idd = IDX;
-                    var time = Clusters[ClusterINDEX(idd)].opentime;
+                    var bar = (int)Math.Floor((Workspace.OffsetX + x) / Workspace.BAR_CLUSTER_WIDTH);
+                    if (bar > IDX)
+                        bar = IDX;
+                    var time = Clusters[ClusterINDEX(bar)].opentime;
                     var total = ArraySize(MyObjects);
 
                     var type = 10;
@@ -163,8 +162,7 @@ namespace TorraVia
                     {
                         if (k == total)
                         {
-                            var size = total + 1;
-                            Array.Resize(ref MyObjects, size);
+                            Array.Resize(ref MyObjects, total + 1);
                         }
                         MyObjects[k].coord_price1 = price;
                         MyObjects[k].coord_time1 = time;
@@ -180,10 +178,10 @@ namespace TorraVia
             {
                 if (x >= 0 && x < Workspace.Width && y >= 0 && y < Workspace.Height)
                 {
-                    var idd = (int)Math.Floor((Workspace.OffsetX + x) / Workspace.BAR_CLUSTER_WIDTH);
-                    if (idd > IDX)
-                        idd = IDX;
-                    var time = Clusters[ClusterINDEX(idd)].opentime;
+                    var bar = (int)Math.Floor((Workspace.OffsetX + x) / Workspace.BAR_CLUSTER_WIDTH);
+                    if (bar > IDX)
+                        bar = IDX;
+                    var time = Clusters[ClusterINDEX(bar)].opentime;
                     var total = ArraySize(MyObjects);
 
                     var type = 20;
@@ -195,13 +193,13 @@ namespace TorraVia
                                 { break; }
                             if (time < MyObjects[k].coord_time1)
                                 {
-                                    if (idd == IDX)
+                                    if (bar == IDX)
                                     {
                                         ii = k;
                                         break;
                                     }
                                     else
-                                    if (MyObjects[k].coord_time1 < Clusters[ClusterINDEX(idd + 1)].opentime)
+                                    if (MyObjects[k].coord_time1 < Clusters[ClusterINDEX(bar + 1)].opentime)
                                         {
                                             ii = k;
                                             break;
@@ -638,14 +636,12 @@ namespace TorraVia
 
             LastLoadedProfile.opentime = DateTime.MinValue;
 
-            var m = 0;
-            var v = 0;
+            var askVolume = 0;
+            var bidVolume = 0;
 
             int o;
             double p, prp;
             int i;
-
-            DateTime ps;
 
             var ppsask = 0;
             var ppsbid = 0;
@@ -660,15 +656,13 @@ namespace TorraVia
 
                 var timeofcluster = Clusters[j].opentime;
 
-                ps = timeofcluster;
-
-                if (ps < MP_startdate)
+                if (timeofcluster < MP_startdate)
                 {
                     k++;
                     continue;
                 }
 
-                if (ps >= MP_stopdate)
+                if (timeofcluster >= MP_stopdate)
                 {
                     k++;
                     continue;
@@ -683,10 +677,10 @@ namespace TorraVia
 
                 for (o = 0; o < i; o++)
                 {
-                    getVolumeByPrice(j, p, ref m, ref v);
+                    getVolumeByPrice(j, p, ref askVolume, ref bidVolume);
 
-                    ppsask = ppsask + m;
-                    ppsbid = ppsbid + v;
+                    ppsask = ppsask + askVolume;
+                    ppsbid = ppsbid + bidVolume;
 
                     prp = NormalizeDouble(p - Workspace.TickSize, DigitsAfterComa);
 
@@ -766,14 +760,12 @@ namespace TorraVia
 
             MarketProfile.opentime = LastLoadedProfile.opentime;
 
-            var m = 0;
-            var v = 0;
+            var askVolume = 0;
+            var bidVolume = 0;
 
             int o;
             double p, prp;
             int i;
-
-            DateTime ps;
 
             var ppsask = 0;
             var ppsbid = 0;
@@ -794,15 +786,13 @@ namespace TorraVia
                     continue;
                 }
 
-                ps = timeofcluster;
-
-                if (ps < MP_startdate)
+                if (timeofcluster < MP_startdate)
                 {
                     k++;
                     continue;
                 }
 
-                if (ps >= MP_stopdate)
+                if (timeofcluster >= MP_stopdate)
                 {
                     k++;
                     continue;
@@ -814,10 +804,10 @@ namespace TorraVia
 
                 for (o = 0; o < i; o++)
                 {
-                    getVolumeByPrice(j, p, ref m, ref v);
+                    getVolumeByPrice(j, p, ref askVolume, ref bidVolume);
 
-                    ppsask = ppsask + m;
-                    ppsbid = ppsbid + v;
+                    ppsask = ppsask + askVolume;
+                    ppsbid = ppsbid + bidVolume;
 
                     prp = NormalizeDouble(p - Workspace.TickSize, DigitsAfterComa);
 

@@ -129,12 +129,11 @@ namespace TorraVia
         {
             try
             {
-                double New_Value_FromText = New_Value;
-                if (New_Value_FromText >= MinValue && New_Value_FromText <= MaxValue)
+                if (New_Value >= MinValue && New_Value <= MaxValue)
                 {
-                    if (set == true && New_Value_FromText != Workspace_Var)
+                    if (set == true && New_Value != Workspace_Var)
                     {
-                        Workspace_Var = New_Value_FromText;
+                        Workspace_Var = New_Value;
                         RestoreButton(Settings_Block);
                         MainPage_Calls(CallBack_Flags);
                     }
@@ -705,8 +704,7 @@ namespace TorraVia
         {
             UInt32 var_value_1 = 0;
             byte var_value_R = 0, var_value_G = 0, var_value_B = 0;
-            Microsoft.Maui.Graphics.Color var_value_color = var_value.ToColor();
-            var_value_color.ToRgb(out var_value_R, out var_value_G, out var_value_B);
+            var_value.ToColor().ToRgb(out var_value_R, out var_value_G, out var_value_B);
             var_value_1 = Microsoft.Maui.Graphics.Color.FromRgba(var_value_B, var_value_G, var_value_R, (byte)0).FromColor();
             return var_name + "=" + var_value_1.ToString() + "\r\n";
         }

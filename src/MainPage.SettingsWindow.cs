@@ -16,8 +16,7 @@ namespace TorraVia
         {
             if (CalendarObject.IsVisible)
             {
-                var resultCalendarMarginTop = Bg.Height - 240;
-                CalendarObject.Margin = new Thickness(0, resultCalendarMarginTop, 0, 0);
+                CalendarObject.Margin = new Thickness(0, Bg.Height - 240, 0, 0);
             }
         }
         //функция вывода уведомление об отказе в доступе.
@@ -102,11 +101,11 @@ namespace TorraVia
             {
                 try
                 {
-                    int _MetaTrader_GMT = Convert.ToInt32(MetaTrader_GMT);
-                    if (_MetaTrader_GMT >= -12 && _MetaTrader_GMT <= 12)
+                    int gmtOffset = Convert.ToInt32(MetaTrader_GMT);
+                    if (gmtOffset >= -12 && gmtOffset <= 12)
                     {
                         //допустимый диапазон сдвига времени.
-                        Settings_MetaTrader_GMT.SelectedIndex = _MetaTrader_GMT + 13;
+                        Settings_MetaTrader_GMT.SelectedIndex = gmtOffset + 13;
                     }
                 }
                 catch
@@ -291,11 +290,11 @@ namespace TorraVia
             {
                 try
                 {
-                    int __MetaTrader_GMT = Convert.ToInt32(_MetaTrader_GMT);
-                    if (__MetaTrader_GMT >= -12 && __MetaTrader_GMT <= 12)
+                    int gmtOffset = Convert.ToInt32(_MetaTrader_GMT);
+                    if (gmtOffset >= -12 && gmtOffset <= 12)
                     {
                         //допустимый диапазон сдвига времени.
-                        Settings_MetaTrader_GMT.SelectedIndex = __MetaTrader_GMT + 13;
+                        Settings_MetaTrader_GMT.SelectedIndex = gmtOffset + 13;
                     }
                 }
                 catch

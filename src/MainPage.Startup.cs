@@ -37,10 +37,9 @@ public partial class MainPage : ContentPage
         if (!MinorValue.IsFocused)
         {
             double value = 0;
-            string num_str = MinorValue.Text;
             try
             {
-                value = Math.Round(StringToDouble(num_str), 0);
+                value = Math.Round(StringToDouble(MinorValue.Text), 0);
             }
             catch
             {
@@ -86,10 +85,9 @@ public partial class MainPage : ContentPage
         if (!MajorValue.IsFocused)
         {
             double value = 0;
-            string num_str = MajorValue.Text;
             try
             {
-                value = Math.Round(StringToDouble(num_str), 0);
+                value = Math.Round(StringToDouble(MajorValue.Text), 0);
             }
             catch
             {
@@ -733,9 +731,9 @@ public partial class MainPage : ContentPage
         return 0;
     }
 
-    public UInt32 Color_ToARGB(UInt32 ChangeColor, Byte mask)
+    public UInt32 Color_ToARGB(UInt32 ChangeColor, Byte alpha)
     {
-        return ARGB(mask, Convert.ToByte(Color_GetR(ChangeColor)), Convert.ToByte(Color_GetG(ChangeColor)),
+        return ARGB(alpha, Convert.ToByte(Color_GetR(ChangeColor)), Convert.ToByte(Color_GetG(ChangeColor)),
             Convert.ToByte(Color_GetB(ChangeColor)));
     }
 
@@ -852,8 +850,7 @@ public partial class MainPage : ContentPage
 
         try
         {
-            int user_tz_num = Convert.ToInt32(_MetaTrader_GMT);
-            MainPage.Workspace.CURRENT_APP_GMT = user_tz_num.ToString();
+            MainPage.Workspace.CURRENT_APP_GMT = Convert.ToInt32(_MetaTrader_GMT).ToString();
         }
         catch
         {

@@ -54,16 +54,15 @@ public partial class MainPage : ContentPage
     private void GridTimePanel_MouseEvent(object sender, TappedEventArgs e)
     {
         if (IDX == -1) return;
-        var PP = e.GetPosition(TimeImage);
-        var P = PP.Value;
-        if ((TimeImage.Height - P.Y) > TimeIndicator_Height) return;
+        var pos = e.GetPosition(TimeImage).Value;
+        if ((TimeImage.Height - pos.Y) > TimeIndicator_Height) return;
         if (!(MarketProfile_Show_onTheChart || DeltaProfile_Show_onTheChart)) return;
-        int p = (int)P.X / Workspace.BAR_CLUSTER_WIDTH + timepanel_start_bar;
+        int bar = (int)pos.X / Workspace.BAR_CLUSTER_WIDTH + timepanel_start_bar;
         DateTime dstart;
-        if (p > IDX)
+        if (bar > IDX)
         {
-            p = IDX;
-            dstart = Clusters[ClusterINDEX(p)].opentime;
+            bar = IDX;
+            dstart = Clusters[ClusterINDEX(bar)].opentime;
             dstart = dstart.AddHours(-dstart.Hour);
             dstart = dstart.AddMinutes(-dstart.Minute);
             dstart = dstart.AddDays(1);
@@ -71,7 +70,7 @@ public partial class MainPage : ContentPage
         }
         else
         {
-            dstart = Clusters[ClusterINDEX(p)].opentime;
+            dstart = Clusters[ClusterINDEX(bar)].opentime;
         }
         ProfilePeriod = 5;
         if (dstart < MP_startdate) MP_startstop = 0;
@@ -258,9 +257,9 @@ public partial class MainPage : ContentPage
     {
         if (KeyboardCommand.Text != "")
         {
-            var SS = KeyboardCommand.Text.ToUpper().Last<char>();
+            var key = KeyboardCommand.Text.ToUpper().Last<char>();
             KeyboardCommand.Text = "";
-            Process_KeyBoard(sender, SS);
+            Process_KeyBoard(sender, key);
             KeyboardCommand.Focus();
         }
     }
@@ -381,18 +380,18 @@ public partial class MainPage : ContentPage
         }
         if ((Key == 'K'))
         {
-            int T = (int)StringToInteger(MainPage.Workspace.CURRENT_TIMEFRAME);
-            if (T == 0) return;
+            int timeframe = (int)StringToInteger(MainPage.Workspace.CURRENT_TIMEFRAME);
+            if (timeframe == 0) return;
 
-            if (T <= 5 )
+            if (timeframe <= 5 )
             {
                 Shift_PageDown(MainPage.Workspace.BAR_CLUSTER_WIDTH * 4 * 60 / (int)StringToInteger(MainPage.Workspace.CURRENT_TIMEFRAME));
             }
-            else if ( T <= 30)
+            else if ( timeframe <= 30)
             {
                 Shift_PageDown(MainPage.Workspace.BAR_CLUSTER_WIDTH * 8 * 60 / (int)StringToInteger(MainPage.Workspace.CURRENT_TIMEFRAME));
             }
-            else if ( T == 60)
+            else if ( timeframe == 60)
             {
                 Shift_PageDown(MainPage.Workspace.BAR_CLUSTER_WIDTH * 23 * 60 / (int)StringToInteger(MainPage.Workspace.CURRENT_TIMEFRAME));
             }

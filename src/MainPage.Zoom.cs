@@ -28,43 +28,43 @@ public partial class MainPage : ContentPage {
             return;
         }
         const int ex = 2;
-        SkiaBitmapExportContext g = new(301, 37, 1, 72, true, true);
-        ICanvas gg0 = g.Canvas;
-        FillRectangle(ref gg0, 0, 0, 300, 36, Workspace.BackgroundColor_TimePanel);
-        LineHorizontal(ref gg0, 0, 3, 300, 3, Workspace.Separators_TimePanel, 0, 0);
-        LineHorizontal(ref gg0, 0, 18, 300, 18, Workspace.Separators_TimePanel, 0, 0);
-        LineHorizontal(ref gg0, 0, 33, 300, 33, Workspace.Separators_TimePanel, 0, 0);
-        Rectangle(ref gg0, 270 - DEFAULT_BAR_CLUSTER_WIDTH, 18, 270, 33, Workspace.Separators_TimePanel);
-        Rectangle(ref gg0, 20, 18, 20 + DEFAULT_BAR_CLUSTER_WIDTH, 33, Workspace.Separators_TimePanel);
-        string MP_startdatesTr = MP_startdate.ToString("HH:mm");
-        string MP_startdatesTr2Prev = MP_startdate.ToString("dd.MM.yyyy");
-        TextOut(ref gg0, CalibriBold, MP_startdatesTr2Prev, 24, 10, 17, Workspace.FontColor_TimePanel);
-        TextOut(ref gg0, CalibriBold, MP_startdatesTr, 20 + DEFAULT_BAR_CLUSTER_WIDTH / 2, 25, 24, Workspace.FontColor_TimePanel);
-        LineVertical(ref gg0, 20, 3, 20, 18, Workspace.Separators_TimePanel, IW_Width, IW_Height);
-        LineVertical(ref gg0, 21, 18 + ex, 21, 33 - ex, ProfilePointer_Color, 0, 0);
-        LineVertical(ref gg0, 22, 18 + ex * 2, 22, 33 - ex * 2, ProfilePointer_Color, 0, 0);
-        LineVertical(ref gg0, 23, 18 + ex * 3, 23, 33 - ex * 3, ProfilePointer_Color, 0, 0);
-        LineVertical(ref gg0, 24, 18 + ex * 4, 24, 33 - ex * 4, ProfilePointer_Color, 0, 0);
-        string MP_stopdatesTr = MP_stopdate.ToString("HH:mm");
-        string MP_startdatesTr2 = MP_stopdate.ToString("dd.MM.yyyy");
-        if (MP_startdatesTr2 != MP_startdatesTr2Prev) {
-            LineVertical(ref gg0, 270 - DEFAULT_BAR_CLUSTER_WIDTH, 3, 270 - DEFAULT_BAR_CLUSTER_WIDTH, 18, Workspace.Separators_TimePanel, 0, 0);
-            TextOut(ref gg0, CalibriBold, MP_startdatesTr2, 274 - DEFAULT_BAR_CLUSTER_WIDTH, 10, 17, Workspace.FontColor_TimePanel);
+        SkiaBitmapExportContext bmp = new(301, 37, 1, 72, true, true);
+        ICanvas canvas = bmp.Canvas;
+        FillRectangle(ref canvas, 0, 0, 300, 36, Workspace.BackgroundColor_TimePanel);
+        LineHorizontal(ref canvas, 0, 3, 300, 3, Workspace.Separators_TimePanel, 0, 0);
+        LineHorizontal(ref canvas, 0, 18, 300, 18, Workspace.Separators_TimePanel, 0, 0);
+        LineHorizontal(ref canvas, 0, 33, 300, 33, Workspace.Separators_TimePanel, 0, 0);
+        Rectangle(ref canvas, 270 - DEFAULT_BAR_CLUSTER_WIDTH, 18, 270, 33, Workspace.Separators_TimePanel);
+        Rectangle(ref canvas, 20, 18, 20 + DEFAULT_BAR_CLUSTER_WIDTH, 33, Workspace.Separators_TimePanel);
+        string startTimeStr = MP_startdate.ToString("HH:mm");
+        string startDateStr = MP_startdate.ToString("dd.MM.yyyy");
+        TextOut(ref canvas, CalibriBold, startDateStr, 24, 10, 17, Workspace.FontColor_TimePanel);
+        TextOut(ref canvas, CalibriBold, startTimeStr, 20 + DEFAULT_BAR_CLUSTER_WIDTH / 2, 25, 24, Workspace.FontColor_TimePanel);
+        LineVertical(ref canvas, 20, 3, 20, 18, Workspace.Separators_TimePanel, IW_Width, IW_Height);
+        LineVertical(ref canvas, 21, 18 + ex, 21, 33 - ex, ProfilePointer_Color, 0, 0);
+        LineVertical(ref canvas, 22, 18 + ex * 2, 22, 33 - ex * 2, ProfilePointer_Color, 0, 0);
+        LineVertical(ref canvas, 23, 18 + ex * 3, 23, 33 - ex * 3, ProfilePointer_Color, 0, 0);
+        LineVertical(ref canvas, 24, 18 + ex * 4, 24, 33 - ex * 4, ProfilePointer_Color, 0, 0);
+        string stopTimeStr = MP_stopdate.ToString("HH:mm");
+        string stopDateStr = MP_stopdate.ToString("dd.MM.yyyy");
+        if (stopDateStr != startDateStr) {
+            LineVertical(ref canvas, 270 - DEFAULT_BAR_CLUSTER_WIDTH, 3, 270 - DEFAULT_BAR_CLUSTER_WIDTH, 18, Workspace.Separators_TimePanel, 0, 0);
+            TextOut(ref canvas, CalibriBold, stopDateStr, 274 - DEFAULT_BAR_CLUSTER_WIDTH, 10, 17, Workspace.FontColor_TimePanel);
         }
-        TextOut(ref gg0, CalibriBold, MP_stopdatesTr, 270 - DEFAULT_BAR_CLUSTER_WIDTH / 2, 25, 24, Workspace.FontColor_TimePanel);
+        TextOut(ref canvas, CalibriBold, stopTimeStr, 270 - DEFAULT_BAR_CLUSTER_WIDTH / 2, 25, 24, Workspace.FontColor_TimePanel);
         if (MP_stopdate > Clusters[ClusterINDEX(IDX)].opentime) {
-            LineVertical(ref gg0, 272, 18 + ex * 4, 272, 33 - ex * 4, ProfilePointer_Color, 0, 0);
-            LineVertical(ref gg0, 273, 18 + ex * 3, 273, 33 - ex * 3, ProfilePointer_Color, 0, 0);
-            LineVertical(ref gg0, 274, 18 + ex * 2, 274, 33 - ex * 2, ProfilePointer_Color, 0, 0);
-            LineVertical(ref gg0, 275, 18 + ex, 275, 33 - ex, ProfilePointer_Color, 0, 0);
+            LineVertical(ref canvas, 272, 18 + ex * 4, 272, 33 - ex * 4, ProfilePointer_Color, 0, 0);
+            LineVertical(ref canvas, 273, 18 + ex * 3, 273, 33 - ex * 3, ProfilePointer_Color, 0, 0);
+            LineVertical(ref canvas, 274, 18 + ex * 2, 274, 33 - ex * 2, ProfilePointer_Color, 0, 0);
+            LineVertical(ref canvas, 275, 18 + ex, 275, 33 - ex, ProfilePointer_Color, 0, 0);
         }
         else {
-            LineVertical(ref gg0, 272 - DEFAULT_BAR_CLUSTER_WIDTH, 18 + ex * 4, 272 - DEFAULT_BAR_CLUSTER_WIDTH, 33 - ex * 4, ProfilePointer_Color, 0, 0);
-            LineVertical(ref gg0, 273 - DEFAULT_BAR_CLUSTER_WIDTH, 18 + ex * 3, 273 - DEFAULT_BAR_CLUSTER_WIDTH, 33 - ex * 3, ProfilePointer_Color, 0, 0);
-            LineVertical(ref gg0, 274 - DEFAULT_BAR_CLUSTER_WIDTH, 18 + ex * 2, 274 - DEFAULT_BAR_CLUSTER_WIDTH, 33 - ex * 2, ProfilePointer_Color, 0, 0);
-            LineVertical(ref gg0, 275 - DEFAULT_BAR_CLUSTER_WIDTH, 18 + ex, 275 - DEFAULT_BAR_CLUSTER_WIDTH, 33 - ex, ProfilePointer_Color, 0, 0);
+            LineVertical(ref canvas, 272 - DEFAULT_BAR_CLUSTER_WIDTH, 18 + ex * 4, 272 - DEFAULT_BAR_CLUSTER_WIDTH, 33 - ex * 4, ProfilePointer_Color, 0, 0);
+            LineVertical(ref canvas, 273 - DEFAULT_BAR_CLUSTER_WIDTH, 18 + ex * 3, 273 - DEFAULT_BAR_CLUSTER_WIDTH, 33 - ex * 3, ProfilePointer_Color, 0, 0);
+            LineVertical(ref canvas, 274 - DEFAULT_BAR_CLUSTER_WIDTH, 18 + ex * 2, 274 - DEFAULT_BAR_CLUSTER_WIDTH, 33 - ex * 2, ProfilePointer_Color, 0, 0);
+            LineVertical(ref canvas, 275 - DEFAULT_BAR_CLUSTER_WIDTH, 18 + ex, 275 - DEFAULT_BAR_CLUSTER_WIDTH, 33 - ex, ProfilePointer_Color, 0, 0);
         }
-        MarketProfileTip = g;
+        MarketProfileTip = bmp;
 
         IndiMarketProfilePoint_Tip();
     }

@@ -186,8 +186,7 @@ public partial class MainPage
             timepanel_start_bar = (Workspace.OffsetX - Workspace.Width * 2) / Workspace.BAR_CLUSTER_WIDTH;
             if (timepanel_start_bar < 0) timepanel_start_bar = 0;
             timepanel_end_bar = timepanel_start_bar + Workspace.Width * 4 / Workspace.BAR_CLUSTER_WIDTH + 8;
-            int px_count = (timepanel_end_bar - timepanel_start_bar + 1) * Workspace.BAR_CLUSTER_WIDTH;
-            Workspace.TimePanelWidth = px_count;
+            Workspace.TimePanelWidth = (timepanel_end_bar - timepanel_start_bar + 1) * Workspace.BAR_CLUSTER_WIDTH;
             timepanel_need_generate = true;
         }
         startX = timepanel_start_bar * Workspace.BAR_CLUSTER_WIDTH;
@@ -494,8 +493,8 @@ public partial class MainPage
                     {
                         var skBitmap = Workspace.TimePanelInteractiveImg.Bitmap;
                         using var skPixmap = new SKPixmap(skBitmap.Info, skBitmap.GetPixels());
-                        var SkPixmap = skPixmap.ExtractSubset(new SKRectI(1, 0, interactive_width-1,  Workspace.TimePanelHeight - TimeIndicator_Height - DateIndicator_Height));
-                        var data = SkPixmap.Encode(SKEncodedImageFormat.Png, 100);
+                        var subsetPixmap = skPixmap.ExtractSubset(new SKRectI(1, 0, interactive_width-1,  Workspace.TimePanelHeight - TimeIndicator_Height - DateIndicator_Height));
+                        var data = subsetPixmap.Encode(SKEncodedImageFormat.Png, 100);
                         Stream stream = data.AsStream();
                         TimeInteractiveImage.Source = ImageSource.FromStream(() => stream);
                         TimeInteractiveImage.WidthRequest = interactive_width - 1;

@@ -728,21 +728,20 @@ namespace TorraVia
         private void RatioValue_Unfocused(object sender, FocusEventArgs e)
         {
             if (RatioValue.IsFocused) { return; }
-            double n = 0;
-            string v = RatioValue.Text;
+            double ratio = 0;
             try
             {
-                n = Math.Round(StringToDouble(v), 1);
+                ratio = Math.Round(StringToDouble(RatioValue.Text), 1);
             }
             catch (Exception) { }
-            if (n < RatioSlider.Minimum) { n = RatioSlider.Minimum; }
-            if (n > RatioSlider.Maximum) { n = RatioSlider.Maximum; }
-            RatioSlider.Value = n;
-            RatioValue.Text = n.ToString();
+            if (ratio < RatioSlider.Minimum) { ratio = RatioSlider.Minimum; }
+            if (ratio > RatioSlider.Maximum) { ratio = RatioSlider.Maximum; }
+            RatioSlider.Value = ratio;
+            RatioValue.Text = ratio.ToString();
             ImbalanceMajorValue_Check();
-            if (n != Imbalance_Current_RatioK)
+            if (ratio != Imbalance_Current_RatioK)
             {
-                Imbalance_Current_RatioK = n;
+                Imbalance_Current_RatioK = ratio;
                 if (Imbalance_Show_onTheChart)
                 {
                     Imbalance_External_Restart = true;
