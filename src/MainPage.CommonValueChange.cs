@@ -132,9 +132,9 @@ namespace TorraVia
                                                         0, "Navigation Height", set_value, InterfaceSettingsBlock);
                         if (Response)
                         {
-                            if (Workspace.NavPanelHeight < SET_VZOOMUP)
+                            if (Workspace.NavPanelHeight < 32)
                             {
-                                Workspace.NavPanelHeight = SET_VZOOMUP;
+                                Workspace.NavPanelHeight = 32;
                             }
                             ResizeWorkspace_External_Call = true;
                         }

@@ -398,9 +398,9 @@ public partial class MainPage : ContentPage
         {
             Online_Bar = 2;
         }
-        if (Workspace.NavPanelHeight < SET_VZOOMUP)
+        if (Workspace.NavPanelHeight < 32)
         {
-            Workspace.NavPanelHeight = SET_VZOOMUP;
+            Workspace.NavPanelHeight = 32;
         }
         
     } // end LoadSettings---------------------------------------

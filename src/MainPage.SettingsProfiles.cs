@@ -263,8 +263,8 @@ namespace TorraVia
             MainPage_Calls(249);
             Settings_Imbalance_CustomMinStrike.Text = Imbalance_CustomMinStrike.ToString();
 
-            if (Workspace.NavPanelHeight  < SET_VZOOMUP)
-                Workspace.NavPanelHeight = SET_VZOOMUP;
+            if (Workspace.NavPanelHeight  < 32)
+                Workspace.NavPanelHeight = 32;
 
             Imbalance_External_Init = true;
             Imbalance_External_Show = true;
@@ -294,8 +294,8 @@ namespace TorraVia
             Imbalance_External_Init = true;
             Imbalance_External_Show = true;
             MarketProfile_External_Restart = true;
-            if (Workspace.NavPanelHeight < SET_VZOOMUP)
-                Workspace.NavPanelHeight = SET_VZOOMUP;
+            if (Workspace.NavPanelHeight < 32)
+                Workspace.NavPanelHeight = 32;
 
             MainPage_Calls(11);
         }
