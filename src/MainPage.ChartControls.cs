@@ -346,7 +346,7 @@ public partial class MainPage : ContentPage
 				{
 					shift_x = (int)(point.X - PricespotResizeUpClicked.X);
 				}
-				if (MarketProfile_Show_onTheChart && PricePanelVolumeProfileResize)
+				if (VolumeProfile_Show_onTheChart && PricePanelVolumeProfileResize)
 				{
 					VolumeProfile_width -= shift_x;
 				}
@@ -400,7 +400,7 @@ public partial class MainPage : ContentPage
 
 	private void PricePanel_MouseMove(System.Object sender, PanUpdatedEventArgs e)
 	{
-		if (e.StatusType == GestureStatus.Started && !ClustersMove && !NavigatePanelMovable && !NavigatePanelResizeUp && !PricePanelDeltaProfileResize && MarketProfile_Show_onTheChart)
+		if (e.StatusType == GestureStatus.Started && !ClustersMove && !NavigatePanelMovable && !NavigatePanelResizeUp && !PricePanelDeltaProfileResize && VolumeProfile_Show_onTheChart)
 		{
 			PricePanelVolumeProfileResize = true;
 		}

@@ -168,13 +168,13 @@ namespace TorraVia
                         {
                             Imbalance_External_Init = true;
                             Imbalance_External_Show = true;
-                            Settings_Imbalance_CustomMinStrike.Text = Imbalance_CustomMinStrike.ToString();
+                            Settings_Imbalance_CustomMinStrike.Text = Imbalance_CustomMajorStrike.ToString();
                         }
                         return Response;
                     }
                     if (entry.Id == Settings_Imbalance_CustomMinStrike.Id)
                     {
-                        bool Response = Process_Variable(ref Imbalance_CustomMinStrike,
+                        bool Response = Process_Variable(ref Imbalance_CustomMajorStrike,
                                              value,
                                              Settings_Imbalance_CustomMinStrike,
                                              1,
@@ -465,7 +465,7 @@ namespace TorraVia
                     }
                     if (picker.Id == Settings_VolumeProfile_Show.Id)
                     {
-                        bool isshow = Process_Variable(ref MarketProfile_Show_onTheChart,
+                        bool isshow = Process_Variable(ref VolumeProfile_Show_onTheChart,
                                                 (index == 0 ? true : false),
                                                 0, set_value, "SummaryIndicatorsSettings");
                         MarketProfile_External_VolumeProfile = true;

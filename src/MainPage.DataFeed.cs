@@ -62,7 +62,7 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
 
         double AvWidth = (TorraVia_Window.Width - Workspace.BAR_CLUSTER_WIDTH * 3 - 16);
 
-        double width = DEFAULT_PRICEPANEL_WIDTH + PriceWidth + (MarketProfile_Show_onTheChart ? VolumeProfile_width : 0) + (DeltaProfile_Show_onTheChart ? DeltaProfile_width : 0);
+        double width = DEFAULT_PRICEPANEL_WIDTH + PriceWidth + (VolumeProfile_Show_onTheChart ? VolumeProfile_width : 0) + (DeltaProfile_Show_onTheChart ? DeltaProfile_width : 0);
 
         chartwidth = Convert.ToInt32(Bg.Width);
         chartheight = Convert.ToInt32(Bg.Height);
@@ -186,7 +186,7 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
         catch { }
 
         query_in_progress = false;
-        LastSubsrcription_Time = new DateTime(0);
+        LastSubscription_Time = new DateTime(0);
 
         getdata_timer.Start();
 
@@ -311,13 +311,13 @@ public partial class MainPage : Microsoft.Maui.Controls.ContentPage
                     {
                         Task.Delay(TimeSpan.FromMilliseconds(100)).Wait();
                         if (STOP_STREAM_LOADING) continue;
-                        if (DateTime.Now > LastSubsrcription_Time.AddMinutes(1))
+                        if (DateTime.Now > LastSubscription_Time.AddMinutes(1))
                         {
 
                             var data = Encoding.ASCII.GetBytes("TICKER:" + Instrument + ":1:" + evralor_client + "\n");
                             int sentBytes = sender.Send(data);
 
-                            LastSubsrcription_Time = DateTime.Now;
+                            LastSubscription_Time = DateTime.Now;
                         }
 
                         int bytesRec = sender.Receive(bytes, 65000, SocketFlags.None);

@@ -268,7 +268,7 @@ public partial class MainPage : ContentPage
 			int top_level;
 			long max_delta = 0;
 
-			if (MarketProfile_Show_onTheChart || DeltaProfile_Show_onTheChart)
+			if (VolumeProfile_Show_onTheChart || DeltaProfile_Show_onTheChart)
 			{
 				for (volpos = 0; volpos < volumeProfileMaximum; volpos++)
 				{
@@ -285,7 +285,7 @@ public partial class MainPage : ContentPage
 				top_level = (int)this.MathRound(max_volume * Workspace.TopPercent / 100d);
 				var i2 = (int)this.MathRound(max_volume * Workspace.MinorPercent / 100d) + 1;
 				var i3 = (int)this.MathRound(max_volume * Workspace.MajorPercent / 100d);
-				if (MarketProfile_Show_onTheChart)
+				if (VolumeProfile_Show_onTheChart)
 					FillRectangle(ref canvas2, 0, 0, VolumeProfile_ActualWidth - 1, price_panel_height - 1, MarketProfileBackground);
 				if (DeltaProfile_Show_onTheChart)
 					FillRectangle(ref canvas2, VolumeProfile_ActualWidth, 0, VolumeProfile_ActualWidth + DeltaProfile_ActualWidth - 1, price_panel_height - 1, DeltaProfileBackground);
@@ -294,8 +294,8 @@ public partial class MainPage : ContentPage
 			{
 				top_level = 0;
 			}
-			int minor_level = (MarketProfile_Show_onTheChart || DeltaProfile_Show_onTheChart) ? (int)this.MathRound(max_volume * Workspace.MinorPercent / 100d) + 1 : 0;
-			int major_level = (MarketProfile_Show_onTheChart || DeltaProfile_Show_onTheChart) ? (int)this.MathRound(max_volume * Workspace.MajorPercent / 100d) : 0;
+			int minor_level = (VolumeProfile_Show_onTheChart || DeltaProfile_Show_onTheChart) ? (int)this.MathRound(max_volume * Workspace.MinorPercent / 100d) + 1 : 0;
+			int major_level = (VolumeProfile_Show_onTheChart || DeltaProfile_Show_onTheChart) ? (int)this.MathRound(max_volume * Workspace.MajorPercent / 100d) : 0;
 
 
 			//draw background and notches
@@ -326,7 +326,7 @@ public partial class MainPage : ContentPage
 						}
 
 
-						if (MarketProfile_Show_onTheChart || DeltaProfile_Show_onTheChart)
+						if (VolumeProfile_Show_onTheChart || DeltaProfile_Show_onTheChart)
 						{
 							for (volpos = 0; volpos < volumeProfileMaximum; volpos++)
 							{
@@ -364,7 +364,7 @@ public partial class MainPage : ContentPage
 
 
 
-								if (MarketProfile_Show_onTheChart && (total > 0))
+								if (VolumeProfile_Show_onTheChart && (total > 0))
 								{
 									int bar_width;
 									bar_width = (int)MathRound(((double)total * (double)VolumeProfile_ActualWidth * 1d) / max_volume);
@@ -399,7 +399,7 @@ public partial class MainPage : ContentPage
 			}
 
 
-			if (MarketProfile_Show_onTheChart)
+			if (VolumeProfile_Show_onTheChart)
 			{
 				LineVertical(ref canvas2, VolumeProfile_ActualWidth - 1, 0, VolumeProfile_ActualWidth - 1, price_panel_height - 1, Workspace.Separators_PricePanel);
 			}

@@ -179,14 +179,14 @@ public partial class MainPage : ContentPage
     public int Calculatemode;
     public int Imbalance_Major_LowestValue;
     public int Imbalance_CustomMinorStrike;
-    public int Imbalance_CustomMinStrike;
+    public int Imbalance_CustomMajorStrike;
     public double Imbalance_Current_RatioK;
     public uint Imbalance_Color_ASK;
     public uint Imbalance_Color_BID;
     public bool Imbalance_OutBorder;
     public bool Imbalance_InBorder;
     public bool Imbalance_Mark;
-    public bool MarketProfile_Show_onTheChart;
+    public bool VolumeProfile_Show_onTheChart;
     public bool DeltaProfile_Show_onTheChart;
     public int ProfilePeriod;
     public int CustomStartHour;
@@ -261,7 +261,7 @@ public partial class MainPage : ContentPage
     public uint NavigationPanel_Chart_Color = 0xFF72FD72;
     public uint NavigationPanel_Window_Background = 0x774080AF;
     public uint NavigationPanel_Window_ActiveArea = 0x7790C0E0;
-    public uint NagivationPanel_Window_ActiveRect = 0xFF88BBFF;
+    public uint NavigationPanel_Window_ActiveRect = 0xFF88BBFF;
     public int NavigationPanelHeight = 33;
     public uint VD_Volume_Background = 0xFFCCFFCC;
     public uint VD_Delta_Background = 0xFFCCFFFF;
@@ -332,7 +332,7 @@ public partial class MainPage : ContentPage
     public bool STOP_DATA_LOADING;
     public bool STOP_ASYNC_LOADING;
     public bool STOP_STREAM_LOADING;
-    public DateTime LastSubsrcription_Time;
+    public DateTime LastSubscription_Time;
     public CancellationTokenSource FootprintTokenSource;
     public CancellationToken Footprinttoken;
     public string Footprint_Server = "";

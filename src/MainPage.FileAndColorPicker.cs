@@ -160,7 +160,7 @@ namespace TorraVia
 				sSetting += PrepareSettingToSave("Imbalance_Type_Data", Source_Data);
 				sSetting += PrepareSettingToSave("Imbalance_Calculate_Mode", Calculatemode);
 
-				sSetting += PrepareSettingToSave("Imbalance_Major_LowestValue", Imbalance_CustomMinStrike);
+				sSetting += PrepareSettingToSave("Imbalance_Major_LowestValue", Imbalance_CustomMajorStrike);
 				sSetting += PrepareSettingToSave("Imbalance_Minor_LowestValue", Imbalance_CustomMinorStrike);
 				sSetting += PrepareSettingToSave("Imbalance_RatioK", (int) (Imbalance_Current_RatioK*10));
 
@@ -172,7 +172,7 @@ namespace TorraVia
 				sSetting += PrepareSettingToSave("Imbalance_Mark", Imbalance_Mark);
 
 // Profile
-				sSetting += PrepareSettingToSave("VolumeProfile_Show", MarketProfile_Show_onTheChart);
+				sSetting += PrepareSettingToSave("VolumeProfile_Show", VolumeProfile_Show_onTheChart);
 				sSetting += PrepareSettingToSave("DeltaProfile_Show", DeltaProfile_Show_onTheChart);
 
 				sSetting += PrepareSettingToSave("Profile_Data", ProfilePeriod);

@@ -15,7 +15,7 @@ namespace TorraVia
         // списать настройки на панель
         public void MarketProfileResetSettings()
         {
-            MarketProfile_Show_onTheChart = VolumeProfile_Show;
+            VolumeProfile_Show_onTheChart = VolumeProfile_Show;
             DeltaProfile_Show_onTheChart = DeltaProfile_Show;
 
             ProfilePeriod = Profile_Data;
@@ -34,7 +34,7 @@ namespace TorraVia
             DeltaProfile_width = _DeltaProfile_width;
 
             MainPage_Calls(2);
-            MartkerProfileColorSettings();
+            MarketProfileColorSettings();
 
         }
 

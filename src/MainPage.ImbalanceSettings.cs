@@ -36,7 +36,7 @@ public partial class MainPage : ContentPage
         changed |= !(Calculatemode == Imbalance_Calculate_Mode);
         changed |= !(Imbalance_Major_LowestValue == _Imbalance_Major_LowestValue);
         changed |= !(Imbalance_CustomMinorStrike == Imbalance_DefaultMinor_Value);
-        changed |= !(Imbalance_CustomMinStrike == Imbalance_DefaultMajor_Value);
+        changed |= !(Imbalance_CustomMajorStrike == Imbalance_DefaultMajor_Value);
         changed |= !(Imbalance_Current_RatioK == Imbalance_RatioK);
         changed |= !(Imbalance_Color_ASK == _Imbalance_Color_ASK);
         changed |= !(Imbalance_Color_BID == _Imbalance_Color_BID);
@@ -62,7 +62,7 @@ public partial class MainPage : ContentPage
         Settings_Imbalance_CalculateMode.SelectedIndex = Calculatemode == 0 ? 0 : 1;//0-Classic Calculation 1-Big Unfinished Auction
         Settings_Imbalance_CustomMinorStrike.Text = Imbalance_CustomMinorStrike.ToString();//Пользовательский минорный страйк
         Settings_Imbalance_Major_Lowest.Text = Imbalance_Major_LowestValue.ToString();//Наименьшее значение мажорного страйка
-        Settings_Imbalance_CustomMinStrike.Text = Imbalance_CustomMinStrike.ToString();//Пользовательский мажорный страйк
+        Settings_Imbalance_CustomMinStrike.Text = Imbalance_CustomMajorStrike.ToString();//Пользовательский мажорный страйк
         Settings_Imbalance_RatioK.Text = Imbalance_Current_RatioK.ToString();//Коэффициент отношения 
         Settings_Imbalance_Color_Ask.Background = Imbalance_Color_ASK.ToColor();//Цвет покупательского давления
         Settings_Imbalance_Color_Bid.Background = Imbalance_Color_BID.ToColor();//Цвет продавце кого давления
@@ -88,7 +88,7 @@ public partial class MainPage : ContentPage
         Calculatemode = Imbalance_Calculate_Mode;//0-Classic Calculation 1-Big Unfinished Auction
         Imbalance_Major_LowestValue = _Imbalance_Major_LowestValue;
         Imbalance_CustomMinorStrike = Imbalance_DefaultMinor_Value;//Пользовательский минорный страйк
-        Imbalance_CustomMinStrike = Imbalance_DefaultMajor_Value;//Пользовательский мажорный страйк
+        Imbalance_CustomMajorStrike = Imbalance_DefaultMajor_Value;//Пользовательский мажорный страйк
         Imbalance_Current_RatioK = Imbalance_RatioK;//Коэффициент отношения 
         Imbalance_Color_ASK = _Imbalance_Color_ASK;//Цвет покупательского давления
         Imbalance_Color_BID = _Imbalance_Color_BID;//Цвет продавце кого давления

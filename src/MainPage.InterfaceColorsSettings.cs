@@ -24,7 +24,7 @@ public partial class MainPage : ContentPage
         changed |= !(Workspace.ChartColor_NavPanel == NavigationPanel_Chart_Color);
         changed |= !(Workspace.BackgroundColor_NavWindow == NavigationPanel_Window_Background);
         changed |= !(Workspace.ActiveWindowColor_NavWindow == NavigationPanel_Window_ActiveArea);
-        changed |= !(Workspace.ActiveWindowRect_NavWindow == NagivationPanel_Window_ActiveRect);
+        changed |= !(Workspace.ActiveWindowRect_NavWindow == NavigationPanel_Window_ActiveRect);
         changed |= !(Workspace.NavPanelHeight == NavigationPanelHeight);
 
         changed |= !(Horizontal_Line_Color1 == _Horizontal_Line_Color1);
@@ -137,7 +137,7 @@ public partial class MainPage : ContentPage
         //Цвет активной области навигационного окна
         Workspace.ActiveWindowColor_NavWindow = NavigationPanel_Window_ActiveArea;
         //Цвет активного прямоугольника навигационного окна
-        Workspace.ActiveWindowRect_NavWindow = NagivationPanel_Window_ActiveRect;
+        Workspace.ActiveWindowRect_NavWindow = NavigationPanel_Window_ActiveRect;
         //Применить высоту навигационной панели по-умолчанию
         Workspace.NavPanelHeight = NavigationPanelHeight;
 

@@ -124,7 +124,7 @@ public partial class MainPage : ContentPage
         Calculatemode = 0; // Imbalance_Calculate_Mode 0, 1
         Imbalance_Major_LowestValue = 30;
         Imbalance_CustomMinorStrike = 1;
-        Imbalance_CustomMinStrike = 30;
+        Imbalance_CustomMajorStrike = 30;
         Imbalance_Current_RatioK = 4.0;
         Imbalance_Color_ASK = 255u * 256 * 256 * 256 + 0 * 256 * 256 + 144 * 256 + 0;
         Imbalance_Color_BID = 255u * 256 * 256 * 256 + 176 * 256 * 256 + 0 * 256 + 0;
@@ -133,7 +133,7 @@ public partial class MainPage : ContentPage
         Imbalance_Mark = true;
 
         //Profile
-        MarketProfile_Show_onTheChart = true;
+        VolumeProfile_Show_onTheChart = true;
         DeltaProfile_Show_onTheChart = false;
 
         ProfilePeriod = 1;
@@ -318,7 +318,7 @@ public partial class MainPage : ContentPage
             PassSettingsToVar(Microsoft.Maui.Storage.Preferences.Get("NavigationPanel_Background", NavigationPanel_Background), ref Workspace.BackgroundColor_NavPanel);
             PassSettingsToVar(Microsoft.Maui.Storage.Preferences.Get("NavigationPanel_Window_Background", NavigationPanel_Window_Background), ref Workspace.BackgroundColor_NavWindow);
             PassSettingsToVar(Microsoft.Maui.Storage.Preferences.Get("NavigationPanel_Window_ActiveArea", NavigationPanel_Window_ActiveArea), ref Workspace.ActiveWindowColor_NavWindow);
-            PassSettingsToVar(Microsoft.Maui.Storage.Preferences.Get("NagivationPanel_Window_ActiveRect", NagivationPanel_Window_ActiveRect), ref Workspace.ActiveWindowRect_NavWindow);
+            PassSettingsToVar(Microsoft.Maui.Storage.Preferences.Get("NagivationPanel_Window_ActiveRect", NavigationPanel_Window_ActiveRect), ref Workspace.ActiveWindowRect_NavWindow);
             PassSettingsToVar(Microsoft.Maui.Storage.Preferences.Get("NavigationPanel_Chart_Color", NavigationPanel_Chart_Color), ref Workspace.ChartColor_NavPanel);
             PassSettingsToVar(Microsoft.Maui.Storage.Preferences.Get("NavigationPanel_Height", NavigationPanelHeight), ref Workspace.NavPanelHeight);
 
@@ -353,7 +353,7 @@ public partial class MainPage : ContentPage
             PassSettingsToVar(Microsoft.Maui.Storage.Preferences.Get("Imbalance_Type_Data", Imbalance_Type_Data), ref Source_Data);
             PassSettingsToVar(Microsoft.Maui.Storage.Preferences.Get("Imbalance_Calculate_Mode", Imbalance_Calculate_Mode), ref Calculatemode);
             PassSettingsToVar(Microsoft.Maui.Storage.Preferences.Get("Imbalance_Major_LowestValue", Imbalance_Major_LowestValue), ref Imbalance_Major_LowestValue);
-            PassSettingsToVar(Microsoft.Maui.Storage.Preferences.Get("Imbalance_DefaultMajor_Value", Imbalance_DefaultMajor_Value), ref Imbalance_CustomMinStrike);
+            PassSettingsToVar(Microsoft.Maui.Storage.Preferences.Get("Imbalance_DefaultMajor_Value", Imbalance_DefaultMajor_Value), ref Imbalance_CustomMajorStrike);
             PassSettingsToVar(Microsoft.Maui.Storage.Preferences.Get("Imbalance_DefaultMinor_Value", Imbalance_DefaultMinor_Value), ref Imbalance_CustomMinorStrike);
             PassSettingsToVar(Microsoft.Maui.Storage.Preferences.Get("Imbalance_RatioK", Imbalance_RatioK), ref Imbalance_Current_RatioK);
             PassSettingsToVar(Microsoft.Maui.Storage.Preferences.Get("Imbalance_Color_ASK", Imbalance_Color_ASK), ref Imbalance_Color_ASK);
@@ -362,7 +362,7 @@ public partial class MainPage : ContentPage
             PassSettingsToVar(Microsoft.Maui.Storage.Preferences.Get("Imbalance_InBorder", Imbalance_InBorder), ref Imbalance_InBorder);
             PassSettingsToVar(Microsoft.Maui.Storage.Preferences.Get("Imbalance_Mark", Imbalance_Mark), ref Imbalance_Mark);
 
-            PassSettingsToVar(Microsoft.Maui.Storage.Preferences.Get("VolumeProfile_Show", VolumeProfile_Show), ref MarketProfile_Show_onTheChart);
+            PassSettingsToVar(Microsoft.Maui.Storage.Preferences.Get("VolumeProfile_Show", VolumeProfile_Show), ref VolumeProfile_Show_onTheChart);
             PassSettingsToVar(Microsoft.Maui.Storage.Preferences.Get("DeltaProfile_Show", DeltaProfile_Show), ref DeltaProfile_Show_onTheChart);
             PassSettingsToVar(Microsoft.Maui.Storage.Preferences.Get("Profile_Data", Profile_Data), ref ProfilePeriod);
             PassSettingsToVar(Microsoft.Maui.Storage.Preferences.Get("Custom_StartHour", Custom_StartHour), ref CustomStartHour);

@@ -15,7 +15,7 @@ public partial class MainPage : ContentPage
         //Определить активное меню о пакете
         ActiveMenuPoint.Margin = new Thickness(8, 253, 0, 0);
         //Вызов функции генерирования списка цветов
-        MartkerProfileColorSettings();
+        MarketProfileColorSettings();
         //Показать настройки выбранного пункта
         MarketProfileSettings.IsVisible = true;
     }
@@ -31,7 +31,7 @@ public partial class MainPage : ContentPage
     {
         bool changed = false;
 
-        changed |= !(MarketProfile_Show_onTheChart == VolumeProfile_Show);
+        changed |= !(VolumeProfile_Show_onTheChart == VolumeProfile_Show);
         changed |= !(DeltaProfile_Show_onTheChart == DeltaProfile_Show);
         changed |= !(ProfilePeriod == Profile_Data);
         changed |= !(CustomStartHour == Custom_StartHour);
@@ -56,10 +56,10 @@ public partial class MainPage : ContentPage
     /// <summary>
     /// Функция установки значений и цветов в меню настроек  Market Profile
     /// </summary>
-    public void MartkerProfileColorSettings()
+    public void MarketProfileColorSettings()
     {
         //Установка настроек для Market Profile
-        Settings_VolumeProfile_Show.SelectedIndex = MarketProfile_Show_onTheChart == true ? 0 : 1;
+        Settings_VolumeProfile_Show.SelectedIndex = VolumeProfile_Show_onTheChart == true ? 0 : 1;
         Settings_DeltaProfile_Show.SelectedIndex = DeltaProfile_Show_onTheChart == true ? 0 : 1;
         Settings_Profile_Data.SelectedIndex = ProfilePeriod - 1 > 3 ? 3 : ProfilePeriod - 1;
         Settings_Custom_StartHour.Text = CustomStartHour.ToString();

@@ -165,15 +165,15 @@ public partial class MainPage : ContentPage
                     {
                         if (Clusters[i].close >= Clusters[i].open)
                         {
-                            Rectangle(ref canvas, x1, close1, x1 + NavCandleWidth - NavCandeSpace, open1, Workspace.ChartColor_NavPanel);
-                            LineVertical(ref canvas, x1 + (NavCandleWidth - NavCandeSpace) / 2, y1, x1 + (NavCandleWidth - NavCandeSpace) / 2, close1, Workspace.ChartColor_NavPanel);
-                            LineVertical(ref canvas, x1 + (NavCandleWidth - NavCandeSpace) / 2, open1, x1 + (NavCandleWidth - NavCandeSpace) / 2, y2, Workspace.ChartColor_NavPanel);
+                            Rectangle(ref canvas, x1, close1, x1 + NavCandleWidth - NavCandleSpace, open1, Workspace.ChartColor_NavPanel);
+                            LineVertical(ref canvas, x1 + (NavCandleWidth - NavCandleSpace) / 2, y1, x1 + (NavCandleWidth - NavCandleSpace) / 2, close1, Workspace.ChartColor_NavPanel);
+                            LineVertical(ref canvas, x1 + (NavCandleWidth - NavCandleSpace) / 2, open1, x1 + (NavCandleWidth - NavCandleSpace) / 2, y2, Workspace.ChartColor_NavPanel);
                         }
                         else
                         {
-                            FillRectangle(ref canvas, x1, close1, x1 + (NavCandleWidth - NavCandeSpace), open1, Workspace.ChartColor_NavPanel);
-                            LineVertical(ref canvas, x1 + (NavCandleWidth - NavCandeSpace) / 2, y1, x1 + (NavCandleWidth - NavCandeSpace) / 2, open1, Workspace.ChartColor_NavPanel);
-                            LineVertical(ref canvas, x1 + (NavCandleWidth - NavCandeSpace) / 2, close1, x1 + (NavCandleWidth - NavCandeSpace) / 2, y2, Workspace.ChartColor_NavPanel);
+                            FillRectangle(ref canvas, x1, close1, x1 + (NavCandleWidth - NavCandleSpace), open1, Workspace.ChartColor_NavPanel);
+                            LineVertical(ref canvas, x1 + (NavCandleWidth - NavCandleSpace) / 2, y1, x1 + (NavCandleWidth - NavCandleSpace) / 2, open1, Workspace.ChartColor_NavPanel);
+                            LineVertical(ref canvas, x1 + (NavCandleWidth - NavCandleSpace) / 2, close1, x1 + (NavCandleWidth - NavCandleSpace) / 2, y2, Workspace.ChartColor_NavPanel);
                         }
                         if (i > 0)
                         {

@@ -285,7 +285,7 @@ namespace TorraVia
             if (Imbalance_Current_RatioK > 10) Imbalance_Current_RatioK = 10;
             if (Imbalance_CustomMinorStrike < 0) Imbalance_CustomMinorStrike = 0;
             if (Imbalance_CustomMinorStrike > Imbalance_Major_LowestValue) Imbalance_CustomMinorStrike = Imbalance_Major_LowestValue;
-            if (Imbalance_CustomMinStrike < Imbalance_Major_LowestValue) Imbalance_CustomMinStrike = Imbalance_Major_LowestValue;
+            if (Imbalance_CustomMajorStrike < Imbalance_Major_LowestValue) Imbalance_CustomMajorStrike = Imbalance_Major_LowestValue;
             SetDialogValues();
         }
 
@@ -337,25 +337,25 @@ namespace TorraVia
                     if (Calculatemode == 0)
                     {
                         if (_BidCumulate > 0)
-                            Imbalance_Set(1, ((double)_AskCumulate / _BidCumulate >= Imbalance_Current_RatioK & _AskCumulate >= Imbalance_CustomMinStrike & _BidCumulate >= Imbalance_CustomMinorStrike) ? 1 : 0);
+                            Imbalance_Set(1, ((double)_AskCumulate / _BidCumulate >= Imbalance_Current_RatioK & _AskCumulate >= Imbalance_CustomMajorStrike & _BidCumulate >= Imbalance_CustomMinorStrike) ? 1 : 0);
                         if (_AskCumulate > 0)
-                            Imbalance_Set(2, ((double)_BidCumulate / _AskCumulate >= Imbalance_Current_RatioK & _BidCumulate >= Imbalance_CustomMinStrike & _AskCumulate >= Imbalance_CustomMinorStrike) ? 2 : 0);
+                            Imbalance_Set(2, ((double)_BidCumulate / _AskCumulate >= Imbalance_Current_RatioK & _BidCumulate >= Imbalance_CustomMajorStrike & _AskCumulate >= Imbalance_CustomMinorStrike) ? 2 : 0);
                         if (_BidCumulate == 0 && Imbalance_CustomMinorStrike == 0)
-                            Imbalance_Set(1, (_AskCumulate >= Imbalance_CustomMinStrike) ? 1 : 0);
+                            Imbalance_Set(1, (_AskCumulate >= Imbalance_CustomMajorStrike) ? 1 : 0);
                         if (_AskCumulate == 0 && Imbalance_CustomMinorStrike == 0)
-                            Imbalance_Set(2, (_BidCumulate >= Imbalance_CustomMinStrike) ? 2 : 0);
+                            Imbalance_Set(2, (_BidCumulate >= Imbalance_CustomMajorStrike) ? 2 : 0);
                     }
 
                     if (Calculatemode == 1)
                     {
                         if (_BidCumulate > 0)
-                            Imbalance_Set(1, ((double)_LastAskCumulate / _BidCumulate >= Imbalance_Current_RatioK & _LastAskCumulate >= Imbalance_CustomMinStrike & _BidCumulate >= Imbalance_CustomMinorStrike) ? 1 : 0);
+                            Imbalance_Set(1, ((double)_LastAskCumulate / _BidCumulate >= Imbalance_Current_RatioK & _LastAskCumulate >= Imbalance_CustomMajorStrike & _BidCumulate >= Imbalance_CustomMinorStrike) ? 1 : 0);
                         if (_LastAskCumulate > 0)
-                            Imbalance_Set(2, ((double)_BidCumulate / _LastAskCumulate >= Imbalance_Current_RatioK & _BidCumulate >= Imbalance_CustomMinStrike & _LastAskCumulate >= Imbalance_CustomMinorStrike) ? 2 : 0);
+                            Imbalance_Set(2, ((double)_BidCumulate / _LastAskCumulate >= Imbalance_Current_RatioK & _BidCumulate >= Imbalance_CustomMajorStrike & _LastAskCumulate >= Imbalance_CustomMinorStrike) ? 2 : 0);
                         if (_BidCumulate == 0 && Imbalance_CustomMinorStrike == 0)
-                            Imbalance_Set(1, (_LastAskCumulate >= Imbalance_CustomMinStrike) ? 1 : 0);
+                            Imbalance_Set(1, (_LastAskCumulate >= Imbalance_CustomMajorStrike) ? 1 : 0);
                         if (_LastAskCumulate == 0 && Imbalance_CustomMinorStrike == 0)
-                            Imbalance_Set(2, (_BidCumulate >= Imbalance_CustomMinStrike) ? 2 : 0);
+                            Imbalance_Set(2, (_BidCumulate >= Imbalance_CustomMajorStrike) ? 2 : 0);
                     }
                 }
 
@@ -371,7 +371,7 @@ namespace TorraVia
                                 (
                                 1,
                                 (_BidCumulate == 0 &&
-                                    _AskCumulate >= Imbalance_CustomMinStrike &&
+                                    _AskCumulate >= Imbalance_CustomMajorStrike &&
                                     _k > 0) ? 1 : 0
                                 );
 
@@ -379,7 +379,7 @@ namespace TorraVia
                                 (
                                 2,
                                 (_AskCumulate == 0 &&
-                                    _BidCumulate >= Imbalance_CustomMinStrike &&
+                                    _BidCumulate >= Imbalance_CustomMajorStrike &&
                                     _k < _PriceNUM - 1) ? 2 : 0
                                 );
                             }
@@ -397,7 +397,7 @@ namespace TorraVia
                                 (
                                 1,
                                 (_BidCumulate == 0 &&
-                                    _LastAskCumulate >= Imbalance_CustomMinStrike &&
+                                    _LastAskCumulate >= Imbalance_CustomMajorStrike &&
                                     _k > 0) ? 1 : 0
                                 );
 
@@ -405,7 +405,7 @@ namespace TorraVia
                                 (
                                 2,
                                 (_LastAskCumulate == 0 &&
-                                    _BidCumulate >= Imbalance_CustomMinStrike) ? 2 : 0
+                                    _BidCumulate >= Imbalance_CustomMajorStrike) ? 2 : 0
                                 );
                             }
                         }
@@ -537,8 +537,8 @@ namespace TorraVia
         public void ResetIndicatorsData ()
         {
             Imbalance_CustomMinorStrike = Imbalance_DefaultMinor_Value;
-            Imbalance_CustomMinStrike = Imbalance_DefaultMajor_Value;
-            Imbalance_CustomMaxStrike = Imbalance_CustomMinStrike;
+            Imbalance_CustomMajorStrike = Imbalance_DefaultMajor_Value;
+            Imbalance_CustomMaxStrike = Imbalance_CustomMajorStrike;
             Imbalance_Init_Indicator();
             MP_startdate=DateTime.Now;
             MP_startdate = MP_startdate.AddHours(-MP_startdate.Hour);
@@ -553,7 +553,7 @@ namespace TorraVia
         {
             VolumeProfile_ActualWidth = 0;
             DeltaProfile_ActualWidth = 0;
-            if (MarketProfile_Show_onTheChart == true)
+            if (VolumeProfile_Show_onTheChart == true)
                 VolumeProfile_ActualWidth = VolumeProfile_width;
             if (DeltaProfile_Show_onTheChart == true)
                 DeltaProfile_ActualWidth = DeltaProfile_width;
@@ -617,7 +617,7 @@ namespace TorraVia
 
             CalculateStartStopDate();
 
-            if (MarketProfile_Show_onTheChart == false && DeltaProfile_Show_onTheChart == false)
+            if (VolumeProfile_Show_onTheChart == false && DeltaProfile_Show_onTheChart == false)
                 return;
 
             if (IDX == -1)
@@ -741,7 +741,7 @@ namespace TorraVia
 
             CalculateStartStopDate();
 
-            if (MarketProfile_Show_onTheChart == false && DeltaProfile_Show_onTheChart == false)
+            if (VolumeProfile_Show_onTheChart == false && DeltaProfile_Show_onTheChart == false)
                 return;
 
             
@@ -863,7 +863,7 @@ namespace TorraVia
         {
             if (IDX == -1) return;
 
-            if (MarketProfile_Show_onTheChart == false && DeltaProfile_Show_onTheChart == false)
+            if (VolumeProfile_Show_onTheChart == false && DeltaProfile_Show_onTheChart == false)
                 return;
 
             if (opentime < MP_startdate)

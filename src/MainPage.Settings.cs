@@ -443,7 +443,7 @@ public partial class MainPage : ContentPage
             Preferences.Set("NavigationPanel_Window_ActiveArea", strSettings);
 
             // NagivationPanel_Window_ActiveRect (ЦВЕТ фона кнопок лево/право)
-            strSettings = NagivationPanel_Window_ActiveRect.ToString();
+            strSettings = NavigationPanel_Window_ActiveRect.ToString();
             Preferences.Set("NagivationPanel_Window_ActiveRect", strSettings);
 
             // NavigationPanel_Chart_Color (ЦВЕТ свечей на панели навигации)

@@ -261,7 +261,7 @@ namespace TorraVia
                 MarketProfileResetSettings();
             SaveResetButtonState();
             MainPage_Calls(249);
-            Settings_Imbalance_CustomMinStrike.Text = Imbalance_CustomMinStrike.ToString();
+            Settings_Imbalance_CustomMinStrike.Text = Imbalance_CustomMajorStrike.ToString();
 
             if (Workspace.NavPanelHeight  < 32)
                 Workspace.NavPanelHeight = 32;
@@ -286,10 +286,10 @@ namespace TorraVia
             InterfaceColorsSettings();
             SummaryIndicatorsColorSettings();
             ImbalanceIndicatorSettings();
-            MartkerProfileColorSettings();
+            MarketProfileColorSettings();
             SaveResetButtonState();
             MainPage_Calls(249);
-            Settings_Imbalance_CustomMinStrike.Text = Imbalance_CustomMinStrike.ToString();
+            Settings_Imbalance_CustomMinStrike.Text = Imbalance_CustomMajorStrike.ToString();
 
             Imbalance_External_Init = true;
             Imbalance_External_Show = true;
@@ -575,7 +575,7 @@ namespace TorraVia
                     break;
                 case "Imbalance_Major_LowestValue":
                     PassSettingsToVar(value, ref Imbalance_Major_LowestValue);
-                    PassSettingsToVar(value, ref Imbalance_CustomMinStrike);
+                    PassSettingsToVar(value, ref Imbalance_CustomMajorStrike);
                     break;
                 case "Imbalance_Minor_LowestValue":
                     PassSettingsToVar(value, ref Imbalance_CustomMinorStrike);
@@ -600,7 +600,7 @@ namespace TorraVia
                     PassSettingsToVar(value, ref Imbalance_Mark);
                     break;
                 case "VolumeProfile_Show":
-                    PassSettingsToVar(value, ref MarketProfile_Show_onTheChart);
+                    PassSettingsToVar(value, ref VolumeProfile_Show_onTheChart);
                     break;
                 case "DeltaProfile_Show":
                     PassSettingsToVar(value, ref DeltaProfile_Show_onTheChart);
@@ -669,12 +669,12 @@ namespace TorraVia
                 InterfaceColorsSettings();
                 SummaryIndicatorsColorSettings();
                 ImbalanceIndicatorSettings();
-                MartkerProfileColorSettings();
+                MarketProfileColorSettings();
                 SaveResetButtonState();
                 MainPage_Calls(249);
                 Imbalance_External_Init = true;
                 Imbalance_External_Show = true;
-                Settings_Imbalance_CustomMinStrike.Text = Imbalance_CustomMinStrike.ToString();
+                Settings_Imbalance_CustomMinStrike.Text = Imbalance_CustomMajorStrike.ToString();
                 MarketProfile_External_Restart = true;
                 MainPage_Calls(11);
                 try

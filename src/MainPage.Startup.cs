@@ -22,7 +22,7 @@ public partial class MainPage : ContentPage
     public DateTime LastConnection = DateTime.MinValue;
 
     private int NavCandleWidth = 7;
-    private int NavCandeSpace = 4;
+    private int NavCandleSpace = 4;
 
     private void MinorSlider_ValueChanged(System.Object sender, Microsoft.Maui.Controls.ValueChangedEventArgs e)
     {
@@ -108,9 +108,9 @@ public partial class MainPage : ContentPage
 
             ImbalanceMajorValue_Check();
 
-            if (value != Imbalance_CustomMinStrike)
+            if (value != Imbalance_CustomMajorStrike)
             {
-                Imbalance_CustomMinStrike = Convert.ToInt32(value);
+                Imbalance_CustomMajorStrike = Convert.ToInt32(value);
 
                 if (Imbalance_Show_onTheChart)
                 {
@@ -805,7 +805,7 @@ public partial class MainPage : ContentPage
         MainPage.Workspace.Separators_TimePanel = TimePanel_Separators;
         MainPage.Workspace.BackgroundColor_NavWindow = NavigationPanel_Window_Background;
         MainPage.Workspace.ActiveWindowColor_NavWindow = NavigationPanel_Window_ActiveArea;
-        MainPage.Workspace.ActiveWindowRect_NavWindow = NagivationPanel_Window_ActiveRect;
+        MainPage.Workspace.ActiveWindowRect_NavWindow = NavigationPanel_Window_ActiveRect;
         MainPage.Workspace.BackgroundColor_NavPanel = NavigationPanel_Background;
         MainPage.Workspace.ChartColor_NavPanel = NavigationPanel_Chart_Color;
         MainPage.Workspace.TopValue_k = TopValue_koef;

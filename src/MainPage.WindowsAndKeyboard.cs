@@ -56,7 +56,7 @@ public partial class MainPage : ContentPage
         if (IDX == -1) return;
         var pos = e.GetPosition(TimeImage).Value;
         if ((TimeImage.Height - pos.Y) > TimeIndicator_Height) return;
-        if (!(MarketProfile_Show_onTheChart || DeltaProfile_Show_onTheChart)) return;
+        if (!(VolumeProfile_Show_onTheChart || DeltaProfile_Show_onTheChart)) return;
         int bar = (int)pos.X / Workspace.BAR_CLUSTER_WIDTH + timepanel_start_bar;
         DateTime dstart;
         if (bar > IDX)
@@ -281,7 +281,7 @@ public partial class MainPage : ContentPage
         }
         if ((Key == 'V'))
         {
-           MarketProfile_Show_onTheChart = !MarketProfile_Show_onTheChart;
+           VolumeProfile_Show_onTheChart = !VolumeProfile_Show_onTheChart;
            VolumeProfile_Indicator_Show(sender);
         }
         if ((Key == 'D'))
@@ -455,7 +455,7 @@ public partial class MainPage : ContentPage
     }
     public void VolumeProfile_Indicator_Show(object sender)
     {
-        if (MarketProfile_Show_onTheChart)
+        if (VolumeProfile_Show_onTheChart)
             VolumeProfileOnButton_Click(sender, null);
         else
             VolumeProfileOffButton_Click(sender, null);
@@ -470,7 +470,7 @@ public partial class MainPage : ContentPage
     }
     public void MarketProfile_Indicator_Show(object sender)
     {
-        if (MarketProfile_Show_onTheChart)
+        if (VolumeProfile_Show_onTheChart)
             VolumeProfileOnButton_Click(sender, null);
         else
             VolumeProfileOffButton_Click(sender, null);
@@ -559,7 +559,7 @@ public partial class MainPage : ContentPage
         NavigationPanel_Chart_Color = MainPage.Workspace.ChartColor_NavPanel;
         NavigationPanel_Window_Background = MainPage.Workspace.BackgroundColor_NavWindow;
         NavigationPanel_Window_ActiveArea = MainPage.Workspace.ActiveWindowColor_NavWindow;
-        NagivationPanel_Window_ActiveRect = MainPage.Workspace.ActiveWindowRect_NavWindow;
+        NavigationPanel_Window_ActiveRect = MainPage.Workspace.ActiveWindowRect_NavWindow;
         NavigationPanelHeight = MainPage.Workspace.NavPanelHeight;
 
         VD_Volume_Background = MainPage.Workspace.PanelVolumeBG;
@@ -585,7 +585,7 @@ public partial class MainPage : ContentPage
         Imbalance_Calculate_Mode = Calculatemode;
         _Imbalance_Major_LowestValue = Imbalance_Major_LowestValue;
         Imbalance_DefaultMinor_Value = Imbalance_CustomMinorStrike;
-        Imbalance_DefaultMajor_Value = Imbalance_CustomMinStrike;
+        Imbalance_DefaultMajor_Value = Imbalance_CustomMajorStrike;
         Imbalance_RatioK = Imbalance_Current_RatioK;
         _Imbalance_Color_ASK = Imbalance_Color_ASK;
         _Imbalance_Color_BID = Imbalance_Color_BID;
@@ -593,7 +593,7 @@ public partial class MainPage : ContentPage
         _Imbalance_InBorder = Imbalance_InBorder;
         _Imbalance_Mark = Imbalance_Mark;
 
-        VolumeProfile_Show = MarketProfile_Show_onTheChart;
+        VolumeProfile_Show = VolumeProfile_Show_onTheChart;
         DeltaProfile_Show = DeltaProfile_Show_onTheChart;
         Profile_Data = ProfilePeriod;
         Custom_StartHour = CustomStartHour;

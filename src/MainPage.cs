@@ -262,7 +262,7 @@ public partial class MainPage
                     || (prev_time < MP_startdate && cluster_time > MP_startdate && timepanel_need_generate)) 
                 {
 
-                    if (MarketProfile_Show_onTheChart || DeltaProfile_Show_onTheChart)
+                    if (VolumeProfile_Show_onTheChart || DeltaProfile_Show_onTheChart)
                     {
                         LineVertical(ref dc, 
                             1 + i * Workspace.BAR_CLUSTER_WIDTH - startX,
@@ -295,7 +295,7 @@ public partial class MainPage
                 }
                 if (cluster_time < MP_stopdate && i == IDX)
                 {
-                    if (MarketProfile_Show_onTheChart || DeltaProfile_Show_onTheChart)
+                    if (VolumeProfile_Show_onTheChart || DeltaProfile_Show_onTheChart)
                     {
                         if (timepanel_need_generate)
                         {
@@ -330,7 +330,7 @@ public partial class MainPage
                 if (!end_pointer_drawn && (cluster_time == MP_stopdate 
                     || (prev_time < MP_stopdate && cluster_time > MP_stopdate && timepanel_need_generate)))
                 {
-                    if (MarketProfile_Show_onTheChart || DeltaProfile_Show_onTheChart)
+                    if (VolumeProfile_Show_onTheChart || DeltaProfile_Show_onTheChart)
                     {
                         LineVertical(ref dc,
                             i * Workspace.BAR_CLUSTER_WIDTH - startX + 4,

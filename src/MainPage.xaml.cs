@@ -366,7 +366,7 @@ namespace TorraVia
                 if (Summary_DeltaMinMax == 1) { DeltaMinMaxOnButton_Click(null, null); } else { DeltaMinMaxOffButton_Click(null, null); }
                 if (Summary_Date == 1) { DateOnButton_Click(null, null); } else { DateOffButton_Click(null, null); }
 
-                if (MarketProfile_Show_onTheChart) { VolumeProfileOnButton_Click(null, null); } else { VolumeProfileOffButton_Click(null, null); }
+                if (VolumeProfile_Show_onTheChart) { VolumeProfileOnButton_Click(null, null); } else { VolumeProfileOffButton_Click(null, null); }
                 if (DeltaProfile_Show_onTheChart) { DeltaProfileOnButton_Click(null, null); } else { DeltaProfileOffButton_Click(null, null); }
 
                 if (ProfilePeriod == 1) { ProfileDayButton_Click(null, null); }
@@ -393,7 +393,7 @@ namespace TorraVia
                 {
                     MajorSlider.Minimum = Imbalance_Major_LowestValue;
                     MajorSlider.Maximum = Imbalance_CustomMaxStrike;
-                    MajorSlider.Value = Imbalance_CustomMinStrike;
+                    MajorSlider.Value = Imbalance_CustomMajorStrike;
                     MajorValue.Text = Math.Round(MajorSlider.Value, 0).ToString();
                 }
                 if (RatioSlider != null)
@@ -548,7 +548,7 @@ namespace TorraVia
         public void VolumeProfileOnButton_Click(object sender, EventArgs e)
         {
             VolumeProfileButtonActive.Margin = new Thickness(140, 0, 0, 0);
-            MarketProfile_Show_onTheChart = true;
+            VolumeProfile_Show_onTheChart = true;
             if (sender != null)
             {
                 MarketProfile_External_Restart = true;
@@ -557,7 +557,7 @@ namespace TorraVia
         public void VolumeProfileOffButton_Click(object sender, EventArgs e)
         {
             VolumeProfileButtonActive.Margin = new Thickness(240, 0, 0, 0);
-            MarketProfile_Show_onTheChart = false;
+            VolumeProfile_Show_onTheChart = false;
             if (sender != null)
             {
                 MarketProfile_External_Restart = true;
@@ -697,7 +697,7 @@ namespace TorraVia
             MinorSlider.Maximum = Imbalance_Major_LowestValue;
             MajorSlider.Minimum = Imbalance_Major_LowestValue;
             MajorSlider.Maximum = Imbalance_CustomMaxStrike;
-            MajorSlider.Value = Imbalance_CustomMinStrike > Imbalance_CustomMaxStrike ? Imbalance_CustomMaxStrike : Imbalance_CustomMinStrike;
+            MajorSlider.Value = Imbalance_CustomMajorStrike > Imbalance_CustomMaxStrike ? Imbalance_CustomMaxStrike : Imbalance_CustomMajorStrike;
             MinorValue.Text = Math.Round(MinorSlider.Value, 0).ToString();
             MajorValue.Text = Math.Round(MajorSlider.Value, 0).ToString();
             RatioSlider.Value = Imbalance_Current_RatioK;

@@ -193,7 +193,7 @@ public class IndicatorRuleTests(LoadedChart chart) : IClassFixture<LoadedChart>
         Assert.Equal((askMark, bidMark), App.OnUi(p =>
         {
             (p.Imbalance_Show_onTheChart, p.Source_Data, p.Calculatemode) = (true, source, mode);
-            (p.Imbalance_Current_RatioK, p.Imbalance_CustomMinorStrike, p.Imbalance_CustomMinStrike) = (ratio, minor, 30);
+            (p.Imbalance_Current_RatioK, p.Imbalance_CustomMinorStrike, p.Imbalance_CustomMajorStrike) = (ratio, minor, 30);
             p.Indicators_Initialize(ask, bid, askAbove, 0, k, n, 50, 0);
             p.Imbalance_Show_onTheChart = false;
             return (p.imbalance_ask, p.imbalance_bid);
@@ -254,7 +254,7 @@ public class IndicatorRuleTests(LoadedChart chart) : IClassFixture<LoadedChart>
         Assert.Equal(expected, App.OnUi(p => name switch
         {
             "Minor" => p.Imbalance_CustomMinorStrike,
-            "Major" => p.Imbalance_CustomMinStrike,
+            "Major" => p.Imbalance_CustomMajorStrike,
             _ => p.Imbalance_Current_RatioK,
         }));
     }

@@ -190,9 +190,9 @@ public class InteractionTests
         Assert.Equal(prices, app.Picture("PricesImage"));
         Assert.Equal(bar, app.OnUi(p => LastBar(p).Margin));
 
-        var before = app.OnUi(p => (p.MarketProfile_Show_onTheChart, p.DeltaProfile_Show_onTheChart, p.Imbalance_Show_onTheChart, p.Summary_CumDelta, p.Summary_DeltaMinMax));
+        var before = app.OnUi(p => (p.VolumeProfile_Show_onTheChart, p.DeltaProfile_Show_onTheChart, p.Imbalance_Show_onTheChart, p.Summary_CumDelta, p.Summary_DeltaMinMax));
         app.Run("key V", "key D", "key M", "key [", "key ]");
-        var after = app.OnUi(p => (p.MarketProfile_Show_onTheChart, p.DeltaProfile_Show_onTheChart, p.Imbalance_Show_onTheChart, p.Summary_CumDelta, p.Summary_DeltaMinMax));
+        var after = app.OnUi(p => (p.VolumeProfile_Show_onTheChart, p.DeltaProfile_Show_onTheChart, p.Imbalance_Show_onTheChart, p.Summary_CumDelta, p.Summary_DeltaMinMax));
         Assert.Equal((!before.Item1, !before.Item2, !before.Item3, 1 - before.Item4, 1 - before.Item5), after);
         Assert.Equal("", app.Text("KeyboardCommand"));
     }
