@@ -470,10 +470,7 @@ public partial class MainPage : ContentPage
     }
     public void MarketProfile_Indicator_Show(object sender)
     {
-        if (VolumeProfile_Show_onTheChart)
-            VolumeProfileOnButton_Click(sender, null);
-        else
-            VolumeProfileOffButton_Click(sender, null);
+        VolumeProfile_Indicator_Show(sender);
     }
     public void MarketProfile_Change_Period(object sender)
     {
